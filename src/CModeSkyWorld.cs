@@ -1,0 +1,824 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+public class CModeSkyWorld : CModeMulti
+{
+	public class Zone
+	{
+		public RectInt m_r;
+
+		public int m_tier = -1;
+
+		public Layout m_layout;
+
+		public CMineralGroup m_minerals;
+
+		public CUnitMonster.CDesc[] m_monsters;
+
+		public string m_tmpId;
+
+		public RectInt GetCellsCoords()
+		{
+			return new RectInt(m_r.x * 32, m_r.y * 32, m_r.width * 32, m_r.height * 32);
+		}
+
+		public float GetNbBlocks_OreBalanced()
+		{
+			// Weight per block: 0 for Unassigned and Empty, 0.5 for the tiny and spaced island
+			// layouts, 1 for IslandsMedium and above. This relies on the enum's numeric order.
+			return m_r.width * m_r.height * ((m_layout < Layout.IslandsTiny) ? 0f : ((m_layout < Layout.IslandsMedium) ? 0.5f : 1f));
+		}
+	}
+
+	public class CMineralGroup
+	{
+		public int m_tier;
+
+		public CSurfaceBg m_surfaceBg;
+
+		public CItemCell m_dirt;
+
+		public CItemCell m_rock;
+
+		public CItemCell m_ore1;
+
+		public CItemCell m_ore2;
+
+		public CItemCell m_oreRare;
+
+		public CMineralGroup(int tier, CSurfaceBg surfacebg, CItemCell dirt, CItemCell rock, CItemCell ore1, CItemCell ore2, CItemCell oreRare)
+		{
+			m_tier = tier;
+			m_surfaceBg = surfacebg;
+			m_dirt = dirt;
+			m_rock = rock;
+			m_ore1 = ore1;
+			m_ore2 = ore2;
+			m_oreRare = oreRare;
+		}
+	}
+
+	public enum Layout
+	{
+		Unassigned = 0,
+		Empty = 1,
+		IslandsTiny = 10,
+		IslandsMediumSpaced = 11,
+		IslandTinyInNowhere = 12,
+		IslandTinyTinyInNowhere = 13,
+		IslandsMedium = 20,
+		IslandCheese = 30,
+		IslandGiant = 31,
+		WaterBassin = 32,
+		BossFlat = 50,
+		BossHole = 51,
+		LivingRock = 52
+	}
+
+	private const int BlockSize = 32;
+
+	private int2 m_zonesGS;
+
+	private readonly CMineralGroup[] m_mineralGroups = new CMineralGroup[19]
+	{
+		new CMineralGroup(0, GSurfaces.bgDirt, GItems.dirt, GItems.rock, GItems.iron, GItems.iron, GItems.coal),
+		new CMineralGroup(1, GSurfaces.bgDirt, GItems.dirt, GItems.rock, GItems.iron, GItems.coal, GItems.copper),
+		new CMineralGroup(1, GSurfaces.bgDirt, GItems.dirtRed, GItems.rock, GItems.iron, GItems.coal, GItems.copper),
+		new CMineralGroup(2, GSurfaces.bgRock, GItems.dirt, GItems.rock, GItems.iron, GItems.coal, GItems.gold),
+		new CMineralGroup(2, GSurfaces.bgRock, GItems.dirt, GItems.rock, GItems.iron, GItems.copper, GItems.gold),
+		new CMineralGroup(2, GSurfaces.bgRock, GItems.dirt, GItems.rock, GItems.aluminium, GItems.coal, GItems.gold),
+		new CMineralGroup(2, GSurfaces.bgRock, GItems.dirt, GItems.rock, GItems.aluminium, GItems.copper, GItems.gold),
+		new CMineralGroup(2, GSurfaces.bgRock, GItems.dirtBlack, GItems.dirtBlack, GItems.aluminium, GItems.copper, GItems.gold),
+		new CMineralGroup(2, GSurfaces.bgRock, GItems.dirtSky, GItems.rockFlying, GItems.rockGaz, GItems.rockGaz, GItems.rockGaz),
+		new CMineralGroup(3, GSurfaces.bgGranit, GItems.silt, GItems.granit, GItems.titanium, GItems.sulfur, GItems.uranium),
+		new CMineralGroup(3, GSurfaces.bgCrystal, GItems.crystal, GItems.crystal, GItems.crystalLight, GItems.crystalLight, GItems.crystalBlack),
+		new CMineralGroup(3, GSurfaces.bgRock, GItems.dirtSky, GItems.rockFlying, GItems.rockGaz, GItems.rockGaz, GItems.rockGaz),
+		new CMineralGroup(4, GSurfaces.bgGranit, GItems.dirt, GItems.granit, GItems.titanium, GItems.sulfur, GItems.uranium),
+		new CMineralGroup(4, GSurfaces.bgGranit, GItems.dirt, GItems.granit, GItems.titanium, GItems.lightonium, GItems.thorium),
+		new CMineralGroup(4, GSurfaces.bgLava, GItems.lavaOld, GItems.lavaOld, GItems.lava, GItems.lava, GItems.lava),
+		new CMineralGroup(5, GSurfaces.bgGranit, GItems.granit, GItems.granit, GItems.titanium, GItems.sulfur, GItems.thorium),
+		new CMineralGroup(5, GSurfaces.bgGranit, GItems.granit, GItems.granit, GItems.titanium, GItems.lightonium, GItems.thorium),
+		new CMineralGroup(5, GSurfaces.bgGranit, GItems.granit, GItems.granit, GItems.titanium, GItems.sulfur, GItems.sapphire),
+		new CMineralGroup(5, GSurfaces.bgLava, GItems.lavaOld, GItems.lavaOld, GItems.lava, GItems.lava, GItems.diamonds)
+	};
+
+	private readonly CUnitMonster.CDesc[][] m_listMonsters = new CUnitMonster.CDesc[6][]
+	{
+		new CUnitMonster.CDesc[3] { GUnits.firefly, GUnits.hound, GUnits.fish },
+		new CUnitMonster.CDesc[4] { GUnits.fireflyRed, GUnits.dweller, GUnits.fish, GUnits.bat },
+		new CUnitMonster.CDesc[5] { GUnits.fireflyBlack, GUnits.houndBlack, GUnits.dwellerBlack, GUnits.batBlack, GUnits.fishBlack },
+		new CUnitMonster.CDesc[5] { GUnits.antClose, GUnits.antDist, GUnits.shark, GUnits.fireflyExplosive, GUnits.fireflyBlack },
+		new CUnitMonster.CDesc[3] { GUnits.particleGround, GUnits.particleBird, GUnits.lavaAnt },
+		new CUnitMonster.CDesc[3] { GUnits.particleBird2, GUnits.lavaBat, GUnits.balrogMini }
+	};
+
+	private List<Zone> m_zones = new List<Zone>();
+
+	private CUnitMonster.CDesc[] monsters_base = new CUnitMonster.CDesc[2] { GUnits.hound, GUnits.firefly };
+
+	public override void OnNewGame()
+	{
+		SUnits.SpawnUnit(GUnits.player, SWorld.GetBestValidSpawnPoint(false), SNetwork.GetMyPlayer().m_unitPlayerId);
+		SpawnInitialDeadMonsters();
+		CreateInitialPlayerItems(SNetwork.GetMyPlayer(), moreOxygenBottle: true);
+	}
+
+	public override void OnStartGame_FinalStep()
+	{
+		Debug.Log(SDebug.Tabs + "- SkyWorld: generate zones...");
+		GenerateZones(initSpawnPos: false);
+	}
+
+	public override void OnLoadData(int build)
+	{
+		// Saves from builds before 688 lack diamonds, so they are added on load.
+		if (build < 688)
+		{
+			Debug.LogWarning(SDebug.Tabs + "- Old SkyWorld save: add diamonds");
+			AddDiamonds();
+		}
+	}
+
+	public override void GenerateGround()
+	{
+		Debug.Log(SDebug.Tabs + "- Generate SkyWorld world from seed=" + SOutgame.Params.m_seed);
+		Debug.Log(SDebug.Tabs + "- SkyWorld: generate zones...");
+		GenerateZones(initSpawnPos: true);
+		Debug.Log(SDebug.Tabs + "- SkyWorld: create blocks...");
+		FillZones();
+		Debug.Log(SDebug.Tabs + "- SkyWorld: SpawnPos=" + SOutgame.Params.m_spawnPos + " / " + SOutgame.Params.m_shipPos);
+		// The player spot must be resolved first because the ship search starts from it.
+		SOutgame.Params.m_spawnPos = GetFirstFreeSpotBelow(SOutgame.Params.m_spawnPos, isCheckForShip: false);
+		// The ship is searched from a point 7 right and 3 up of the player's spot, and raised one
+		// cell above the found floor.
+		SOutgame.Params.m_shipPos = GetFirstFreeSpotBelow(SOutgame.Params.m_spawnPos + new int2(7, 3), isCheckForShip: true) + int2.up;
+		Debug.Log(SDebug.Tabs + "- SkyWorld: SpawnPos=" + SOutgame.Params.m_spawnPos + " / " + SOutgame.Params.m_shipPos);
+	}
+
+	public override float GetGenerationWater_DtDuration()
+	{
+		return 4f;
+	}
+
+	public override CUnitMonster.CDesc[] GetMonstersList(Vector2 pos)
+	{
+		// The first zone containing the position wins. Positions in no zone use the base monster
+		// list.
+		for (int i = 0; i < m_zones.Count; i++)
+		{
+			if (m_zones[i].GetCellsCoords().Contains(pos))
+			{
+				return m_zones[i].m_monsters;
+			}
+		}
+		return monsters_base;
+	}
+
+	/// <summary>
+	/// Each layout branch below is an independent if, not else-if, so exactly one matches a zone.
+	/// Empty and Unassigned zones match none and stay untouched.
+	/// </summary>
+	private void FillZones()
+	{
+		// Reseeding here makes terrain depend only on the seed, not on how many random draws zone
+		// generation used.
+		UnityEngine.Random.InitState((int)SOutgame.Params.m_seed);
+		float generationOreDiv = SOutgame.Params.m_generationOreDiv;
+		for (int i = 0; i < m_zones.Count; i++)
+		{
+			Zone zone = m_zones[i];
+			// Ore scale for the zone. Example: a 3x2 IslandsTiny zone weighs 6 * 0.5 = 3, so with
+			// an ore divider of 1 it asks for 24 ore1 veins (8 * 3).
+			float f = zone.GetNbBlocks_OreBalanced() * generationOreDiv;
+			RectInt cellsCoords = zone.GetCellsCoords();
+			if (zone.m_layout == Layout.IslandsTiny)
+			{
+				CreateZoneIslands(cellsCoords, new int2(16, 12), new RectInt(5, 4, 5, 3), zone.m_minerals.m_surfaceBg, zone.m_minerals.m_rock, zone.m_minerals.m_dirt);
+				CreateVeins_Garantee(8f * f, zone.m_minerals.m_ore1, cellsCoords, (int)(26f * generationOreDiv), 20f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Garantee(3f * f, zone.m_minerals.m_ore2, cellsCoords, (int)(40f * generationOreDiv), 12f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Garantee(0.3f * f, zone.m_minerals.m_oreRare, cellsCoords, (int)(40f * generationOreDiv), 2f, 1.5f, zone.m_minerals.m_rock);
+			}
+			if (zone.m_layout == Layout.IslandTinyInNowhere)
+			{
+				CreateZoneIsland(new RectInt(UnityEngine.Random.Range(cellsCoords.x + 10, cellsCoords.xMax - 7 - 10), UnityEngine.Random.Range(cellsCoords.y + 10, cellsCoords.yMax - 5 - 10), (int)UnityEngine.Random.Range(7f * generationOreDiv, 9f * generationOreDiv), UnityEngine.Random.Range(4, 6)), zone.m_minerals.m_surfaceBg, ((double)UnityEngine.Random.value < 0.5) ? zone.m_minerals.m_ore1 : zone.m_minerals.m_ore2);
+			}
+			if (zone.m_layout == Layout.IslandTinyTinyInNowhere)
+			{
+				CreateZoneIsland(new RectInt(UnityEngine.Random.Range(cellsCoords.x + 10, cellsCoords.xMax - 7 - 10), UnityEngine.Random.Range(cellsCoords.y + 10, cellsCoords.yMax - 5 - 10), (int)UnityEngine.Random.Range(5f * generationOreDiv, 6f * generationOreDiv), UnityEngine.Random.Range(3, 4)), zone.m_minerals.m_surfaceBg, zone.m_minerals.m_oreRare);
+			}
+			if (zone.m_layout == Layout.IslandsMediumSpaced)
+			{
+				CreateZoneIslands(cellsCoords, new int2(64, 48), new RectInt(25, 20, 20, 15), zone.m_minerals.m_surfaceBg, zone.m_minerals.m_rock, zone.m_minerals.m_dirt);
+				CreateVeins(null, cellsCoords, 20, 100f, 1.3f);
+				CreateVeins_Garantee(8f * f, zone.m_minerals.m_ore1, cellsCoords, (int)(26f * generationOreDiv), 20f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Garantee(3f * f, zone.m_minerals.m_ore2, cellsCoords, (int)(40f * generationOreDiv), 12f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Garantee(0.3f * f, zone.m_minerals.m_oreRare, cellsCoords, (int)(40f * generationOreDiv), 2f, 1.5f, zone.m_minerals.m_rock);
+			}
+			if (zone.m_layout == Layout.IslandsMedium)
+			{
+				CreateZoneIslands(cellsCoords, new int2(32, 24), new RectInt(15, 10, 10, 8), zone.m_minerals.m_surfaceBg, zone.m_minerals.m_rock, zone.m_minerals.m_dirt);
+				CreateVeins_Garantee(8f * f, zone.m_minerals.m_ore1, cellsCoords, (int)(26f * generationOreDiv), 20f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Garantee(3f * f, zone.m_minerals.m_ore2, cellsCoords, (int)(40f * generationOreDiv), 12f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Garantee(0.3f * f, zone.m_minerals.m_oreRare, cellsCoords, (int)(40f * generationOreDiv), 2f, 1.5f, zone.m_minerals.m_rock);
+			}
+			if (zone.m_layout == Layout.IslandCheese)
+			{
+				CreateVeins(zone.m_minerals.m_rock, new RectInt(cellsCoords.x + 8, cellsCoords.y - 10, cellsCoords.width - 16, cellsCoords.height + 20), 20, 25f, 18f, CItem.None, zone.m_minerals.m_surfaceBg);
+				ReplaceUpperLine(cellsCoords, zone.m_minerals.m_rock, zone.m_minerals.m_dirt);
+				CreateVeins(null, cellsCoords, 30, 100f, 1.3f);
+				CreateVeins_Garantee(8f * f, zone.m_minerals.m_ore1, cellsCoords, (int)(26f * generationOreDiv), 20f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Garantee(3f * f, zone.m_minerals.m_ore2, cellsCoords, (int)(40f * generationOreDiv), 12f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Garantee(0.3f * f, zone.m_minerals.m_oreRare, cellsCoords, (int)(40f * generationOreDiv), 2f, 1.5f, zone.m_minerals.m_rock);
+			}
+			if (zone.m_layout == Layout.IslandGiant)
+			{
+				CreateZoneIslands(cellsCoords, cellsCoords.size, new RectInt(cellsCoords.width - 10, cellsCoords.height - 10, 7, 7), zone.m_minerals.m_surfaceBg, zone.m_minerals.m_rock, zone.m_minerals.m_dirt);
+				CreateVeins(null, cellsCoords, 30, 100f, 1.3f);
+				CreateVeinsDown(null, cellsCoords, 70, 1.3f, 1.8f);
+				CreateVeins_Garantee(8f * f, zone.m_minerals.m_ore1, cellsCoords, (int)(26f * generationOreDiv), 20f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Garantee(3f * f, zone.m_minerals.m_ore2, cellsCoords, (int)(40f * generationOreDiv), 12f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Garantee(0.3f * f, zone.m_minerals.m_oreRare, cellsCoords, (int)(40f * generationOreDiv), 2f, 1.5f, zone.m_minerals.m_rock);
+			}
+			if (zone.m_layout == Layout.WaterBassin)
+			{
+				CreateZoneIslands(cellsCoords, cellsCoords.size, new RectInt(cellsCoords.width - 10, cellsCoords.height - 10, 7, 7), zone.m_minerals.m_surfaceBg, zone.m_minerals.m_rock, zone.m_minerals.m_dirt);
+				CreateVeins(zone.m_minerals.m_dirt, cellsCoords, 40, 100f, 5.3f, zone.m_minerals.m_rock);
+				CreateVeins(null, cellsCoords, 30, 100f, 1.3f);
+				CreateVeins(null, cellsCoords, 30, 50f, 5.3f);
+				CreateVeinsDown(null, cellsCoords, 70, 1.3f, 1.8f);
+				CreateVeins_Garantee(8f * f, zone.m_minerals.m_ore1, cellsCoords, (int)(26f * generationOreDiv), 20f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Garantee(3f * f, zone.m_minerals.m_ore2, cellsCoords, (int)(40f * generationOreDiv), 12f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Garantee(0.3f * f, zone.m_minerals.m_oreRare, cellsCoords, (int)(40f * generationOreDiv), 2f, 1.5f, zone.m_minerals.m_rock);
+			}
+			if (zone.m_layout == Layout.BossFlat)
+			{
+				CreateZoneIsland(new RectInt(cellsCoords.x, cellsCoords.y, cellsCoords.width, cellsCoords.height / 2), zone.m_minerals.m_surfaceBg, zone.m_minerals.m_rock, zone.m_minerals.m_rock);
+				CreateVeins(null, new RectInt(cellsCoords.x, cellsCoords.y, cellsCoords.width, (int)((float)cellsCoords.height * 0.3f)), 30, 100f, 1.3f);
+				CreateVeinsDown(null, new RectInt(cellsCoords.x, cellsCoords.y, cellsCoords.width, (int)((float)cellsCoords.height * 0.3f)), 70, 1.3f, 1.8f);
+				CreateVeins_Garantee(8f * f, zone.m_minerals.m_ore1, cellsCoords, (int)(26f * generationOreDiv), 20f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Garantee(3f * f, zone.m_minerals.m_ore2, cellsCoords, (int)(40f * generationOreDiv), 12f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Garantee(0.3f * f, zone.m_minerals.m_oreRare, cellsCoords, (int)(40f * generationOreDiv), 2f, 1.5f, zone.m_minerals.m_rock);
+			}
+			if (zone.m_layout == Layout.BossHole)
+			{
+				CreateZoneIsland(new RectInt(cellsCoords.x, cellsCoords.y, cellsCoords.width, cellsCoords.height), zone.m_minerals.m_surfaceBg, zone.m_minerals.m_rock, zone.m_minerals.m_rock);
+				CreateVeins(null, cellsCoords, 30, 100f, 1.3f);
+				CreateVeinsDown(null, cellsCoords, 70, 1.3f, 1.8f);
+				CreateVeins_Garantee(8f * f, zone.m_minerals.m_ore1, cellsCoords, (int)(26f * generationOreDiv), 20f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Garantee(3f * f, zone.m_minerals.m_ore2, cellsCoords, (int)(40f * generationOreDiv), 12f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Garantee(0.3f * f, zone.m_minerals.m_oreRare, cellsCoords, (int)(40f * generationOreDiv), 2f, 1.5f, zone.m_minerals.m_rock);
+				CreateHalfCircleEmpty(new RectInt(new int2(cellsCoords.center), 50, 50), zone.m_minerals.m_rock);
+			}
+			if (zone.m_layout != Layout.LivingRock)
+			{
+				continue;
+			}
+			int[] array = GenerateHeightLine(0, 5, 0.3f, 0.5f, y_specified: false);
+			Vector2 center = cellsCoords.center;
+			int2 size = cellsCoords.size;
+			for (int j = cellsCoords.x; j < cellsCoords.xMax; j++)
+			{
+				for (int k = cellsCoords.y; k < cellsCoords.yMax; k++)
+				{
+					// Ellipse test stretched vertically by 2*width/height, using integer division,
+					// with each row and column offset by the height-line noise.
+					if (Mathf.Pow(Mathf.Abs((float)j - center.x) + (float)array[j], 2f) + Mathf.Pow((Mathf.Abs((float)k - center.y) + (float)array[k]) * (float)(2 * size.x / size.y), 2f) < 0.25f * (float)size.x * (float)size.x)
+					{
+						// Every 8th cell on both axes becomes a defence node.
+						SWorld.Grid[j, k].m_contentId = ((j % 8 == 0 && k % 8 == 0) ? GItems.organicRockDefenseLead.m_id : GItems.organicRock.m_id);
+						SWorld.Grid[j, k].SetBgSurface(GSurfaces.bgOrganic);
+						SWorld.Grid[j, k].SetCustomData(UnityEngine.Random.Range(0, 3));
+						// Only cells within 1.2 of the exact centre become the heart. With a
+						// half-integer centre that can be up to four cells.
+						if ((new Vector2(j, k) - center).magnitude < 1.2f)
+						{
+							SWorld.Grid[j, k].m_contentId = GItems.organicRockHeart.m_id;
+						}
+					}
+				}
+			}
+		}
+		for (int l = 0; l < m_zones.Count; l++)
+		{
+			Zone zone2 = m_zones[l];
+			RectInt cellsCoords2 = zone2.GetCellsCoords();
+			if (zone2.m_layout == Layout.WaterBassin)
+			{
+				// Run after every zone is filled so neighbouring zones' terrain is already in
+				// place. The second call turns remaining empty bottom cells into rock.
+				ReplaceBottomLine(cellsCoords2, zone2.m_minerals.m_dirt, zone2.m_minerals.m_rock);
+				ReplaceBottomLine(cellsCoords2, null, zone2.m_minerals.m_rock);
+			}
+		}
+		AddDiamonds();
+	}
+
+	private void AddDiamonds()
+	{
+		int num = 0;
+		int num2 = 0;
+		while (true)
+		{
+			// Candidates keep 10 cells from the left and bottom and 20 from the right and top
+			// edges.
+			int num3 = UnityEngine.Random.Range(10, SWorld.Gs.x - 20);
+			// The height range starts at 100 cells and widens by one row every 30 attempts, capped
+			// by the world height.
+			int num4 = UnityEngine.Random.Range(10, Mathf.Min(100 + num2 / 30, SWorld.Gs.y - 20));
+			// A diamond goes into old lava with open air two cells away on at least one side.
+			// After a million attempts any non-empty cell qualifies, so the loop can end on maps
+			// without lava.
+			if ((GetContent(num3, num4) == GItems.lavaOld || (num2 > 1000000 && GetContent(num3, num4) != null)) && (GetContent(num3 + 2, num4) == null || GetContent(num3 - 2, num4) == null || GetContent(num3, num4 + 2) == null || GetContent(num3, num4 - 2) == null))
+			{
+				SWorld.Grid[num3, num4].m_contentId = GItems.diamonds.m_id;
+				// Post-increment: the loop breaks once the counter was already 21, so 22 diamonds
+				// are placed.
+				if (num++ > 20)
+				{
+					break;
+				}
+			}
+			num2++;
+		}
+	}
+
+	/// <summary>
+	/// Searches outward in a V shape below p0. Each step i lowers the tip, and j sweeps sideways
+	/// with x = j/3 and y = i + |j|. Only cells at or below p0 are accepted. Returns p0 unchanged
+	/// if no spot is found.
+	/// </summary>
+	private int2 GetFirstFreeSpotBelow(int2 p0, bool isCheckForShip)
+	{
+		for (int i = 0; i > -200; i--)
+		{
+			for (int j = -300; j < 300; j++)
+			{
+				int2 @int = p0 + new int2((int)((float)j / 3f), i + Mathf.Abs(j));
+				// Player spot: solid floor with two passable cells above. Ship spot: background
+				// under the cell and under both diagonal neighbours, and no background in the two
+				// cells above.
+				if (@int.y <= p0.y && ((!isCheckForShip && !SWorld.Grid[@int.x, @int.y - 1].IsPassable() && SWorld.Grid[@int.x, @int.y].IsPassable() && SWorld.Grid[@int.x, @int.y + 1].IsPassable()) || (isCheckForShip && SWorld.Grid[@int.x, @int.y - 1].HasBgSurface() && !SWorld.Grid[@int.x, @int.y].HasBgSurface() && !SWorld.Grid[@int.x, @int.y + 1].HasBgSurface() && SWorld.Grid[@int.x - 1, @int.y - 1].HasBgSurface() && SWorld.Grid[@int.x + 1, @int.y - 1].HasBgSurface())))
+				{
+					return @int;
+				}
+			}
+		}
+		return p0;
+	}
+
+	private void CreateZoneIslands(RectInt rZone, int2 periodIsland, RectInt sizeIslandMinMax, CSurfaceBg bgSurface, CItemCell bottomMineral, CItemCell topMineral = null, int spacingVariation = 5)
+	{
+		for (int i = rZone.y; i < rZone.yMax; i += periodIsland.y)
+		{
+			for (int j = rZone.x; j < rZone.xMax; j += periodIsland.x)
+			{
+				// Superellipse test with exponent 3: only grid cells whose centre falls inside a
+				// rounded square covering the zone get an island. This leaves the zone corners
+				// empty.
+				if (!(Mathf.Abs(Mathf.Pow(((float)j + (float)periodIsland.x / 2f - (float)rZone.center.x + 1f) / ((float)rZone.width / 2f), 3f)) + Mathf.Abs(Mathf.Pow(((float)i + (float)periodIsland.y / 2f - (float)rZone.center.y + 1f) / ((float)rZone.height / 2f), 3f)) > 1f))
+				{
+					int2 @int = new int2(UnityEngine.Random.Range(sizeIslandMinMax.x, sizeIslandMinMax.xMax), UnityEngine.Random.Range(sizeIslandMinMax.y, sizeIslandMinMax.yMax));
+					// The island may be jittered by spacingVariation past its period cell, so
+					// neighbouring islands can touch or overlap.
+					CreateZoneIsland(new RectInt(j + UnityEngine.Random.Range(-spacingVariation, periodIsland.x - @int.x + spacingVariation), i + UnityEngine.Random.Range(-spacingVariation, periodIsland.y - @int.y + spacingVariation), @int.x, @int.y), bgSurface, bottomMineral, topMineral);
+				}
+			}
+		}
+	}
+
+	private void CreateZoneIsland(RectInt r, CSurfaceBg bgSurface, CItemCell bottomMineral, CItemCell topMineral = null)
+	{
+		// Left and right baseline heights are drawn separately. They sit at 70-95% of the rect
+		// height and are interpolated across x to tilt the island.
+		int num = r.y + (int)(UnityEngine.Random.Range(0.7f, 0.95f) * (float)r.height - 1f);
+		int num2 = r.y + (int)(UnityEngine.Random.Range(0.7f, 0.95f) * (float)r.height - 1f);
+		for (int i = r.x; i < r.xMax; i++)
+		{
+			float num3 = (float)(i - r.x) / (float)r.width;
+			int num4 = num + (int)((float)(num2 - num) * num3);
+			// Taper factor sqrt(4t(1-t)). It is 0 at both edges and 1 at the middle, giving a lens
+			// shape. Example: t = 0.25 gives about 0.87.
+			float num5 = Mathf.Sqrt(4f * num3 * (1f - num3));
+			// Upward extent from the baseline; the cosine adds up to 20% ripple per column.
+			int num6 = (int)((float)(r.yMax - num4) * (0.8f + 0.2f * Mathf.Cos(5f * num3 + 7 * r.y)) * num5);
+			// Negative offset below the baseline. Cells from the bottom up to here use
+			// bottomMineral, and cells above it use topMineral.
+			int num7 = (int)((float)(r.y - num4) * 0.3f * (1f + 0.2f * Mathf.Cos(5f * num3 + 7 * r.y)) * num5);
+			int num8 = (int)((float)(r.y - num4) * (0.8f + 0.2f * Mathf.Cos(10f * num3 + 3 * r.y)) * num5);
+			for (int j = num8; j <= num6; j++)
+			{
+				int2 @int = new int2(i, num4 + j);
+				// Cells outside the writable grid are skipped, so islands near the map border are
+				// clipped instead of throwing.
+				if (SWorld.GridRectM2.Contains(new Vector2(@int.x, @int.y)))
+				{
+					SWorld.Grid[@int.x, @int.y].m_contentId = ((j <= num7 || topMineral == null) ? bottomMineral.m_id : topMineral.m_id);
+					SWorld.Grid[@int.x, @int.y].SetBgSurface(bgSurface);
+				}
+			}
+		}
+		CreateVeins(bottomMineral, r, 20, 30f, 8f, topMineral);
+	}
+
+	private void ReplaceUpperLine(RectInt r, CItem itemToReplace, CItem itemNew)
+	{
+		for (int i = r.x; i < r.xMax; i++)
+		{
+			for (int j = r.y; j < r.yMax; j++)
+			{
+				// Surface band thickness varies along x. Cells 1-2 below air always count, 3 below
+				// where cos > -0.3, and 4 below where cos > 0.3.
+				if (GetContent(i, j) == itemToReplace && (GetContent(i, j + 1) == null || GetContent(i, j + 2) == null || (GetContent(i, j + 3) == null && Mathf.Cos(1f + (float)i / 10f) > -0.3f) || (GetContent(i, j + 4) == null && Mathf.Cos(1f + (float)i / 10f) > 0.3f)))
+				{
+					SWorld.Grid[i, j].m_contentId = itemNew.m_id;
+				}
+			}
+		}
+	}
+
+	private void ReplaceBottomLine(RectInt r, CItem itemToReplace, CItem itemNew)
+	{
+		for (int i = r.x; i < r.xMax; i++)
+		{
+			for (int j = r.y; j < r.yMax; j++)
+			{
+				// Same idea as ReplaceUpperLine, mirrored downward. Only background-backed cells
+				// 1-3 cells above an open-background cell, or 4-5 by the cosine rule, are
+				// replaced.
+				if (GetContent(i, j) == itemToReplace && SWorld.Grid[i, j].HasBgSurface() && (!SWorld.Grid[i, j - 1].HasBgSurface() || !SWorld.Grid[i, j - 2].HasBgSurface() || !SWorld.Grid[i, j - 3].HasBgSurface() || (!SWorld.Grid[i, j - 4].HasBgSurface() && Mathf.Cos(1f + (float)i / 10f) > -0.3f) || (!SWorld.Grid[i, j - 5].HasBgSurface() && Mathf.Cos(1f + (float)i / 10f) > 0.3f)))
+				{
+					SWorld.Grid[i, j].m_contentId = itemNew.m_id;
+				}
+			}
+		}
+	}
+
+	private void CreateHalfCircleEmpty(RectInt r, CItem rock)
+	{
+		for (int i = r.x; i < r.xMax; i++)
+		{
+			for (int j = r.y; j < r.yMax; j++)
+			{
+				if (SWorld.Grid[i, j].HasBgSurface() && Mathf.Pow((float)(i - r.center.x) / ((float)r.width / 2f), 2f) + Mathf.Pow((float)(j - r.center.y) / ((float)r.height / 2f), 2f) < 1f)
+				{
+					// The upper half of the ellipse is emptied and the lower half filled with
+					// rock, with a slightly wavy cosine boundary.
+					if ((float)j > (float)r.center.y - Mathf.Cos((float)i / 2f) / 3f + Mathf.Cos((float)i / 5f) / 3f)
+					{
+						SWorld.Grid[i, j].m_contentId = 0;
+					}
+					else
+					{
+						SWorld.Grid[i, j].m_contentId = rock.m_id;
+					}
+				}
+			}
+		}
+	}
+
+	private void GenerateZones(bool initSpawnPos)
+	{
+		// Zones live on a grid of 32x32-cell blocks. Any remainder of the world size beyond a
+		// multiple of 32 is never zoned.
+		m_zonesGS = new int2(SWorld.Gs.x / 32, SWorld.Gs.y / 32);
+		m_zones.Clear();
+		UnityEngine.Random.InitState((int)SOutgame.Params.m_seed);
+		RectInt rectInt = new RectInt
+		{
+			width = UnityEngine.Random.Range(3, 6),
+			height = UnityEngine.Random.Range(2, 4)
+		};
+		// The first tier zone sits between 20% and 80% of the width and 60% to 70% of the height.
+		rectInt.x = UnityEngine.Random.Range((int)(0.2f * (float)m_zonesGS.x), (int)(0.8f * (float)m_zonesGS.x) - rectInt.width);
+		rectInt.y = UnityEngine.Random.Range((int)(0.6f * (float)m_zonesGS.y), (int)(0.7f * (float)m_zonesGS.y) - rectInt.height);
+		Zone zone = CreateZoneForced(rectInt, 0, "T1");
+		Layout[] array = new Layout[3]
+		{
+			Layout.IslandsMedium,
+			Layout.IslandCheese,
+			Layout.IslandGiant
+		};
+		zone.m_layout = SMisc.GetRandomInList(array);
+		// The rain row is picked somewhere above the first zone and stored in cells, at the middle
+		// of that zone row.
+		SOutgame.Params.m_rainY = (int)(((float)UnityEngine.Random.Range(zone.m_r.yMax + 1, m_zonesGS.y) + 0.5f) * 32f);
+		Debug.Log(SDebug.Tabs + "- Set Rain altitude at " + SOutgame.Params.m_rainY);
+		Zone zone2 = CreateZoneForced(new RectInt(0, SOutgame.Params.m_rainY / 32, m_zonesGS.x, 1), 3, "rain");
+		zone2.m_layout = Layout.Empty;
+		Vector2 center = rectInt.center;
+		// A 2-wide column joins the top of T1 to the rain row and reserves the spawn shaft from
+		// random zones.
+		Zone zone3 = CreateZoneForced(new RectInt((int)center.x, rectInt.yMax, 2, zone2.m_r.y - rectInt.yMax), 0, "aboveT1");
+		if (initSpawnPos)
+		{
+			SOutgame.Params.m_spawnPos = new int2((int)zone3.GetCellsCoords().center.x, zone3.GetCellsCoords().y);
+			SOutgame.Params.m_shipPos = int2.negative;
+		}
+		RectInt rectInt2 = new RectInt
+		{
+			width = UnityEngine.Random.Range(3, 6),
+			height = UnityEngine.Random.Range(1, 3)
+		};
+		rectInt2.x = Mathf.Clamp(UnityEngine.Random.Range(rectInt.x - rectInt2.width, rectInt.xMax + 1), 1, m_zonesGS.x - 1 - rectInt2.width);
+		// T2, T3, T3b and Boss3 are stacked downward, each directly under the previous one. Each x
+		// is clamped so the zone stays one block inside the grid.
+		rectInt2.y = rectInt.y - rectInt2.height;
+		Zone zone4 = CreateZoneForced(rectInt2, 1, "T2");
+		zone4.m_layout = SMisc.GetRandomInList(array);
+		zone4.m_minerals = new CMineralGroup(1, GSurfaces.bgDirt, GItems.dirtRed, GItems.rock, GItems.iron, GItems.coal, GItems.copper);
+		RectInt rectInt3 = new RectInt
+		{
+			width = UnityEngine.Random.Range(2, 4),
+			height = UnityEngine.Random.Range(1, 3)
+		};
+		rectInt3.x = Mathf.Clamp(UnityEngine.Random.Range(rectInt2.x - rectInt3.width, rectInt2.xMax + 1), 1, m_zonesGS.x - 1 - rectInt3.width);
+		rectInt3.y = rectInt2.y - rectInt3.height - UnityEngine.Random.Range(0, 2);
+		Zone zone5 = CreateZoneForced(rectInt3, 2, "T3");
+		zone5.m_layout = Layout.WaterBassin;
+		zone5.m_minerals = new CMineralGroup(2, GSurfaces.bgRock, GItems.dirtSky, GItems.rockFlying, GItems.rockGaz, GItems.rockGaz, GItems.rockGaz);
+		RectInt rectInt4 = new RectInt
+		{
+			width = UnityEngine.Random.Range(3, 5),
+			height = UnityEngine.Random.Range(2, 3)
+		};
+		rectInt4.x = Mathf.Clamp(UnityEngine.Random.Range(rectInt3.x - rectInt4.width, rectInt3.xMax + 1), 1, m_zonesGS.x - 1 - rectInt4.width);
+		rectInt4.y = rectInt3.y - rectInt4.height - UnityEngine.Random.Range(0, 1);
+		Zone zone6 = CreateZoneForced(rectInt4, 2, "T3b");
+		zone6.m_layout = Layout.IslandGiant;
+		zone6.m_minerals = new CMineralGroup(2, GSurfaces.bgRock, GItems.dirtBlack, GItems.dirtBlack, GItems.aluminium, GItems.copper, GItems.gold);
+		RectInt rectInt5 = new RectInt
+		{
+			width = UnityEngine.Random.Range(4, 6),
+			height = UnityEngine.Random.Range(3, 4)
+		};
+		rectInt5.x = Mathf.Clamp(UnityEngine.Random.Range(rectInt4.x - rectInt4.width, rectInt4.xMax + 1), 1, m_zonesGS.x - 1 - rectInt5.width);
+		rectInt5.y = rectInt4.y - rectInt5.height - UnityEngine.Random.Range(0, 2);
+		Zone zone7 = CreateZoneForced(rectInt5, 3, "Boss3");
+		Layout[] array2 = new Layout[2]
+		{
+			Layout.IslandsMediumSpaced,
+			Layout.IslandsTiny
+		};
+		zone7.m_layout = SMisc.GetRandomInList(array2);
+		ChangeBossZones(GUnits.bossFirefly, rectInt5.center, new Vector2(0.5f, 0.3f), new Vector2(1.5f, 1f), (Vector2)rectInt5.size);
+		// Reseeded so the random zones do not depend on the forced-zone draws.
+		UnityEngine.Random.InitState((int)SOutgame.Params.m_seed);
+		for (int i = 0; i < 200; i++)
+		{
+			Zone zone8 = CreateZone();
+			if (zone8 != null)
+			{
+				zone8.m_tmpId = i.ToString();
+				// Earlier zones get more growth attempts, 15 down to a floor of 5, so the first
+				// ones end up larger.
+				int num = Mathf.Max(15 - i, 5);
+				for (int j = 0; j < num && ExpandZone(zone8); j++)
+				{
+				}
+			}
+		}
+		// Must match the spawn position set above. Tiers grow with distance from this point.
+		SetZonesContent(new int2((int)zone3.GetCellsCoords().center.x, zone3.GetCellsCoords().y));
+	}
+
+	private void SetZonesContent(int2 startPos)
+	{
+		UnityEngine.Random.InitState((int)SOutgame.Params.m_seed);
+		for (int i = 0; i < m_zones.Count; i++)
+		{
+			if (m_zones[i].m_layout != Layout.Unassigned)
+			{
+				continue;
+			}
+			while (m_zones[i].m_layout == Layout.Unassigned || m_zones[i].m_layout >= Layout.BossFlat || (m_zones[i].m_layout < Layout.IslandsMedium && m_zones[i].m_r.GetArea() > 25) || (m_zones[i].m_layout < Layout.IslandCheese && m_zones[i].m_r.GetArea() > 25) || (m_zones[i].m_layout == Layout.IslandCheese && m_zones[i].m_r.GetArea() > 30))
+			{
+				Array values = Enum.GetValues(typeof(Layout));
+				// The index starts at 1 so the draw skips Unassigned (value 0). Values are read by
+				// position in the enum, so reordering Layout changes generated worlds.
+				m_zones[i].m_layout = (Layout)(int)values.GetValue(UnityEngine.Random.Range(1, values.Length));
+			}
+		}
+		UnityEngine.Random.InitState((int)SOutgame.Params.m_seed);
+		List<KeyValuePair<float, Zone>> list = new List<KeyValuePair<float, Zone>>();
+		float num = 0f;
+		for (int j = 0; j < m_zones.Count; j++)
+		{
+			list.Add(new KeyValuePair<float, Zone>((m_zones[j].GetCellsCoords().center - (Vector2)startPos).magnitude, m_zones[j]));
+			num += m_zones[j].GetNbBlocks_OreBalanced();
+		}
+		list.Sort((KeyValuePair<float, Zone> x, KeyValuePair<float, Zone> y) => x.Key.CompareTo(y.Key));
+		float num2 = 0f;
+		for (int k = 0; k < list.Count; k++)
+		{
+			Zone value = list[k].Value;
+			// Forced zones keep their preset tier and are skipped, but their weight was still
+			// counted in the total.
+			if (value.m_tier < 0)
+			{
+				// Maps the running share of ore weight, counted from the spawn outward, onto tiers
+				// 0..5. Example: share 0 gives (int)1/2 = 0, 0.1 gives 2/2 = 1, 0.95 gives
+				// (int)10.5/2 = 5. The 0..5 range must match the six rows of m_listMonsters.
+				value.m_tier = (int)(10f * num2 / num + 1f) / 2;
+				num2 += value.GetNbBlocks_OreBalanced();
+			}
+		}
+		SetBossZoneRandom(GUnits.bossMadCrab, 2);
+		SetBossZoneRandom(GUnits.bossDweller, 2);
+		SetBossZoneRandom(GUnits.bossBalrog, 4, 5);
+		SetBossZoneRandom(GUnits.bossBalrog2, 4, 5);
+		SetBossZoneRandom(null, 4, 5, isLivingRock: true);
+		UnityEngine.Random.InitState((int)SOutgame.Params.m_seed);
+		for (int l = 0; l < m_zones.Count; l++)
+		{
+			if (m_zones[l].m_minerals != null)
+			{
+				continue;
+			}
+			int num3 = 0;
+			// Draws random groups until one has the zone's tier. The cap stops the loop when no
+			// group has that tier; the zone then keeps the last group drawn.
+			while (m_zones[l].m_minerals == null || m_zones[l].m_minerals.m_tier != m_zones[l].m_tier)
+			{
+				if (num3++ > 10000)
+				{
+					break;
+				}
+				m_zones[l].m_minerals = m_mineralGroups[UnityEngine.Random.Range(0, m_mineralGroups.Length)];
+			}
+		}
+		UnityEngine.Random.InitState((int)SOutgame.Params.m_seed);
+		for (int m = 0; m < m_zones.Count; m++)
+		{
+			if (m_zones[m].m_monsters != null)
+			{
+				continue;
+			}
+			// m_tier indexes m_listMonsters directly, so a tier above 5 would throw here.
+			m_zones[m].m_monsters = m_listMonsters[m_zones[m].m_tier];
+		}
+		SSingleton<SDataSave>.Inst.LoadCustomBossesAreas();
+	}
+
+	private void SetBossZoneRandom(CUnitBoss.CDesc boss, int tier, int tierBis = -1, bool isLivingRock = false)
+	{
+		// The preferred zone is mid-sized, area 8 up to 14, and not already a boss arena. Each
+		// fallback lowers the minimum area.
+		Zone zone = m_zones.Find((Zone x) => (x.m_tier == tier || (tierBis != -1 && x.m_tier == tierBis)) && x.m_r.GetArea() >= 8 && x.m_r.GetArea() < ((!isLivingRock) ? 15 : 8) && x.m_layout < Layout.BossFlat);
+		if (zone == null)
+		{
+			zone = m_zones.Find((Zone x) => (x.m_tier == tier || (tierBis != -1 && x.m_tier == tierBis)) && x.m_r.GetArea() >= 4 && x.m_layout < Layout.BossFlat);
+		}
+		if (zone == null)
+		{
+			zone = m_zones.Find((Zone x) => (x.m_tier == tier || (tierBis != -1 && x.m_tier == tierBis)) && x.m_r.GetArea() >= 2 && x.m_layout < Layout.BossFlat);
+		}
+		if (zone != null)
+		{
+			if (isLivingRock)
+			{
+				zone.m_layout = Layout.LivingRock;
+			}
+			else
+			{
+				// Zones under area 4 always get the flat arena.
+				if (zone.m_r.GetArea() < 4)
+				{
+					zone.m_layout = Layout.BossFlat;
+				}
+				else
+				{
+					zone.m_layout = SMisc.GetRandomInList(Layout.BossFlat, Layout.BossHole);
+				}
+				// The pursuit area is shrunk by 0.1 blocks so it stays strictly inside the zone.
+				ChangeBossZones(boss, zone.m_r.center, new Vector2(0.5f, 0.5f), new Vector2(2f, 2f), (Vector2)zone.m_r.size - Vector2.one * 0.1f);
+			}
+			Debug.Log(SDebug.Tabs + "- Set zone " + zone.GetCellsCoords() + " " + zone.m_layout + " for boss " + ((boss != null) ? boss.m_codeName : string.Empty));
+		}
+		else
+		{
+			Debug.LogError("- Boss '" + ((boss != null) ? boss.m_codeName : string.Empty) + "' zone could not be created");
+		}
+	}
+
+	/// <summary>
+	/// Inputs are in zone blocks and are converted to cells with 32. This writes into the shared
+	/// boss descriptor.
+	/// </summary>
+	private void ChangeBossZones(CUnitBoss.CDesc bossDesc, Vector2 center, Vector2 zoneHomeSize, Vector2 zoneDetectSize, Vector2 zonePursuitSize)
+	{
+		bossDesc.m_zoneHome = new Rect((center - zoneHomeSize / 2f) * 32f, zoneHomeSize * 32f);
+		bossDesc.m_zoneDetect = new Rect((center - zoneDetectSize / 2f) * 32f, zoneDetectSize * 32f);
+		bossDesc.m_zonePursuit = new Rect((center - zonePursuitSize / 2f) * 32f, zonePursuitSize * 32f);
+	}
+
+	private Zone CreateZoneForced(RectInt rect, int tier, string tmpId)
+	{
+		Zone zone = new Zone
+		{
+			m_r = rect,
+			m_tier = tier,
+			m_layout = Layout.Empty
+		};
+		m_zones.Add(zone);
+		zone.m_tmpId = tmpId;
+		Debug.Log(SDebug.Tabs + "- Zone " + zone.m_tmpId + " created forcefully: " + zone.GetCellsCoords() + " (" + zone.m_r + ")");
+		return zone;
+	}
+
+	private Zone CreateZone()
+	{
+		// Cells on the outer ring are excluded, matching the one-block margin IsZoneFree requires.
+		int num = (m_zonesGS.x - 2) * (m_zonesGS.y - 2);
+		int num2 = UnityEngine.Random.Range(0, num);
+		for (int i = 0; i < num; i++)
+		{
+			// The scan starts at a random cell and wraps, so every free cell is tried once.
+			// Returns null when the grid is full.
+			int num3 = (num2 + i) % num;
+			int2 @int = new int2(1 + num3 % (m_zonesGS.x - 2), 1 + num3 / (m_zonesGS.x - 2));
+			Zone zone = new Zone
+			{
+				m_r = new RectInt(@int.x, @int.y, 1, 1)
+			};
+			if (IsZoneFree(zone))
+			{
+				m_zones.Add(zone);
+				return zone;
+			}
+		}
+		return null;
+	}
+
+	private bool ExpandZone(Zone z)
+	{
+		// The start direction is drawn from 0..2 only, but all four are tried in order. 0 grows
+		// right, 1 grows up, 2 grows left, 3 grows down.
+		int num = UnityEngine.Random.Range(0, 3);
+		RectInt r = z.m_r;
+		for (int i = 0; i < 4; i++)
+		{
+			int num2 = (num + i) % 4;
+			z.m_r = new RectInt(r.x - ((num2 == 2) ? 1 : 0), r.y - ((num2 == 3) ? 1 : 0), r.width + ((num2 % 2 == 0) ? 1 : 0), r.height + ((num2 % 2 == 1) ? 1 : 0));
+			// The aspect is kept between square and three times wider than tall. Taller-than-wide
+			// shapes are rejected.
+			if (z.m_r.width > z.m_r.height * 3 || z.m_r.height > z.m_r.width)
+			{
+				continue;
+			}
+			if (IsZoneFree(z))
+			{
+				return true;
+			}
+		}
+		// On failure the rect is restored so the zone keeps its last valid size.
+		z.m_r = r;
+		return false;
+	}
+
+	private bool IsZoneFree(Zone z)
+	{
+		for (int i = 0; i < m_zones.Count; i++)
+		{
+			if (z != m_zones[i] && z.m_r.Overlaps(m_zones[i].m_r))
+			{
+				return false;
+			}
+		}
+		// Zones must keep a one-block margin from every grid edge.
+		if (z.m_r.x > 0 && z.m_r.y > 0 && z.m_r.xMax < m_zonesGS.x)
+		{
+			return z.m_r.yMax < m_zonesGS.y;
+		}
+		return false;
+	}
+
+	private void DrawSquare(RectInt rCells, CItem item, int boldness = 1, bool full = false)
+	{
+		for (int i = rCells.x; i < rCells.xMax; i++)
+		{
+			for (int j = rCells.y; j < rCells.yMax; j++)
+			{
+				if (!SWorld.GridRectM2.Contains(new Vector2(i, j)))
+				{
+					continue;
+				}
+				for (int k = 0; k < boldness; k++)
+				{
+					if (i == rCells.x + k || j == rCells.y + k || i == rCells.xMax - 1 - k || j == rCells.yMax - 1 - k)
+					{
+						// Unless full, only 4 of every 16 diagonal cells are drawn, giving a
+						// dashed outline.
+						if (!full && (i + j) % 16 < 12)
+						{
+							continue;
+						}
+						SWorld.Grid[i, j].SetBgSurface(GSurfaces.bgRock);
+						SWorld.Grid[i, j].m_contentId = ((item != null) ? item.m_id : ((ushort)0));
+					}
+				}
+			}
+		}
+	}
+}
