@@ -408,7 +408,7 @@ public class CBullet : CDesc
 							// style.
 							string msg = ricochet ? SLoc.GetText("DAMAGE_CRITICAL", false, (float)damages) : SResources.GetCachedText("{1}", damages);
 							Vector2 pos = new Vector2(h.x, unit.RectCol.yMax);
-							hud.AddPopText(msg, pos, unit is CUnitMonster ? SScreenHud.PopTextType.Damage : SScreenHud.PopTextType.DamageSelf);
+							hud.AddPopText(msg, pos, unit is CUnitMonster ? SScreenHud.PopTextType.DamageOnMonsters : SScreenHud.PopTextType.DamageOnPlayer);
 
 							//ig on fire, yeah
 							if (Desc.m_inflame)

@@ -122,7 +122,7 @@ public class CItem_Device : CItem
                         // Alpha starts at 0.5, is lowered for farther points and fades to zero as
                         // the pulse ends; with dt = time/2, halfway through its pulse, it is 0.5 *
                         // 0.5 * 0.5 = 0.125.
-                        CMesh<CMeshSprite>.Get(screen, isShadow: false).DrawGui(new Rect(pos.x - sz, pos.y - sz, 2 * sz, 2 * sz), spRadar.Sprite, new Color(1, 1, 1, 0.5f * (1 - dt / time) * Mathf.Clamp01((dt + time - elapsedTime) / time)));
+                        CMesh<CMeshSprite>.Get(screen, false).DrawGui(new Rect(pos.x - sz, pos.y - sz, 2 * sz, 2 * sz), spRadar.Sprite, new Color(1, 1, 1, 0.5f * (1 - dt / time) * Mathf.Clamp01((dt + time - elapsedTime) / time)));
                     }
                 }
             }
@@ -219,9 +219,9 @@ public class CItem_Device : CItem
                                 // under a thinner coloured bar 0.05 shorter forms an outline, and
                                 // the head sits at the tip, turned 180 degrees for negative
                                 // forces.
-                                CMesh<CMeshSprite>.Get("World").Draw(new Vector2(i + arrowValue / 2, j + 0.5f), new Vector2(arrowValue, 0.15f), sp, Color.black, isShadow: false);
-                                CMesh<CMeshSprite>.Get("World").Draw(new Vector2(i + arrowValue / 2, j + 0.5f), new Vector2(Mathf.Max(0, Mathf.Abs(arrowValue) - 0.05f), 0.1f), sp, color, isShadow: false);
-                                CMesh<CMeshSprite>.Get("World").Draw(new Vector2(i + arrowValue, j + 0.5f), 1, spArrow.Sprite, color, arrowValue < 0 ? 180 : 0, isShadow: false);
+                                CMesh<CMeshSprite>.Get("World").Draw(new Vector2(i + arrowValue / 2, j + 0.5f), new Vector2(arrowValue, 0.15f), sp, Color.black);
+                                CMesh<CMeshSprite>.Get("World").Draw(new Vector2(i + arrowValue / 2, j + 0.5f), new Vector2(Mathf.Max(0, Mathf.Abs(arrowValue) - 0.05f), 0.1f), sp, color);
+                                CMesh<CMeshSprite>.Get("World").Draw(new Vector2(i + arrowValue, j + 0.5f), 1, spArrow.Sprite, color, arrowValue < 0 ? 180 : 0);
                             }
                         }
                         if (SWorld.Grid[i, j].m_forceY != 0)
@@ -241,9 +241,9 @@ public class CItem_Device : CItem
                                 // turned 90 degrees or 270 for negative forces.
                                 float arrowValue = fy / 8000;
 
-                                CMesh<CMeshSprite>.Get("World").Draw(new Vector2(i + 0.5f, j + arrowValue / 2), new Vector2(0.15f, arrowValue), sp, Color.black, isShadow: false);
-                                CMesh<CMeshSprite>.Get("World").Draw(new Vector2(i + 0.5f, j + arrowValue / 2), new Vector2(0.1f, Mathf.Max(0, Mathf.Abs(arrowValue) - 0.05f)), sp, color, isShadow: false);
-                                CMesh<CMeshSprite>.Get("World").Draw(new Vector2(i + 0.5f, j + arrowValue), 1, spArrow.Sprite, color, arrowValue < 0 ? 270 : 90, isShadow: false);
+                                CMesh<CMeshSprite>.Get("World").Draw(new Vector2(i + 0.5f, j + arrowValue / 2), new Vector2(0.15f, arrowValue), sp, Color.black);
+                                CMesh<CMeshSprite>.Get("World").Draw(new Vector2(i + 0.5f, j + arrowValue / 2), new Vector2(0.1f, Mathf.Max(0, Mathf.Abs(arrowValue) - 0.05f)), sp, color);
+                                CMesh<CMeshSprite>.Get("World").Draw(new Vector2(i + 0.5f, j + arrowValue), 1, spArrow.Sprite, color, arrowValue < 0 ? 270 : 90);
                             }
                         }
                     }

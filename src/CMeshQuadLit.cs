@@ -90,7 +90,7 @@ public class CMeshQuadLit : CMesh<CMeshQuadLit>
         return this;
     }
 
-    public CMeshQuadLit Draw(int sortingOrder, Vector3 posCenter, float scale, Material mat, Sprite sp, float alpha, float angleDeg = 0, bool isLighted = true, bool inverseX = false, float forceLightX = -1)
+    public CMeshQuadLit Draw(int sortingOrder, Vector3 posCenter, float scale, Material mat, Sprite sp, float alpha = 1, float angleDeg = 0, bool isLighted = true, bool inverseX = false, float forceLightX = -1)
     {
         if (sp == null) { return null; }
         m_meshRenderer.sortingOrder = sortingOrder;

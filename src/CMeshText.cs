@@ -7,7 +7,7 @@ using MoonSharp.Interpreter;
 /// </summary>
 public class CMeshText : CMesh<CMeshText>
 {
-    public enum FontFamily { Normal, Outline, Title }
+    public enum FontFamily { Normal, Outline, Title, Shadow }
 
     public MeshRenderer m_meshRenderer;
     public TextMesh m_textMesh;

@@ -36,7 +36,7 @@ public class CParticleGroup
 		GameObject go = GameObject.Find(goName);
 
 		if (go == null)
-			Debug.LogError("Particle gameobject '" + goName + "' not found\n");
+			UnityEngine.Debug.LogError("Particle gameobject '" + goName + "' not found\n");
 
 		m_transform = go.transform;
 		m_displayLayer = displayLayer;

@@ -60,7 +60,7 @@ public class CSound : CDesc
         }
     }
 
-    public void PlayLoop(Vector2 pos, float volume, bool reduceOnDistance = false)
+    public void PlayLoop(Vector2 pos, float volume = 1, bool reduceOnDistance = false)
     {
         if (volume > 0 && SDataOptions.Sound.Value)
         {

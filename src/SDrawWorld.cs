@@ -1282,15 +1282,15 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 				// Variable-power producers show units as small LEDs and tens as large LEDs; e.g.
 				// 23 shows 3 small and 2 large.
 				for (int k=0;k<power % 10;k++) {
-					CMeshSprite.Get("Items").Draw(new Vector2(i + 0.32f + 0.145f*k/2, j+0.12f) + offset, 1, GResources.m_spElectricityLed.Sprite);
+					CMeshSprite.Get("Items").Draw(new Vector2(i + 0.32f + 0.145f*k/2, j+0.12f) + offset, 1, GResources.m_spElectricityLed.Sprite, Color.white);
 				}
 				for (int k=0;k<power/10;k++) {
-					CMeshSprite.Get("Items").Draw(new Vector2(i + 0.15f + 0.175f*k, j+0.73f) + offset, 1, GResources.m_spElectricityLed2.Sprite);
+					CMeshSprite.Get("Items").Draw(new Vector2(i + 0.15f + 0.175f*k, j+0.73f) + offset, 1, GResources.m_spElectricityLed2.Sprite, Color.white);
 				}
 			}
 			else {
 				for (int k=0;k<power;k++) {
-					CMeshSprite.Get("Items").Draw(new Vector2(i + 0.9f - 0.145f*k, j+0.12f) + offset, 1, GResources.m_spElectricityLed.Sprite);
+					CMeshSprite.Get("Items").Draw(new Vector2(i + 0.9f - 0.145f*k, j+0.12f) + offset, 1, GResources.m_spElectricityLed.Sprite, Color.white);
 				}
 			}
 		}

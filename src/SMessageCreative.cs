@@ -63,7 +63,7 @@ public class SMessageRequestCreative_SpawnMonster : SMessageSingleton<SMessageRe
 
 	public override int GetBodySize()
 	{
-		return 7;
+		return 6;
 	}
 
 	public void Send(Vector2 pos, CUnitMonster.CDesc monster, bool isNightSpawn)

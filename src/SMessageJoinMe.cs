@@ -46,7 +46,7 @@ public class SMessageJoinMe : SMessageSingleton<SMessageJoinMe>
 		{
 			SGameStartEnd.QuitGame(true);
 			SSingletonScreen<SScreenLoading>.Inst.Refresh(0, "LOADING_HOST_RELOAD");
-			SSingletonScreen<SScreenLoading>.Inst.Activate(activate: false);
+			SSingletonScreen<SScreenLoading>.Inst.Activate(false);
 		}
 		else if (m_phase == 1)
 		{

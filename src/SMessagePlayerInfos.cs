@@ -12,7 +12,7 @@ public class SMessagePlayerInfos : SMessageSingleton<SMessagePlayerInfos>
 		return -1;
 	}
 
-	public void Send(CPlayer playerConcerned, ulong steamIdDest)
+	public void Send(CPlayer playerConcerned, ulong steamIdDest = 0)
 	{
 		base.Send_Start(steamIdDest);
 		m_buffer.WriteULong(playerConcerned.m_steamId);

@@ -205,7 +205,7 @@ public class SMessageServerWorld_Water : SMessageSingleton<SMessageServerWorld_W
 				}
 				SWorld.Grid[i, j].m_elecCons = 0;
 				SWorld.Grid[i, j].m_elecProd = 0;
-				SWorld.Grid[i, j].SetFlag(CCell.Flag_IsBurning, state: false);
+				SWorld.Grid[i, j].SetFlag(CCell.Flag_IsBurning, val: false);
 				num2++;
 			}
 		}

@@ -22,7 +22,7 @@ public class SMessageStartInfos : SMessageSingleton<SMessageStartInfos>
 	public void Send(ulong steamId)
 	{
 		Send_Start(steamId);
-		byte[] buffer = SMisc.Serialize_Dynamic(SOutgame.Params, SDataLua.GetDescParamsCopy(isFinal: true));
+		byte[] buffer = SMisc.Serialize_Dynamic(SOutgame.Params, SDataLua.GetDescParamsCopy(defaultParams: true));
 		m_buffer.WriteByteArray(buffer);
 		MemoryStream memoryStream = new MemoryStream();
 		BinaryWriter binaryWriter = new BinaryWriter(memoryStream);
@@ -158,14 +158,14 @@ public class SMessageStartInfos : SMessageSingleton<SMessageStartInfos>
 	protected override void OnReceived(ulong steamIdRemote, uint bufferEndPos)
 	{
 		byte[] data = m_buffer.ReadByteArray();
-		SOutgame.Params = SDataLua.GetDescParamsCopy(isFinal: true);
+		SOutgame.Params = SDataLua.GetDescParamsCopy(defaultParams: true);
 		SMisc.Deserialize_Dynamic(data, SOutgame.Params);
 		byte[] array = m_buffer.ReadByteArray();
 		m_worldData = CLZF2.Decompress(array);
 		CPlayer myPlayer = SNetwork.GetMyPlayer();
 		myPlayer.m_unitPlayerId = m_buffer.ReadUShort();
 		myPlayer.m_posSaved = m_buffer.ReadVector2();
-		SGameStartEnd.JoinMultiGame(isPreGame: false);
+		SGameStartEnd.JoinMultiGame(skipLoadingInProgressCheck: false);
 	}
 
 	public void LoadWorld()

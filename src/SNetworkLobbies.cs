@@ -464,7 +464,7 @@ public class SNetworkLobbies : SSingleton<SNetworkLobbies>
             // When host is no more here, we kick client
             if (SNetwork.IsClient() && !SNetwork.GetHost().m_isInLobby)
             {
-                SGameStartEnd.QuitGame(writeInLogs: true);
+                SGameStartEnd.QuitGame(closeLobby: true);
                 SScreenHome.Inst.Activate(false);
                 SScreenLobbies.Inst.Activate(false);
             }

@@ -316,10 +316,10 @@ public class SScreenHud : SSingletonScreen<SScreenHud>
 
 			Rect r = m_guiHpBack.GetRect();
 			r = new Rect(r.x + hpSpaceLeft, r.y, (r.width - hpSpaceLeft) * m_hpDelayed / G.m_player.GetHpMax(), r.height);
-			CMesh<CMeshSprite>.Get(this, false).DrawGui(r, GResources.m_spUiHpBarTransparent.Sprite);
+			CMesh<CMeshSprite>.Get(this, false).DrawGui(r, GResources.m_spUiHpBarTransparent.Sprite, Color.white);
 			r = m_guiHpBack.GetRect();
 			r = new Rect(r.x + hpSpaceLeft, r.y, (r.width - hpSpaceLeft) * G.m_player.GetHp() / G.m_player.GetHpMax(), r.height);
-			CMesh<CMeshSprite>.Get(this, false).DrawGui(r, GResources.m_spUiHpBarFront.Sprite);
+			CMesh<CMeshSprite>.Get(this, false).DrawGui(r, GResources.m_spUiHpBarFront.Sprite, Color.white);
 		}
 	}
 

@@ -62,7 +62,7 @@ public class SScreenInventory : SSingletonScreen<SScreenInventory>
     // Access points
     public static bool IsOpenAndMouseInside() { return SSingletonScreen<SScreenInventory>.Inst.m_isOpen && SSingletonScreen<SScreenInventory>.Inst.m_panelStock.GetRect().Contains(SOutgame.MouseGuiPos); }
     public bool IsOpen() { return m_isOpen; }
-    public void Open(bool value) { m_isOpen = value; }
+    public void Open(bool value = false) { m_isOpen = value; }
     public CGuiItem GetDragItem() { return m_guiDrag; }
     protected CInventory MyInvent { get { return SItems.GetMyInventory(); } }
 

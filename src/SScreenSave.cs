@@ -19,7 +19,7 @@ public class SScreenSave : SSingletonScreen<SScreenSave>
 
     #region -------------------------------------------------------------------------------- Code
     // -------------------------------------------------------------------------------- 
-    public void Open(bool isSaveMode)
+    public void Open(bool isSaveMode = false)
     {
         // UI
         m_isSaveMode = isSaveMode;

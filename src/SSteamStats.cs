@@ -46,7 +46,7 @@ public class SSteamStats : SSingleton<SSteamStats>
         Debug.Log(str);
     }
 
-    public static void SetStat(string statName, int value, bool skipInPostGame = false)
+    public static void SetStat(string statName, int value = 1, bool skipInPostGame = false)
     {
         if (G.m_skipSteam || (skipInPostGame && GVars.m_postGame)) return; // don't send user stats in post-game.
 

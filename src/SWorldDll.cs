@@ -507,7 +507,7 @@ public class SWorldDll : SSingleton<SWorldDll>
         // The HP before this update is saved, so the death transition below fires only once, on
         // the update that crosses m_plantDeadHp.
         int cellHpSave = SWorld.Grid[i, j].m_contentHP;
-        bool condition = plant.m_conditions.CheckConditionsForPlant(i, j - 1, plant, moveRandomly: false);
+        bool condition = plant.m_conditions.CheckConditionsForPlant(i, j - 1, plant, checkLava: false);
         if (!condition)
         {
             SSingleton<SWorld>.Inst.DoDamageToCell(new int2(i, j), (ushort)(totoroGun ? 200 : 2));

@@ -1,0 +1,6 @@
+/// <summary>
+/// Imported by G.cs and GColors.cs; the project uses nothing from it.
+/// </summary>
+namespace DevLib
+{
+}
