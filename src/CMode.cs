@@ -155,8 +155,8 @@ public class CMode : CDesc
 	}
 
 	/// <summary>
-	/// Veins started in each period x period square of rect: random walks of length cells, width
-	/// cells thick. A null item digs tunnels. replaceOnly: null replaces anything, CItem.None only
+	/// Veins started in each period x period square of rect and kept inside it: random walks of
+	/// length cells, width cells thick. A null item digs tunnels. replaceOnly: null replaces anything, CItem.None only
 	/// empty cells, an item only cells of that item. bg, if given, becomes the cells' background;
 	/// clearWater removes the water of the cells written.
 	/// </summary>
@@ -167,7 +167,7 @@ public class CMode : CDesc
 		{
 			for (int j = rect.y; j < rect.yMax; j += period)
 			{
-				CreateVein(item, new Vector2(i + Random.value * period, j + Random.value * period), length, width, replaceOnly, bg, clearWater);
+				CreateVein(item, new Vector2(i + Random.value * period, j + Random.value * period), length, width, replaceOnly, bg, clearWater, rect);
 			}
 		}
 	}
@@ -185,12 +185,12 @@ public class CMode : CDesc
 		{
 			for (int j = rect.y; j < rect.yMax; j += period)
 			{
-				nb += CreateVein(item, new Vector2(i + Random.value * period, j + Random.value * period), length, width, replaceOnly, bg, clearWater) ? 1 : 0;
+				nb += CreateVein(item, new Vector2(i + Random.value * period, j + Random.value * period), length, width, replaceOnly, bg, clearWater, rect) ? 1 : 0;
 			}
 		}
 		for (int k = 0; nb < nbWanted && k < 1000 + 100 * nbWanted; k++)
 		{
-			nb += CreateVein(item, new Vector2(rect.x + Random.value * rect.width, rect.y + Random.value * rect.height), length, width, replaceOnly, bg, clearWater) ? 1 : 0;
+			nb += CreateVein(item, new Vector2(rect.x + Random.value * rect.width, rect.y + Random.value * rect.height), length, width, replaceOnly, bg, clearWater, rect) ? 1 : 0;
 		}
 	}
 
@@ -202,25 +202,25 @@ public class CMode : CDesc
 	{
 		for (int i = rect.x; i < rect.xMax; i += Mathf.Max(1, period))
 		{
-			CreateShaft(item, i + Random.value * period, rect.yMax - 1, rect.y, widthMin, widthMax, replaceOnly, clearWater, lengthMax);
+			CreateShaft(item, i + Random.value * period, rect, widthMin, widthMax, replaceOnly, clearWater, lengthMax);
 		}
 	}
 
 	/// <summary>
-	/// nb shafts going down from row yStart to the bottom of the world, each started at a random
-	/// column of [xMin, xMax].
+	/// nb shafts going down from row yStart to the bottom of the world in the columns [xMin, xMax],
+	/// each started at a random column.
 	/// </summary>
 	protected void CreateVeinDown(CItem item, int nb, int yStart, int xMin, int xMax, float widthMin, float widthMax, CItem replaceOnly = null, bool clearWater = false, int lengthMax = -1)
 	{
 		for (int k = 0; k < nb; k++)
 		{
-			CreateShaft(item, Random.Range((float)xMin, xMax), yStart, 3, widthMin, widthMax, replaceOnly, clearWater, lengthMax);
+			CreateShaft(item, Random.Range((float)xMin, xMax), new RectInt(xMin, 0, xMax - xMin + 1, yStart + 1), widthMin, widthMax, replaceOnly, clearWater, lengthMax);
 		}
 	}
 
 	protected void CreateCircle(CItem item, Vector2 center, float radius, CItem replaceOnly = null, CSurfaceBg bg = null)
 	{
-		Paint(item, center, radius, replaceOnly, bg, false);
+		Paint(item, center, radius, replaceOnly, bg, false, new RectInt(0, 0, SWorld.Gs.x, SWorld.Gs.y));
 	}
 
 	/// <summary>
@@ -232,16 +232,17 @@ public class CMode : CDesc
 	}
 
 	/// <summary>
-	/// One vein from start: a walk that turns a little at each cell. True if it wrote a cell.
+	/// One vein from start, inside clip: a walk that turns a little at each cell. True if it wrote
+	/// a cell.
 	/// </summary>
-	bool CreateVein(CItem item, Vector2 start, float length, float width, CItem replaceOnly, CSurfaceBg bg, bool clearWater)
+	bool CreateVein(CItem item, Vector2 start, float length, float width, CItem replaceOnly, CSurfaceBg bg, bool clearWater, RectInt clip)
 	{
 		bool written = false;
 		Vector2 pos = start;
 		float angle = Random.value * 2f * Mathf.PI;
 		for (int k = 0; k < length; k++)
 		{
-			written |= Paint(item, pos, width / 2f, replaceOnly, bg, clearWater);
+			written |= Paint(item, pos, width / 2f, replaceOnly, bg, clearWater, clip);
 			angle += Random.Range(-0.5f, 0.5f);
 			pos += SMisc.GetVector(angle);
 		}
@@ -249,27 +250,29 @@ public class CMode : CDesc
 	}
 
 	/// <summary>
-	/// One shaft from row yStart down to row yEnd, drifting sideways.
+	/// One shaft from the top of clip down to its bottom, drifting sideways.
 	/// </summary>
-	void CreateShaft(CItem item, float x, int yStart, int yEnd, float widthMin, float widthMax, CItem replaceOnly, bool clearWater, int lengthMax)
+	void CreateShaft(CItem item, float x, RectInt clip, float widthMin, float widthMax, CItem replaceOnly, bool clearWater, int lengthMax)
 	{
-		for (int y = yStart; y >= yEnd && (lengthMax < 0 || yStart - y < lengthMax); y--)
+		for (int y = clip.yMax - 1; y >= clip.y && (lengthMax < 0 || clip.yMax - 1 - y < lengthMax); y--)
 		{
 			x += Random.Range(-0.7f, 0.7f);
-			Paint(item, new Vector2(x, y), Random.Range(widthMin, widthMax) / 2f, replaceOnly, null, clearWater);
+			Paint(item, new Vector2(x, y), Random.Range(widthMin, widthMax) / 2f, replaceOnly, null, clearWater, clip);
 		}
 	}
 
 	/// <summary>
-	/// Writes item in the cells of the disc (at least the cell under center), inside the grid's
-	/// 1-cell border. True if a cell was written.
+	/// Writes item in the cells of the disc (at least the cell under center) that lie in clip and
+	/// inside the grid's 1-cell border. True if a cell was written.
 	/// </summary>
-	bool Paint(CItem item, Vector2 center, float radius, CItem replaceOnly, CSurfaceBg bg, bool clearWater)
+	bool Paint(CItem item, Vector2 center, float radius, CItem replaceOnly, CSurfaceBg bg, bool clearWater, RectInt clip)
 	{
 		bool written = false;
-		for (int i = Mathf.Max(1, Mathf.FloorToInt(center.x - radius)); i <= Mathf.Min(SWorld.Gs.x - 2, Mathf.FloorToInt(center.x + radius)); i++)
+		int iMax = Mathf.Min(Mathf.Min(SWorld.Gs.x - 2, clip.xMax - 1), Mathf.FloorToInt(center.x + radius));
+		int jMax = Mathf.Min(Mathf.Min(SWorld.Gs.y - 2, clip.yMax - 1), Mathf.FloorToInt(center.y + radius));
+		for (int i = Mathf.Max(Mathf.Max(1, clip.x), Mathf.FloorToInt(center.x - radius)); i <= iMax; i++)
 		{
-			for (int j = Mathf.Max(1, Mathf.FloorToInt(center.y - radius)); j <= Mathf.Min(SWorld.Gs.y - 2, Mathf.FloorToInt(center.y + radius)); j++)
+			for (int j = Mathf.Max(Mathf.Max(1, clip.y), Mathf.FloorToInt(center.y - radius)); j <= jMax; j++)
 			{
 				bool inDisc = (new Vector2(i + 0.5f, j + 0.5f) - center).sqrMagnitude <= radius * radius || (i == (int)center.x && j == (int)center.y);
 				ushort id = SWorld.Grid[i, j].m_contentId;

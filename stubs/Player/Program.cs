@@ -32,6 +32,8 @@ public static class Program
 	{
 		bool fast = Environment.GetEnvironmentVariable("PLAYER_FAST") == "1" || Array.IndexOf(args, "--fast") >= 0;
 		string scene = Array.Find(args, a => !a.StartsWith("--")) ?? Path.Combine(AppContext.BaseDirectory, "Assets", "Scene.json");
+		// The game keeps saves and user mods in the user's documents folder, as on a desktop.
+		Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create);
 		PlayerLoop.Run(scene, Console.In, fast);
 		return 0;
 	}

@@ -121,8 +121,10 @@ namespace UnityEngine
 		{
 			if (s_sheets.TryGetValue(path, out List<Sprite> list)) return list;
 			list = s_sheets[path] = new List<Sprite>();
-			string baseName = Path.GetFileName(path);
-			for (int i = 0; i < 8; i++) AddSubSprite(path, baseName + "_" + i);
+			// A sheet's sub-sprite names (Unity keeps them with the texture) are listed in <path>.sprites.
+			string names = Path.Combine(Folder, path + ".sprites");
+			if (File.Exists(names)) foreach (string name in File.ReadAllLines(names)) AddSubSprite(path, name.Trim());
+			else for (int i = 0; i < 8; i++) AddSubSprite(path, Path.GetFileName(path) + "_" + i);
 			return list;
 		}
 

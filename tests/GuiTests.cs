@@ -1,0 +1,231 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// The screens as the scene builds them, driven by the stand-in player's input (mouse moves and
+/// button presses, one frame at a time), and the layout rules of CGui that the screens rest on.
+/// </summary>
+public class GuiTests
+{
+	static bool s_sceneLoaded;
+
+	/// <summary>
+	/// Loads Assets/Scene.json once per process and runs frames until the game has initialised and
+	/// shows the Launcher.
+	/// </summary>
+	static void LoadScene()
+	{
+		if (s_sceneLoaded)
+			return;
+		s_sceneLoaded = true;
+		string dir = Path.Combine(Path.GetTempPath(), "GuiTests-" + Environment.ProcessId);
+		Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", dir);
+		Environment.SetEnvironmentVariable("STEAM_USER_ID", "76561198000000077");
+		// Objects of an earlier scene compare equal to null once destroyed, so cached singletons
+		// look them up again.
+		foreach (GameObject go in Engine.s_roots.ToArray())
+			Object.Destroy(go);
+		Engine.Reset();
+		SceneLoader.Load(Path.Combine(AppContext.BaseDirectory, "Assets", "Scene.json"));
+		Until(() => SSingletonScreen<SScreenLauncher>.Inst.IsActive(true));
+	}
+
+	/// <summary>
+	/// Fades are timed by the wall clock, so frames run at about 200 a second.
+	/// </summary>
+	static void Frames(int n)
+	{
+		for (int i = 0; i < n; i++)
+		{
+			Engine.Frame();
+			Thread.Sleep(5);
+		}
+	}
+
+	static void Until(Func<bool> condition)
+	{
+		Stopwatch watch = Stopwatch.StartNew();
+		while (!condition())
+		{
+			Assert.True(watch.Elapsed.TotalSeconds < 20, "Timed out waiting for the GUI.");
+			Frames(1);
+		}
+	}
+
+	static void MoveMouseTo(CGui gui)
+	{
+		Vector2 p = gui.GetRect().center * SOutgame.GuiToScreen;
+		Input.MouseMove(p.x, p.y);
+	}
+
+	/// <summary>
+	/// Hover for three frames (focus is granted one frame after it is asked), then press and
+	/// release.
+	/// </summary>
+	static void Click(CGui gui)
+	{
+		MoveMouseTo(gui);
+		Frames(3);
+		Input.MouseButton(0, true);
+		Frames(1);
+		Input.MouseButton(0, false);
+		Frames(2);
+	}
+
+	static SScreen[] Screens()
+	{
+		Transform root = GameObject.Find("_Screens").transform;
+		SScreen[] screens = new SScreen[root.childCount];
+		for (int i = 0; i < screens.Length; i++)
+			screens[i] = root.GetChild(i).GetComponent<SScreen>();
+		return screens;
+	}
+
+	/// <summary>
+	/// Closes every screen but the always-on ones and opens the given one.
+	/// </summary>
+	static void ShowOnly(SScreen screen)
+	{
+		foreach (SScreen s in Screens())
+			if (s != screen && s.IsActive(false) && !(s is SScreenDebug) && !(s is SScreenTooltip))
+				s.Deactivate(false);
+		screen.Activate();
+		Until(() => screen.IsActive(true) && Array.TrueForAll(Screens(), s => s == screen || s.IsActive(false) || s.GetAlpha() == 0));
+	}
+
+	[Fact]
+	public void LauncherPlayOpensHome_HomeOptionsOpensOptions_WhichLocksHomeUntilClosed()
+	{
+		LoadScene();
+		SScreenLauncher launcher = SSingletonScreen<SScreenLauncher>.Inst;
+		SScreenHome home = SSingletonScreen<SScreenHome>.Inst;
+		SScreenOptions options = SSingletonScreen<SScreenOptions>.Inst;
+		SScreenChooseDifficulty difficulty = SSingletonScreen<SScreenChooseDifficulty>.Inst;
+		ShowOnly(launcher);
+
+		Click(launcher.m_btPlay);
+		Until(() => home.IsActive(true));
+		Assert.False(launcher.IsActive(false));
+
+		Click(home.m_btOptions);
+		Until(() => options.IsActive(true));
+		// Options is modal: a click on a Home button under it does nothing.
+		Click(home.m_btNew);
+		Assert.False(difficulty.IsActive(false));
+
+		Click(options.m_btBack);
+		Until(() => options.GetAlpha() == 0);
+		Assert.True(home.IsActive(true));
+		Click(home.m_btNew);
+		Assert.True(difficulty.IsActive(false));
+		difficulty.Deactivate();
+	}
+
+	[Fact]
+	public void SceneScreens_HaveTheirWidgets_LocalizedLabels_AndNoOverlappingButtons()
+	{
+		LoadScene();
+		FieldInfo root = typeof(SScreen).GetField("m_guiRoot", BindingFlags.Instance | BindingFlags.NonPublic);
+		List<string> modals = new List<string>();
+		foreach (SScreen screen in Screens())
+		{
+			Assert.Equal(screen.GetType().Name, screen.name);
+			if (screen.m_isModal)
+				modals.Add(screen.name);
+			List<CGui> guis = new List<CGui>();
+			foreach (FieldInfo f in screen.GetType().GetFields())
+			{
+				if (typeof(CGui).IsAssignableFrom(f.FieldType))
+				{
+					CGui gui = f.GetValue(screen) as CGui;
+					Assert.True(gui != null, screen.name + "." + f.Name);
+					guis.Add(gui);
+				}
+				else if (f.FieldType == typeof(Sprite))
+					Assert.True(f.GetValue(screen) as Sprite != null, screen.name + "." + f.Name);
+			}
+			// Rects as laid out on this screen's own root, parents (reparented panels) first.
+			((CGui)root.GetValue(screen)).CalculateGuiRect();
+			for (int pass = 0; pass < 2; pass++)
+				guis.ForEach(g => g.CalculateGuiRect());
+			for (int i = 0; i < guis.Count; i++)
+			{
+				string id = (guis[i] as CGuiButton)?.m_textId ?? (guis[i] as CGuiText)?.m_textId ?? (guis[i] as CGuiPanel)?.m_textId;
+				if (!string.IsNullOrEmpty(id))
+					Assert.True(SLoc.GetText(id) != "-", screen.name + ": no text " + id);
+				for (int j = i + 1; j < guis.Count; j++)
+					if (guis[i] is CGuiButton && guis[j] is CGuiButton)
+						Assert.False(Overlap(guis[i].GetRect(), guis[j].GetRect()), screen.name + ": buttons overlap");
+			}
+		}
+		Assert.Equal(new[] { "SScreenPause", "SScreenSave", "SScreenOptions", "SScreenControls", "SScreenHelp", "SScreenPopup" }, modals);
+		SScreenHome home = SSingletonScreen<SScreenHome>.Inst;
+		Assert.Equal(4, Array.FindAll(home.m_spBts, s => s != null).Length);
+		Assert.NotEmpty(home.m_backgrounds);
+		foreach (SScreenHelp.HelpPage page in SSingletonScreen<SScreenHelp>.Inst.m_pages)
+			foreach (SScreenHelp.HelpText text in page.m_texts)
+				Assert.True(SLoc.GetText(page.m_titleId) != "-" && SLoc.GetText(text.m_textId, true) != "-");
+	}
+
+	static bool Overlap(Rect a, Rect b) => a.x < b.xMax && b.x < a.xMax && a.y < b.yMax && b.y < a.yMax;
+
+	[Fact]
+	public void Layout_PutsTheOriginPointAtTheParentAnchorPlusOffset()
+	{
+		CGuiBasic root = new CGuiBasic();
+		root.CalculateGuiRect();
+		CGuiBasic parent = new CGuiBasic(null, root, EAnchor.LowerLeft, 100, 200);
+		CGuiButton child = new CGuiButton(null, parent, EAnchor.UpperRight, 10, -20, EAnchor.LowerLeft) { m_width = 60, m_height = 40 };
+		parent.CalculateGuiRect();
+		child.CalculateGuiRect();
+		Rect r = root.GetRect();
+		Assert.Equal(new Rect(r.x + 110, r.y + 180, 60, 40), child.GetRect());
+
+		// Centre origin: the centre lands on the anchor plus the offset.
+		CGuiButton centered = new CGuiButton(null, root, EAnchor.UpperCenter, 0, -100) { m_width = 60, m_height = 40 };
+		centered.CalculateGuiRect();
+		Assert.Equal(new Vector2(r.center.x, r.yMax - 100), centered.GetCenter());
+
+		// SetGuiPos places the origin point at once, whatever the anchors.
+		child.SetGuiPos(new Vector2(500, 400));
+		Assert.Equal(new Vector2(500, 400), child.GetRect().position);
+		centered.SetGuiPos(new Vector2(500, 400));
+		Assert.Equal(new Vector2(500, 400), centered.GetCenter());
+	}
+
+	[Fact]
+	public void HiddenParentHidesItsSubtree_InitAgainMovesAWidgetToItsNewParent()
+	{
+		LoadScene();
+		SScreenHome home = SSingletonScreen<SScreenHome>.Inst;
+		ShowOnly(home);
+		// Two groups at the same empty spot between Home's two panels, one of them hidden.
+		CGuiBasic hidden = new CGuiBasic(home, home.m_bmpBack, EAnchor.Center, 0, -300);
+		CGuiBasic shown = new CGuiBasic(home, home.m_bmpBack, EAnchor.Center, 0, -300);
+		CGuiButton button = new CGuiButton(home, hidden) { m_width = 100, m_height = 50 };
+		hidden.SetVisible(false);
+		Frames(1);
+		MoveMouseTo(shown);
+		Frames(4);
+		Assert.False(button.IsOver());
+
+		button.Init(home, shown);
+		Frames(4);
+		Assert.True(button.IsOver());
+		shown.SetVisible(false);
+
+		// Under a scroll, a widget draws into the scroll's texture; the scroll itself does not.
+		SScreenSave save = SSingletonScreen<SScreenSave>.Inst;
+		Assert.False(button.IsScrolled());
+		button.Init(save, save.m_scrollFiles.GetScrollChild());
+		Assert.True(button.IsScrolled());
+		Assert.False(save.m_scrollFiles.IsScrolled());
+	}
+}
