@@ -14,71 +14,6 @@ using Object = UnityEngine.Object;
 /// </summary>
 public class GuiTests
 {
-	static bool s_sceneLoaded;
-
-	/// <summary>
-	/// Loads Assets/Scene.json once per process and runs frames until the game has initialised and
-	/// shows the Launcher.
-	/// </summary>
-	static void LoadScene()
-	{
-		if (s_sceneLoaded)
-			return;
-		s_sceneLoaded = true;
-		string dir = Path.Combine(Path.GetTempPath(), "GuiTests-" + Environment.ProcessId);
-		Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", dir);
-		Environment.SetEnvironmentVariable("STEAM_USER_ID", "76561198000000077");
-		// Objects of an earlier scene compare equal to null once destroyed, so cached singletons
-		// look them up again.
-		foreach (GameObject go in Engine.s_roots.ToArray())
-			Object.Destroy(go);
-		Engine.Reset();
-		SceneLoader.Load(Path.Combine(AppContext.BaseDirectory, "Assets", "Scene.json"));
-		Until(() => SSingletonScreen<SScreenLauncher>.Inst.IsActive(true));
-	}
-
-	/// <summary>
-	/// Fades are timed by the wall clock, so frames run at about 200 a second.
-	/// </summary>
-	static void Frames(int n)
-	{
-		for (int i = 0; i < n; i++)
-		{
-			Engine.Frame();
-			Thread.Sleep(5);
-		}
-	}
-
-	static void Until(Func<bool> condition)
-	{
-		Stopwatch watch = Stopwatch.StartNew();
-		while (!condition())
-		{
-			Assert.True(watch.Elapsed.TotalSeconds < 20, "Timed out waiting for the GUI.");
-			Frames(1);
-		}
-	}
-
-	static void MoveMouseTo(CGui gui)
-	{
-		Vector2 p = gui.GetRect().center * SOutgame.GuiToScreen;
-		Input.MouseMove(p.x, p.y);
-	}
-
-	/// <summary>
-	/// Hover for three frames (focus is granted one frame after it is asked), then press and
-	/// release.
-	/// </summary>
-	static void Click(CGui gui)
-	{
-		MoveMouseTo(gui);
-		Frames(3);
-		Input.MouseButton(0, true);
-		Frames(1);
-		Input.MouseButton(0, false);
-		Frames(2);
-	}
-
 	static SScreen[] Screens()
 	{
 		Transform root = GameObject.Find("_Screens").transform;
@@ -97,33 +32,33 @@ public class GuiTests
 			if (s != screen && s.IsActive(false) && !(s is SScreenDebug) && !(s is SScreenTooltip))
 				s.Deactivate(false);
 		screen.Activate();
-		Until(() => screen.IsActive(true) && Array.TrueForAll(Screens(), s => s == screen || s.IsActive(false) || s.GetAlpha() == 0));
+		TestGame.Until(() => screen.IsActive(true) && Array.TrueForAll(Screens(), s => s == screen || s.IsActive(false) || s.GetAlpha() == 0));
 	}
 
 	[Fact]
 	public void LauncherPlayOpensHome_HomeOptionsOpensOptions_WhichLocksHomeUntilClosed()
 	{
-		LoadScene();
+		TestGame.Boot();
 		SScreenLauncher launcher = SSingletonScreen<SScreenLauncher>.Inst;
 		SScreenHome home = SSingletonScreen<SScreenHome>.Inst;
 		SScreenOptions options = SSingletonScreen<SScreenOptions>.Inst;
 		SScreenChooseDifficulty difficulty = SSingletonScreen<SScreenChooseDifficulty>.Inst;
 		ShowOnly(launcher);
 
-		Click(launcher.m_btPlay);
-		Until(() => home.IsActive(true));
+		TestGame.Click(launcher.m_btPlay);
+		TestGame.Until(() => home.IsActive(true));
 		Assert.False(launcher.IsActive(false));
 
-		Click(home.m_btOptions);
-		Until(() => options.IsActive(true));
+		TestGame.Click(home.m_btOptions);
+		TestGame.Until(() => options.IsActive(true));
 		// Options is modal: a click on a Home button under it does nothing.
-		Click(home.m_btNew);
+		TestGame.Click(home.m_btNew);
 		Assert.False(difficulty.IsActive(false));
 
-		Click(options.m_btBack);
-		Until(() => options.GetAlpha() == 0);
+		TestGame.Click(options.m_btBack);
+		TestGame.Until(() => options.GetAlpha() == 0);
 		Assert.True(home.IsActive(true));
-		Click(home.m_btNew);
+		TestGame.Click(home.m_btNew);
 		Assert.True(difficulty.IsActive(false));
 		difficulty.Deactivate();
 	}
@@ -131,7 +66,7 @@ public class GuiTests
 	[Fact]
 	public void SceneScreens_HaveTheirWidgets_LocalizedLabels_AndNoOverlappingButtons()
 	{
-		LoadScene();
+		TestGame.Boot();
 		FieldInfo root = typeof(SScreen).GetField("m_guiRoot", BindingFlags.Instance | BindingFlags.NonPublic);
 		List<string> modals = new List<string>();
 		foreach (SScreen screen in Screens())
@@ -203,7 +138,7 @@ public class GuiTests
 	[Fact]
 	public void HiddenParentHidesItsSubtree_InitAgainMovesAWidgetToItsNewParent()
 	{
-		LoadScene();
+		TestGame.Boot();
 		SScreenHome home = SSingletonScreen<SScreenHome>.Inst;
 		ShowOnly(home);
 		// Two groups at the same empty spot between Home's two panels, one of them hidden.
@@ -211,13 +146,13 @@ public class GuiTests
 		CGuiBasic shown = new CGuiBasic(home, home.m_bmpBack, EAnchor.Center, 0, -300);
 		CGuiButton button = new CGuiButton(home, hidden) { m_width = 100, m_height = 50 };
 		hidden.SetVisible(false);
-		Frames(1);
-		MoveMouseTo(shown);
-		Frames(4);
+		TestGame.Frames(1);
+		TestGame.MoveMouseTo(shown);
+		TestGame.Frames(4);
 		Assert.False(button.IsOver());
 
 		button.Init(home, shown);
-		Frames(4);
+		TestGame.Frames(4);
 		Assert.True(button.IsOver());
 		shown.SetVisible(false);
 

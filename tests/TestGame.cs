@@ -1,16 +1,20 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
+using Xunit;
 
 /// <summary>
 /// Runs the game in the test process as the player does: the scene loaded once, frames run, input
-/// lines applied. The game's statics live once a process, so every test shares this one game.
+/// given as the stand-in player gives it. The game's statics live once a process, so every test
+/// shares this one game.
 /// </summary>
 internal static class TestGame
 {
 	static bool s_booted;
 
-	/// <summary>Loads the scene and runs frames until SMain has initialised the application.</summary>
+	/// <summary>Loads the scene and runs frames until the game shows the Launcher.</summary>
 	internal static void Boot()
 	{
 		if (s_booted) return;
@@ -21,12 +25,27 @@ internal static class TestGame
 		Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create);
 		Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", Path.Combine(home, "steam"));
 		SceneLoader.Load(Path.Combine(AppContext.BaseDirectory, "Assets", "Scene.json"));
-		Frames(15);
+		Until(() => SSingletonScreen<SScreenLauncher>.Inst.IsActive(true));
 	}
 
+	/// <summary>Fades are timed by the wall clock, so frames run at about 200 a second.</summary>
 	internal static void Frames(int n)
 	{
-		for (int i = 0; i < n; i++) Engine.Frame();
+		for (int i = 0; i < n; i++)
+		{
+			Engine.Frame();
+			System.Threading.Thread.Sleep(5);
+		}
+	}
+
+	internal static void Until(Func<bool> condition, double seconds = 20)
+	{
+		Stopwatch watch = Stopwatch.StartNew();
+		while (!condition())
+		{
+			Assert.True(watch.Elapsed.TotalSeconds < seconds, "Timed out waiting for the game.");
+			Frames(1);
+		}
 	}
 
 	/// <summary>Applies input lines as the player reads them from standard input, then runs one frame.</summary>
@@ -34,5 +53,63 @@ internal static class TestGame
 	{
 		foreach (string line in lines) Frames(PlayerLoop.Apply(line));
 		Frames(1);
+	}
+
+	internal static void MoveMouseTo(CGui gui)
+	{
+		Vector2 p = gui.GetRect().center * SOutgame.GuiToScreen;
+		UnityEngine.Input.MouseMove(p.x, p.y);
+	}
+
+	/// <summary>Hovers a widget for three frames (focus comes a frame after it is asked), then clicks it.</summary>
+	internal static void Click(CGui gui)
+	{
+		MoveMouseTo(gui);
+		Frames(3);
+		UnityEngine.Input.MouseButton(0, true);
+		Frames(1);
+		UnityEngine.Input.MouseButton(0, false);
+		Frames(2);
+	}
+
+	/// <summary>
+	/// A small world made the way a new game makes it (SWorldDll.ResetDll, then
+	/// SWorld.GenerateEmptyWorld), with rock below the ground row; no pickups, no units, no other
+	/// player. Returns the local player.
+	/// </summary>
+	internal static CPlayer SmallWorld(int ground)
+	{
+		Boot();
+		GVars.m_simuTimeD = 100;
+		GVars.m_worldTimeD = 100;
+		SWorld.Gs = new int2(64, 64);
+		Call(SSingleton<SWorldDll>.Inst, "ResetDll", SWorld.Gs);
+		SSingleton<SWorld>.Inst.GenerateEmptyWorld();
+		for (int i = 0; i < SWorld.Gs.x; i++)
+			for (int j = 0; j < ground; j++)
+				SSingleton<SWorld>.Inst.SetContent(i, j, GItems.rock);
+		SSingleton<SPickups>.Inst.CleanAll();
+		SSingleton<SUnits>.Inst.CleanAll();
+		SNetwork.Players.RemoveAll(p => !p.IsMe());
+		CPlayer me = SNetwork.GetMyPlayer();
+		me.m_inventory.CleanAll();
+		return me;
+	}
+
+	internal static void SetField(object target, string name, object value)
+	{
+		target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+	}
+
+	/// <summary>Calls a game method that is internal to the game's assembly.</summary>
+	internal static object Call(object target, string name, params object[] args)
+	{
+		for (Type t = target.GetType(); t != null; t = t.BaseType)
+		{
+			MethodInfo m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+			if (m != null)
+				return m.Invoke(target, args);
+		}
+		throw new MissingMethodException(name);
 	}
 }

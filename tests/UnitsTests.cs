@@ -29,63 +29,12 @@ public class UnitsTests
 
 	public UnitsTests()
 	{
-		TestGame.Boot();
-		if (GUnits.UDescs == null)
-		{
-			// The boot stopped before the game's systems were initialised.
-			SSingleton<SItems>.Inst.InitBase();
-			SSingleton<SUnits>.Inst.InitBase();
-			SSingleton<SWorldDll>.Inst.InitBase();
-		}
 		SOutgame.Params = new CParams() { m_spawnPos = new int2(40, Ground) };
-		AddScreensIFN();
-		SetField(SSingletonMono<SMain>.Inst, "m_simuDeltaTimeD", (double)Dt);
-		SetField(SOutgame.Inst, "m_mode", m_mode);
-		GVars.m_simuTimeD = 100;
+		m_me = TestGame.SmallWorld(Ground);
+		TestGame.SetField(SSingletonMono<SMain>.Inst, "m_simuDeltaTimeD", (double)Dt);
+		TestGame.SetField(SOutgame.Inst, "m_mode", m_mode);
 		GVars.m_clock = 0.5f;
-		SWorld.Gs = new int2(64, 64);
-		Call(SSingleton<SWorldDll>.Inst, "ResetDll", SWorld.Gs);
-		SSingleton<SWorld>.Inst.GenerateEmptyWorld();
-		for (int i = 0; i < SWorld.Gs.x; i++)
-			for (int j = 0; j < Ground; j++)
-				SSingleton<SWorld>.Inst.SetContent(i, j, GItems.rock);
-		SSingleton<SPickups>.Inst.CleanAll();
-		SSingleton<SUnits>.Inst.CleanAll();
-		SNetwork.Players.RemoveAll(p => !p.IsMe());
-		m_me = SNetwork.GetMyPlayer();
-		m_me.m_inventory.CleanAll();
 		m_player = SUnits.SpawnUnit(GUnits.player, new Vector2(30.5f, Ground), m_me.m_unitPlayerId) as CUnitPlayer;
-	}
-
-	/// <summary>
-	/// The screens the units talk to, closed, while the scene lacks them.
-	/// </summary>
-	static void AddScreensIFN()
-	{
-		Transform screens = GameObject.Find("_Screens").transform;
-		foreach (System.Type type in new[] { typeof(SScreenHud), typeof(SScreenMessages), typeof(SScreenHudChat), typeof(SScreenControls), typeof(SScreenPause), typeof(SScreenCharacter) })
-		{
-			MethodInfo getComponent = typeof(Transform).GetMethod("GetComponent", System.Type.EmptyTypes).MakeGenericMethod(type);
-			bool found = false;
-			for (int i = 0; i < screens.childCount; i++)
-				found |= getComponent.Invoke(screens.GetChild(i), null) != null;
-			if (found)
-				continue;
-			GameObject screen = new GameObject(type.Name);
-			screen.transform.parent = screens;
-			(screen.AddComponent(type) as SScreen).OnInit_Base();
-			screen.SetActive(false);
-		}
-	}
-
-	static void SetField(object target, string name, object value)
-	{
-		target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-	}
-
-	static object Call(object target, string name, params object[] args)
-	{
-		return target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
 	}
 
 	/// <summary>
@@ -295,11 +244,11 @@ public class UnitsTests
 		player.m_inventory.AddToInventory(GItems.coal, 5, false, true);
 		MemoryStream stream = new MemoryStream();
 		BinaryWriter w = new BinaryWriter(stream);
-		Call(SSingleton<SItems>.Inst, "Save", w);
+		TestGame.Call(SSingleton<SItems>.Inst, "Save", w);
 		player.Save(w);
 		stream.Position = 0;
 		BinaryReader r = new BinaryReader(stream);
-		Call(SSingleton<SItems>.Inst, "Load", r, G.m_buildSaveMin);
+		TestGame.Call(SSingleton<SItems>.Inst, "Load", r, G.m_buildSaveMin);
 
 		CPlayer loaded = new CPlayer();
 		loaded.Load(r, G.m_buildSaveMin);

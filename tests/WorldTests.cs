@@ -12,35 +12,15 @@ using Xunit;
 public class WorldTests
 {
 	const int Ground = 20;
-	static bool s_init;
 
 	CPlayer m_me;
 
 	public WorldTests()
 	{
 		SOutgame.Params = new CParams();
-		if (!s_init)
-		{
-			SSingleton<SItems>.Inst.InitBase();
-			SSingleton<SUnits>.Inst.InitBase();
-			SSingleton<SWorldDll>.Inst.InitBase();
-			SMain main = new GameObject("SMain").AddComponent<SMain>();
-			typeof(SMain).GetField("m_simuDeltaTimeD", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(main, 0.02);
-			typeof(SMain).GetField("m_worldDeltaTimeD", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(main, 0.02);
-			s_init = true;
-		}
-		GVars.m_simuTimeD = 100;
-		GVars.m_worldTimeD = 100;
-		SWorld.Gs = new int2(64, 64);
-		Call(SSingleton<SWorldDll>.Inst, "ResetDll", SWorld.Gs);
-		SSingleton<SWorld>.Inst.GenerateEmptyWorld();
-		for (int i = 0; i < SWorld.Gs.x; i++)
-			for (int j = 0; j < Ground; j++)
-				SSingleton<SWorld>.Inst.SetContent(i, j, GItems.rock);
-		SSingleton<SPickups>.Inst.CleanAll();
-		SNetwork.Players.RemoveAll(p => !p.IsMe());
-		m_me = SNetwork.GetMyPlayer();
-		m_me.m_inventory.CleanAll();
+		m_me = TestGame.SmallWorld(Ground);
+		TestGame.SetField(SSingletonMono<SMain>.Inst, "m_simuDeltaTimeD", 0.02);
+		TestGame.SetField(SSingletonMono<SMain>.Inst, "m_worldDeltaTimeD", 0.02);
 		m_me.m_unitPlayer = new CUnitPlayer(GUnits.player, new Vector2(30.5f, Ground));
 	}
 
@@ -71,26 +51,12 @@ public class WorldTests
 	}
 
 	/// <summary>
-	/// Calls a game method that is internal to the game's assembly.
-	/// </summary>
-	static object Call(object target, string name, params object[] args)
-	{
-		for (System.Type t = target.GetType(); t != null; t = t.BaseType)
-		{
-			MethodInfo m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-			if (m != null)
-				return m.Invoke(target, args);
-		}
-		throw new System.MissingMethodException(name);
-	}
-
-	/// <summary>
 	/// Hands a message body to the message's own receiver, as SNetworkMessages does.
 	/// </summary>
 	static void Receive(SMessageBase message, ulong from, CBuffer buffer, int start, int end)
 	{
 		buffer.m_pos = start;
-		Call(message, "OnReceivedBase", from, buffer, (uint)end);
+		TestGame.Call(message, "OnReceivedBase", from, buffer, (uint)end);
 	}
 
 	[Fact]
@@ -176,7 +142,7 @@ public class WorldTests
 
 		// The host sends the changed chunk to the player, then a fresh world reads it.
 		var messages = SSingleton<SNetworkMessages>.Inst;
-		CBuffer sent = (CBuffer)Call(messages, "GetBuffer", 77ul, true);
+		CBuffer sent = (CBuffer)TestGame.Call(messages, "GetBuffer", 77ul, true);
 		builder.m_chunksSendTime = new float[SWorld.Gs.x / 4, SWorld.Gs.y / 4];
 		int nbChunks = SMessageSingleton<SMessageServerWorld_OnChange>.Inst.Send(builder, int2.zero, new int2(15, 15), GetChunksUpdateTime());
 		Assert.True(nbChunks >= 1);
