@@ -53,8 +53,9 @@ public class CGuiButton : CGui
 	public bool IsClicked()
 	{
 		// True only on the frame the left mouse button is released while m_isOver is set. A locked
-		// or unfocused button therefore never reports a click.
-		return m_isOver && Input.GetMouseButtonUp(0);
+		// or unfocused button therefore never reports a click, nor one on a screen whose input is
+		// locked (m_isOver is last frame's: a hidden button keeps it).
+		return m_isOver && Input.GetMouseButtonUp(0) && !m_screen.IsInputLocked();
 	}
 
 	public void SetLocked(bool locked)

@@ -5,6 +5,7 @@
  */
 using System.Collections.Generic;
 using System.IO;
+using Steamworks;
 using UnityEngine;
 
 public class CPlayer
@@ -54,7 +55,7 @@ public class CPlayer
 	public CPlayer(ulong steamId)
 	{
 		m_steamId = steamId;
-		m_name = IsMe() ? SNetwork.MySteamName : steamId.ToString();
+		m_name = IsMe() ? SNetwork.MySteamName : SteamFriends.GetFriendPersonaName((CSteamID)steamId);
 	}
 
 	public bool IsMe()

@@ -317,7 +317,7 @@ public class SItems : SSingleton<SItems>
             {
                 G.m_player.SetItemUsed(miniaturizor);
 
-                if ((currentContent != null || SGame.MouseCell.GetBackwall() != null) && ((Vector2)mousePos + 0.5f * Vector2.one - G.m_player.PosCenter).magnitude < 4)
+                if ((currentContent != null || SGame.MouseCell.GetBackwall() != null || SGame.MouseCell.HasFlag(CCell.Flag_HasWireTop | CCell.Flag_HasWireRight)) && ((Vector2)mousePos + 0.5f * Vector2.one - G.m_player.PosCenter).magnitude < 4)
                 {
                     float miniaturizorPower = miniaturizor.m_customValue;
 

@@ -623,7 +623,7 @@ public class SScreenInventory : SSingletonScreen<SScreenInventory>
         CItem_Wall wall = content as CItem_Wall;
 
         // Dont place identical item on same spot
-        if (content == itemCell)
+        if (content == itemCell || (addingBackWall && SWorld.Grid[p.x, p.y].GetBackwall() == itemCell))
             return;
 
         // Only on empty space OR able to be replaced

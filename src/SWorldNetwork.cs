@@ -20,11 +20,14 @@ public class SWorldNetwork : SSingleton<SWorldNetwork>
 	float m_lastWaterTime = float.MinValue;
 
 	/// <summary>
-	/// Marks the cell's chunk as changed now. isDig and previousContent come from the local dig.
+	/// Marks the cell's chunk as changed now. isDig and previousContent come from the local dig,
+	/// which the host sends to the others at once.
 	/// </summary>
 	public static void OnSetContent(int x, int y, bool isDig = false, CItemCell previousContent = null)
 	{
 		Inst.GetChunksUpdateTime()[x / ChunkSize, y / ChunkSize] = GVars.SimuTime;
+		if (isDig && SNetwork.IsHost())
+			SMessageSingleton<SMessageOneBlock>.Inst.Send(new ushort2((ushort)x, (ushort)y));
 	}
 
 	float[,] GetChunksUpdateTime()

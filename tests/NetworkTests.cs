@@ -22,7 +22,7 @@ public class NetworkTests : IDisposable
 		Messages.InitBase();
 		typeof(SNetworkLobbies).GetField("m_currentLobby", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(SSingleton<SNetworkLobbies>.Inst,
 			inLobby ? new CLobby { m_lobbyId = 42, m_gameParams = new CParams { m_hostId = Me } } : null);
-		Call(SSingleton<SNetwork>.Inst, "ClearPlayers");
+		TestGame.Call(SSingleton<SNetwork>.Inst, "ClearPlayers");
 		Flush();
 		Buffer(Me, true);
 		CPlayer me = SNetwork.GetMyPlayer();
@@ -30,15 +30,9 @@ public class NetworkTests : IDisposable
 		return me;
 	}
 
-	/// <summary>
-	/// The SMain made for these tests (for SMain.TimeFrame), if there was none.
-	/// </summary>
-	GameObject m_main;
-
 	public NetworkTests()
 	{
-		if (SSingletonMono<SMain>.Inst == null)
-			m_main = new GameObject("SMain").AddComponent<SMain>().gameObject;
+		TestGame.Boot();
 	}
 
 	/// <summary>
@@ -47,8 +41,7 @@ public class NetworkTests : IDisposable
 	public void Dispose()
 	{
 		Setup(false);
-		Call(SSingleton<SNetwork>.Inst, "ClearPlayers");
-		UnityEngine.Object.Destroy(m_main);
+		TestGame.Call(SSingleton<SNetwork>.Inst, "ClearPlayers");
 	}
 
 	/// <summary>
@@ -56,21 +49,13 @@ public class NetworkTests : IDisposable
 	/// </summary>
 	static void Flush()
 	{
-		Call(Messages, "SendAllMessages");
-		Call(Messages, "ReceiveAllMessages");
-	}
-
-	/// <summary>
-	/// The game's internal members, which the tests reach by reflection.
-	/// </summary>
-	static object Call(object target, string name, params object[] args)
-	{
-		return target.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
+		TestGame.Call(Messages, "SendAllMessages");
+		TestGame.Call(Messages, "ReceiveAllMessages");
 	}
 
 	static CBuffer Buffer(ulong steamId, bool resetPos = false)
 	{
-		return (CBuffer)Call(Messages, "GetBuffer", steamId, resetPos);
+		return (CBuffer)TestGame.Call(Messages, "GetBuffer", steamId, resetPos);
 	}
 
 	static void SendRaw(params byte[] packet)
@@ -202,22 +187,22 @@ public class NetworkTests : IDisposable
 		// Outside a lobby only the messages allowed there are handled.
 		CPlayer me = Setup(false);
 		SMessageSingleton<SMessagePing2>.Inst.Send(Me, 0f);
-		Call(Messages, "SendAllMessages");
+		TestGame.Call(Messages, "SendAllMessages");
 		SendRaw(ToPacket(SMessageSingleton<SMessageCamFormat>.Inst, 8, 1f, 2f));
-		Call(Messages, "ReceiveAllMessages");
+		TestGame.Call(Messages, "ReceiveAllMessages");
 		Assert.Equal(Vector2.zero, me.m_camFormat);
 		Assert.Equal(1 + 9, Buffer(Me).m_pos); // the ping's answer
 		// A banned player's messages are dropped, even those allowed outside a lobby.
 		me = Setup(true);
 		me.m_isBanned = true;
 		SMessageSingleton<SMessagePing2>.Inst.Send(Me, 0f);
-		Call(Messages, "SendAllMessages");
+		TestGame.Call(Messages, "SendAllMessages");
 		SendRaw(ToPacket(SMessageSingleton<SMessageCamFormat>.Inst, 8, 1f, 2f));
-		Call(Messages, "ReceiveAllMessages");
+		TestGame.Call(Messages, "ReceiveAllMessages");
 		Assert.Equal(Vector2.zero, me.m_camFormat);
 		Assert.Equal(0, Buffer(Me).m_pos);
 		// An unknown sender's are handled.
-		Call(SSingleton<SNetwork>.Inst, "ClearPlayers");
+		TestGame.Call(SSingleton<SNetwork>.Inst, "ClearPlayers");
 		SMessageSingleton<SMessagePing2>.Inst.Send(Me, 0f);
 		Flush();
 		Assert.Equal(1 + 9, Buffer(Me).m_pos);
@@ -235,10 +220,10 @@ public class NetworkTests : IDisposable
 		SendRaw(Concat(badSize, camFormat));
 		// A fixed body cut short by the end of the packet.
 		SendRaw(camFormat.AsSpan(0, 5).ToArray());
-		Call(Messages, "ReceiveAllMessages");
+		TestGame.Call(Messages, "ReceiveAllMessages");
 		Assert.Equal(Vector2.zero, me.m_camFormat);
 		SendRaw(camFormat);
-		Call(Messages, "ReceiveAllMessages");
+		TestGame.Call(Messages, "ReceiveAllMessages");
 		Assert.Equal(new Vector2(1f, 2f), me.m_camFormat);
 	}
 

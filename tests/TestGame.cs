@@ -73,6 +73,64 @@ internal static class TestGame
 	}
 
 	/// <summary>
+	/// From the Launcher, Home or a game, gets to a freshly generated Solo game in play as a player
+	/// does: Home New, a level and Start, then the Character screen's OK. Returns when SGame.Playing
+	/// and no modal screen is open.
+	/// </summary>
+	internal static void NewSoloGame()
+	{
+		SScreenHome home = ToHome();
+		SScreenChooseDifficulty difficulty = SSingletonScreen<SScreenChooseDifficulty>.Inst;
+		SScreenCharacter character = SSingletonScreen<SScreenCharacter>.Inst;
+		Click(home.m_btNew);
+		Until(() => difficulty.IsActive(true));
+		Click(difficulty.m_btNormal);
+		Click(difficulty.m_btStart);
+		Until(() => character.IsActive(true), 60);
+		Click(character.m_btOK);
+		Until(() => SGame.Playing && !character.IsActive(false) && Array.TrueForAll(Screens(), s => !s.m_isModal || !s.IsActive(false)));
+	}
+
+	/// <summary>
+	/// From the Launcher, Home or a game, gets to Home as a player does: Pause Quit and its popup
+	/// in a game, Launcher Play. Other modal screens and the Character screen are closed first.
+	/// </summary>
+	internal static SScreenHome ToHome()
+	{
+		Boot();
+		SScreenLauncher launcher = SSingletonScreen<SScreenLauncher>.Inst;
+		SScreenHome home = SSingletonScreen<SScreenHome>.Inst;
+		SScreenPause pause = SSingletonScreen<SScreenPause>.Inst;
+		SScreenPopup popup = SSingletonScreen<SScreenPopup>.Inst;
+		foreach (SScreen s in Screens())
+			if ((s.m_isModal && s != pause || s is SScreenCharacter || s is SScreenChooseDifficulty) && s.IsActive(false))
+				s.Deactivate(false);
+		if (SGame.Playing)
+		{
+			if (!pause.IsActive(false))
+				pause.Activate();
+			Until(() => pause.IsActive(true));
+			Click(pause.m_btQuit);
+			Until(() => popup.IsActive(true));
+			Click(popup.m_btPopinOk.IsVisible() ? popup.m_btPopinOk : popup.m_btPopinYes);
+		}
+		Until(() => launcher.IsActive(true) || home.IsActive(true));
+		if (launcher.IsActive(true))
+			Click(launcher.m_btPlay);
+		Until(() => home.IsActive(true));
+		return home;
+	}
+
+	internal static SScreen[] Screens()
+	{
+		Transform root = GameObject.Find("_Screens").transform;
+		SScreen[] screens = new SScreen[root.childCount];
+		for (int i = 0; i < screens.Length; i++)
+			screens[i] = root.GetChild(i).GetComponent<SScreen>();
+		return screens;
+	}
+
+	/// <summary>
 	/// A small world made the way a new game makes it (SWorldDll.ResetDll, then
 	/// SWorld.GenerateEmptyWorld), with rock below the ground row; no pickups, no units, no other
 	/// player. Returns the local player.

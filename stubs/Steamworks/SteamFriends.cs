@@ -22,6 +22,9 @@ namespace Steamworks
 			return s_friends.Count;
 		}
 
+		/// <summary>The name a signed-in user goes by; "[unknown]" for another.</summary>
+		public static string GetFriendPersonaName(CSteamID steamIDFriend) => SteamAPI.GetPresence(steamIDFriend.m_SteamID)?.m_name ?? "[unknown]";
+
 		/// <summary>From the list read by the last GetFriendCount.</summary>
 		public static CSteamID GetFriendByIndex(int iFriend, EFriendFlags iFriendFlags) => new CSteamID(s_friends[iFriend]);
 

@@ -74,7 +74,7 @@ namespace UnityEngine
 			Input.Reset();
 		}
 
-		/// <summary>One frame: time and input, Start, Update, coroutines, LateUpdate, OnGUI per event, audio.</summary>
+		/// <summary>One frame: time and input, Start, OnGUI per input event, Update, coroutines, LateUpdate, OnGUI repaint, audio.</summary>
 		internal static void Frame()
 		{
 			Time.NextFrame();
@@ -89,16 +89,22 @@ namespace UnityEngine
 			}
 			foreach (MonoBehaviour mb in all)
 				if (!mb.m_started && mb.m_awoken && mb.isActiveAndEnabled) { mb.m_started = true; Send(mb, GetMessages(mb.GetType()).Start); }
+			// As Unity, the queued input events reach OnGUI before Update, the repaint after LateUpdate.
+			foreach (Event e in Input.GuiEvents())
+			{
+				Event.current = e;
+				if (e.type == EventType.Repaint) break;
+				Call(all, m => m.OnGUI);
+			}
+			Event repaint = Event.current;
+			Event.current = null;
 			Call(all, m => m.Update);
 			int frame = Time.frameCount;
 			foreach (Coroutine co in s_coroutines.ToArray()) if (!co.m_done && co.m_lastFrame != frame) co.Step();
 			s_coroutines.RemoveAll(co => co.m_done);
 			Call(all, m => m.LateUpdate);
-			foreach (Event e in Input.GuiEvents())
-			{
-				Event.current = e;
-				Call(all, m => m.OnGUI);
-			}
+			Event.current = repaint;
+			Call(all, m => m.OnGUI);
 			Event.current = null;
 			AudioSource.Advance(Time.unscaledDeltaTime);
 			PlayerPrefs.Save();
