@@ -22,11 +22,13 @@ public class NetworkTests : IDisposable
 		Messages.InitBase();
 		typeof(SNetworkLobbies).GetField("m_currentLobby", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(SSingleton<SNetworkLobbies>.Inst,
 			inLobby ? new CLobby { m_lobbyId = 42, m_gameParams = new CParams { m_hostId = Me } } : null);
-		TestGame.Call(SSingleton<SNetwork>.Inst, "ClearPlayers");
+		SNetwork.Players.RemoveAll(p => !p.IsMe());
 		Flush();
 		Buffer(Me, true);
 		CPlayer me = SNetwork.GetMyPlayer();
 		me.m_isInLobby = inLobby;
+		me.m_isBanned = false;
+		me.m_camFormat = Vector2.zero;
 		return me;
 	}
 
@@ -41,7 +43,7 @@ public class NetworkTests : IDisposable
 	public void Dispose()
 	{
 		Setup(false);
-		TestGame.Call(SSingleton<SNetwork>.Inst, "ClearPlayers");
+		SNetwork.Players.RemoveAll(p => !p.IsMe());
 	}
 
 	/// <summary>
@@ -202,9 +204,10 @@ public class NetworkTests : IDisposable
 		Assert.Equal(Vector2.zero, me.m_camFormat);
 		Assert.Equal(0, Buffer(Me).m_pos);
 		// An unknown sender's are handled.
-		TestGame.Call(SSingleton<SNetwork>.Inst, "ClearPlayers");
+		SNetwork.Players.Remove(me);
 		SMessageSingleton<SMessagePing2>.Inst.Send(Me, 0f);
 		Flush();
+		SNetwork.Players.Add(me);
 		Assert.Equal(1 + 9, Buffer(Me).m_pos);
 	}
 

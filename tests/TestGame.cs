@@ -93,7 +93,7 @@ internal static class TestGame
 
 	/// <summary>
 	/// From the Launcher, Home or a game, gets to Home as a player does: Pause Quit and its popup
-	/// in a game, Launcher Play. Other modal screens and the Character screen are closed first.
+	/// in a game, Launcher Play. Other modal screens and the menus over Home are closed first.
 	/// </summary>
 	internal static SScreenHome ToHome()
 	{
@@ -103,8 +103,10 @@ internal static class TestGame
 		SScreenPause pause = SSingletonScreen<SScreenPause>.Inst;
 		SScreenPopup popup = SSingletonScreen<SScreenPopup>.Inst;
 		foreach (SScreen s in Screens())
-			if ((s.m_isModal && s != pause || s is SScreenCharacter || s is SScreenChooseDifficulty) && s.IsActive(false))
+			if ((s.m_isModal && s != pause || s is SScreenCharacter || s is SScreenChooseDifficulty || s is SScreenLobbies || s is SScreenChooseMultiOptions) && s.IsActive(false))
 				s.Deactivate(false);
+		if (!SGame.Playing && !launcher.IsActive(false) && !home.IsActive(false))
+			home.Activate();
 		if (SGame.Playing)
 		{
 			if (!pause.IsActive(false))
