@@ -102,8 +102,12 @@ internal static class TestGame
 		SScreenHome home = SSingletonScreen<SScreenHome>.Inst;
 		SScreenPause pause = SSingletonScreen<SScreenPause>.Inst;
 		SScreenPopup popup = SSingletonScreen<SScreenPopup>.Inst;
+		// A start, load or save under way ends first; one that a failed test left hanging is closed.
+		SScreenLoading loading = SSingletonScreen<SScreenLoading>.Inst;
+		for (Stopwatch watch = Stopwatch.StartNew(); loading.IsActive(false) && watch.Elapsed.TotalSeconds < 30; )
+			Frames(1);
 		foreach (SScreen s in Screens())
-			if ((s.m_isModal && s != pause || s is SScreenCharacter || s is SScreenChooseDifficulty || s is SScreenLobbies || s is SScreenChooseMultiOptions) && s.IsActive(false))
+			if ((s.m_isModal && s != pause || s is SScreenCharacter || s is SScreenChooseDifficulty || s is SScreenLobbies || s is SScreenChooseMultiOptions || s is SScreenLoading) && s.IsActive(false))
 				s.Deactivate(false);
 		if (!SGame.Playing && !launcher.IsActive(false) && !home.IsActive(false))
 			home.Activate();

@@ -8,6 +8,7 @@
 #define LAVA_SLOW 0.25f  /* lava moves at this fraction of water's speed */
 #define NB_CHANGES 1001
 #define RAIN 0.01f       /* water a column gets per second of rain at waterSpeed 1 */
+#define MACHINE_FLOW 1.0f /* water a powered water generator makes, or a powered pump lifts, a second */
 
 static int s_nbChanges;
 static unsigned s_rand = 2463534242u;
@@ -68,8 +69,9 @@ static void SpreadFire(CCell *grid, const CItem_PluginData *items, int k)
  * waterSpeed a second in each column. Per row, the pass writes its time, the last time lava moved
  * there (1 until then) and its number of mapped cells. Once a second of simulation, burning cells
  * ask for a fire damage tick (change type 2) if they burn, go out in water or when there is
- * nothing to burn, and spread to burnable neighbours, as lava does. The lava pressure, the
- * evaporation row and the water generators and pumps play no part here. */
+ * nothing to burn, and spread to burnable neighbours, as lava does. A powered water generator
+ * fills its cell up to 1, and a powered pump lifts the water of the cell below it into the cell
+ * above it, MACHINE_FLOW a second. The lava pressure and the evaporation row play no part here. */
 int DllProcessWaterMT(CCell *grid, CItem_PluginData *items, double simuTime, double simuDeltaTime, int isRaining, int yRain, int fastEvaporationYMax, float cloudCenter, int cloudRadius, float lavaPressure, float waterSpeed, int *changeCellPos, double *infiltrationTimes, double *lavaMovingTimes, short *nbCellsUpdated)
 {
 	(void)fastEvaporationYMax;
@@ -124,6 +126,16 @@ int DllProcessWaterMT(CCell *grid, CItem_PluginData *items, double simuTime, dou
 			}
 			if (c->m_flags & FLAG_WATERFALL)
 				c->m_flags &= ~FLAG_WATERFALL;
+			const CItem_PluginData *it = &items[c->m_contentId];
+			float machine = (c->m_flags & FLAG_POWERED) ? MACHINE_FLOW * (float)simuDeltaTime : 0;
+			if (it->m_isWaterGenerator && !lava && c->m_water < 1)
+				water[k] += machine;
+			if (it->m_isWaterPump && !(grid[k - 1].m_flags & FLAG_LAVA) && CanTake(&grid[k + 1], items, 0))
+			{
+				float f = water[k - 1] < machine ? water[k - 1] : machine;
+				water[k - 1] -= f;
+				water[k + 1] += f;
+			}
 			float left = c->m_water;
 			if (left < MIN_WATER || IsBlocking(c, items))
 				continue;
