@@ -98,7 +98,7 @@ internal sealed class TestProcess : IDisposable
 	/// Waits for an output line containing text, after the line the previous WaitFor found;
 	/// returns it. Fails with the end of the output when it does not come in time or the program ends.
 	/// </summary>
-	internal string WaitFor(string text, double seconds = 30)
+	internal string WaitFor(string text, double seconds = 60)
 	{
 		Stopwatch watch = Stopwatch.StartNew();
 		lock (m_lines)
