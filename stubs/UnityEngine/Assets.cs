@@ -95,7 +95,7 @@ namespace UnityEngine
 		static readonly Dictionary<string, Object> s_loaded = new Dictionary<string, Object>();
 		static readonly Dictionary<string, List<Sprite>> s_sheets = new Dictionary<string, List<Sprite>>();
 		/// <summary>Placeholder size of a loaded texture.</summary>
-		const int TexSize = 2048, SubSize = 64;
+		const int TexSize = 1024, SubSize = 64;
 
 		internal static string Folder => Path.Combine(Application.dataPath, "Resources");
 
