@@ -93,8 +93,6 @@ public class MultiplayerTests : IDisposable
 		}
 	}
 
-	static T Field<T>(object target, string name) => (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-
 	/// <summary>Launcher Play, then Home Multi: the Lobbies screen asks for the lobbies.</summary>
 	static void OpenLobbies(TestProcess game)
 	{
@@ -116,15 +114,15 @@ public class MultiplayerTests : IDisposable
 		SScreenChooseMultiOptions options = SSingletonScreen<SScreenChooseMultiOptions>.Inst;
 		game.Click(SSingletonScreen<SScreenLobbies>.Inst.m_btNew);
 		game.Input("wait 30");
-		game.Click(Field<CGuiOptionInput>(options, "m_guiGameName").Input);
+		game.Click(TestGame.GetField<CGuiOptionInput>(options, "m_guiGameName").Input);
 		game.Input("text " + gameName);
-		game.Click(Field<CGuiOptionInput>(options, "m_guiPassword").Input);
+		game.Click(TestGame.GetField<CGuiOptionInput>(options, "m_guiPassword").Input);
 		game.Input("text " + password);
 		// Peaceful, the first of the difficulties, and creative, after its warning.
-		Rect difficulty = game.GuiRect(Field<CGuiOptionDropDown>(options, "m_guiDifficulty").DropDown);
+		Rect difficulty = game.GuiRect(TestGame.GetField<CGuiOptionDropDown>(options, "m_guiDifficulty").DropDown);
 		game.ClickAt(difficulty.center);
 		game.ClickAt(new Vector2(difficulty.center.x, difficulty.y - 15));
-		game.Click(Field<CGuiOptionButton>(options, "m_btCheated").Button);
+		game.Click(TestGame.GetField<CGuiOptionButton>(options, "m_btCheated").Button);
 		game.Input("wait 30");
 		game.Click(SSingletonScreen<SScreenPopup>.Inst.m_btPopinYes);
 		game.Input("wait 30");

@@ -10,11 +10,6 @@ using Xunit;
 /// </summary>
 public class PlayTests
 {
-	static T Field<T>(object target, string name)
-	{
-		return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
-	}
-
 	/// <summary>Holds a binding's first key until the condition holds, then releases it.</summary>
 	static void Hold(SInputs.KeyBinding binding, Func<bool> condition)
 	{
@@ -57,7 +52,7 @@ public class PlayTests
 		TestGame.Click(home.m_btNew);
 		TestGame.Until(() => difficulty.IsActive(true));
 		TestGame.Click(difficulty.m_btHard);
-		TestGame.Click(Field<CGuiOptionButton>(difficulty, "m_btEvents").Button);
+		TestGame.Click(TestGame.GetField<CGuiOptionButton>(difficulty, "m_btEvents").Button);
 		Assert.Equal(!events, SDataOptions.HazardousEvents.Value);
 		TestGame.Click(difficulty.m_btStart);
 		TestGame.Until(() => character.IsActive(true), 60);
@@ -70,13 +65,13 @@ public class PlayTests
 		CPlayer me = SNetwork.GetMyPlayer();
 		bool female = me.m_skinIsFemale;
 		int hair = me.m_skinHairStyle;
-		TestGame.Click(Field<CGuiOptionButton>(character, "m_optionFemale").Button);
-		TestGame.Click(Field<CGuiOptionButton>(character, "m_optionHairStyle").Button);
+		TestGame.Click(TestGame.GetField<CGuiOptionButton>(character, "m_optionFemale").Button);
+		TestGame.Click(TestGame.GetField<CGuiOptionButton>(character, "m_optionHairStyle").Button);
 		Assert.Equal(!female, me.m_skinIsFemale);
 		Assert.Equal((hair + 1) % 6, me.m_skinHairStyle);
 		// A press on the eyes' palette (the control's right 480 units) picks the colour under the
 		// mouse: the top right of its first square is pure red.
-		Rect palette = Field<CGuiOptionColorPick>(character, "m_optionColorEyes").GetRect();
+		Rect palette = TestGame.GetField<CGuiOptionColorPick>(character, "m_optionColorEyes").GetRect();
 		UnityEngine.Input.MouseMove((palette.xMax - 478 + 476 * 3.5f / 48) * SOutgame.GuiToScreen, (palette.yMax - 4) * SOutgame.GuiToScreen);
 		TestGame.Input("mousedown 0");
 		TestGame.Input("mouseup 0");

@@ -10,11 +10,6 @@ using Xunit;
 /// </summary>
 public class SaveMenuTests
 {
-	static T Get<T>(object target, string name)
-	{
-		return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
-	}
-
 	static void Key(string key)
 	{
 		TestGame.Input("down " + key, "up " + key);
@@ -99,7 +94,7 @@ public class SaveMenuTests
 		TestGame.Click(pause.m_btSave);
 		TestGame.Until(() => save.IsActive(true));
 		// A name a file cannot have is refused with a message; then the player's name is taken.
-		CGuiButton[] rows = Get<CGuiButton[]>(save, "m_btFiles");
+		CGuiButton[] rows = TestGame.GetField<CGuiButton[]>(save, "m_btFiles");
 		foreach (string typed in new[] { "a/b", name })
 		{
 			TestGame.Click(rows[rows.Length - 1]);
@@ -123,10 +118,10 @@ public class SaveMenuTests
 		SScreenHome home = TestGame.ToHome();
 		TestGame.Click(home.m_btLoad);
 		TestGame.Until(() => save.IsActive(true));
-		FileInfo[] files = Get<FileInfo[]>(save, "m_files");
+		FileInfo[] files = TestGame.GetField<FileInfo[]>(save, "m_files");
 		int row = Array.FindIndex(files, f => f.Name == name + ".save");
-		Assert.True(Get<bool>(save.m_btSave, "m_isLocked"));
-		TestGame.Click(Get<CGuiButton[]>(save, "m_btFiles")[row]);
+		Assert.True(TestGame.GetField<bool>(save.m_btSave, "m_isLocked"));
+		TestGame.Click(TestGame.GetField<CGuiButton[]>(save, "m_btFiles")[row]);
 		TestGame.Click(save.m_btSave);
 		UntilLoaded();
 		Assert.Equal(pos, G.m_player.Pos);
@@ -138,16 +133,16 @@ public class SaveMenuTests
 		TestGame.Until(() => pause.IsActive(true));
 		TestGame.Click(pause.m_btLoad);
 		TestGame.Until(() => save.IsActive(true));
-		TestGame.Click(Get<CGuiButton[]>(save, "m_btFiles")[row]);
+		TestGame.Click(TestGame.GetField<CGuiButton[]>(save, "m_btFiles")[row]);
 		TestGame.Click(save.m_btDelete);
 		TestGame.Until(() => popup.IsActive(true));
 		TestGame.Click(popup.m_btPopinYes);
 		Assert.False(File.Exists(SaveFile(name)));
-		files = Get<FileInfo[]>(save, "m_files");
+		files = TestGame.GetField<FileInfo[]>(save, "m_files");
 		Assert.DoesNotContain(files, f => f.Name == name + ".save");
 
 		// A file that does not decompress: the game is left, an error is shown, then Home.
-		TestGame.Click(Get<CGuiButton[]>(save, "m_btFiles")[Array.FindIndex(files, f => f.Name == "Broken.save")]);
+		TestGame.Click(TestGame.GetField<CGuiButton[]>(save, "m_btFiles")[Array.FindIndex(files, f => f.Name == "Broken.save")]);
 		TestGame.Click(save.m_btSave);
 		TestGame.Until(() => popup.IsActive(true), 30);
 		File.Delete(SaveFile("Broken"));
@@ -179,8 +174,8 @@ public class SaveMenuTests
 			TestGame.Click(options.m_guiControls.m_bt);
 			TestGame.Until(() => controls.IsActive(true));
 			// Help's first key slot, then the key released: F6 takes F1's place.
-			object[] guiInputs = Get<object[]>(controls, "m_guiInputs");
-			TestGame.Click(Get<CGuiButton[]>(guiInputs[helpIndex], "m_bts")[0]);
+			object[] guiInputs = TestGame.GetField<object[]>(controls, "m_guiInputs");
+			TestGame.Click(TestGame.GetField<CGuiButton[]>(guiInputs[helpIndex], "m_bts")[0]);
 			Assert.True(controls.IsWaitingForInput());
 			Key("F6");
 			Assert.False(controls.IsWaitingForInput());
@@ -246,20 +241,20 @@ public class SaveMenuTests
 		int nbPages = help.m_pages.Length;
 		TestGame.Click(home.m_btHelp);
 		TestGame.Until(() => help.IsActive(true));
-		Assert.Equal(0, Get<int>(help, "m_page"));
-		Assert.True(Get<bool>(help.m_btPrev, "m_isLocked"));
+		Assert.Equal(0, TestGame.GetField<int>(help, "m_page"));
+		Assert.True(TestGame.GetField<bool>(help.m_btPrev, "m_isLocked"));
 		TestGame.Click(help.m_btNext);
-		Assert.Equal(1, Get<int>(help, "m_page"));
+		Assert.Equal(1, TestGame.GetField<int>(help, "m_page"));
 		TestGame.Click(help.m_btPrev);
-		Assert.Equal(0, Get<int>(help, "m_page"));
-		TestGame.Click(Get<CGuiButton[]>(help, "m_btPages")[nbPages - 1]);
-		Assert.Equal(nbPages - 1, Get<int>(help, "m_page"));
+		Assert.Equal(0, TestGame.GetField<int>(help, "m_page"));
+		TestGame.Click(TestGame.GetField<CGuiButton[]>(help, "m_btPages")[nbPages - 1]);
+		Assert.Equal(nbPages - 1, TestGame.GetField<int>(help, "m_page"));
 		// Next on the last page closes; F1 opens Help again at its first page.
 		TestGame.Click(help.m_btNext);
 		TestGame.Until(() => !help.IsActive(false));
 		Key("F1");
 		TestGame.Until(() => help.IsActive(true));
-		Assert.Equal(0, Get<int>(help, "m_page"));
+		Assert.Equal(0, TestGame.GetField<int>(help, "m_page"));
 
 		TestGame.Click(help.m_btCredits);
 		TestGame.Until(() => credits.IsActive(true));
@@ -287,7 +282,7 @@ public class SaveMenuTests
 		TestGame.Until(() => difficulty.IsActive(true));
 		TestGame.Click(difficulty.m_btEasy);
 		// The first creative start asks to confirm.
-		TestGame.Click(Get<CGuiOptionButton>(difficulty, "m_btCheated").Button);
+		TestGame.Click(TestGame.GetField<CGuiOptionButton>(difficulty, "m_btCheated").Button);
 		TestGame.Until(() => popup.IsActive(true));
 		TestGame.Click(popup.m_btPopinYes);
 		TestGame.Click(difficulty.m_btStart);
@@ -308,8 +303,8 @@ public class SaveMenuTests
 		Key(slot == 9 ? "Alpha0" : "Alpha" + (slot + 1));
 		Assert.Same(GItems.ultimateBrush, items.GetItemSelected());
 		TestGame.Frames(2);
-		var minerals = Get<System.Collections.Generic.List<CGuiItem>>(inventory, "m_guiBarCreativeMins");
-		int iron = Get<System.Collections.Generic.List<CItem_Mineral>>(inventory, "m_barCreativeMins").IndexOf((CItem_Mineral)GItems.iron) + 1;
+		var minerals = TestGame.GetField<System.Collections.Generic.List<CGuiItem>>(inventory, "m_guiBarCreativeMins");
+		int iron = TestGame.GetField<System.Collections.Generic.List<CItem_Mineral>>(inventory, "m_barCreativeMins").IndexOf((CItem_Mineral)GItems.iron) + 1;
 		TestGame.Click(minerals[iron]);
 		int2 cell = G.m_player.PosCell + new int2(3, 3);
 		MouseToCell(cell);
