@@ -154,17 +154,31 @@ public class ChatTests : IDisposable
 
 	/// <summary>
 	/// Runs the shared game's frames until the other game writes text (after what the last wait
-	/// found).
+	/// found); fails with the end of what it wrote.
 	/// </summary>
 	void Wait(string text, double seconds = 30)
 	{
 		int found = -1;
-		TestGame.Until(() => (found = m_client.Output.IndexOf(text, m_cursor, StringComparison.Ordinal)) >= 0, seconds);
+		System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+		TestGame.Until(() => (found = m_client.Output.IndexOf(text, m_cursor, StringComparison.Ordinal)) >= 0 || watch.Elapsed.TotalSeconds > seconds, seconds + 10);
+		string output = m_client.Output;
+		Assert.True(found >= 0, "No '" + text + "' from the other game after:\n" + output.Substring(Math.Max(m_cursor, output.Length - 4000)));
 		m_cursor = found + text.Length;
 	}
 
 	/// <summary>The other game, from its start: Launcher Play, Home Multi, the first lobby, Join.</summary>
 	void Join()
+	{
+		ClickJoin();
+		Wait("- Join a multi game");
+		Wait("- Start game complete");
+	}
+
+	/// <summary>
+	/// In the other game's Lobbies (after Launcher Play and Home Multi when it starts), once the
+	/// list has come and shows: the first lobby, then Join.
+	/// </summary>
+	void ClickJoin()
 	{
 		if (m_client == null)
 		{
@@ -180,12 +194,11 @@ public class ChatTests : IDisposable
 			Wait("steamIdRemote=" + SNetwork.MySteamID);
 		}
 		else
-			Wait("- Network: Refresh lobby");
+			Wait("- Network: OnLobbyRequested()");
+		m_client.Input("wait 30");
 		Rect list = m_client.GuiRect(SSingletonScreen<SScreenLobbies>.Inst.m_guiScroll);
 		m_client.ClickAt(new Vector2(list.x + list.width / 2, list.yMax - 20));
 		m_client.Click(SSingletonScreen<SScreenLobbies>.Inst.m_btJoin);
-		Wait("- Join a multi game");
-		Wait("- Start game complete");
 	}
 
 	static int Nb(CPlayer player) => player.m_inventory.GetStack(GItems.rock)?.m_nb ?? 0;
@@ -208,7 +221,7 @@ public class ChatTests : IDisposable
 		TestGame.Click(bt);
 	}
 
-	[Fact(Skip = "Unsteady when run after the other two-game test or under load; see the report.")]
+	[Fact]
 	public void TwoGames_ChatReachesTheOther_HostKicks_ThenBans_WhoCannotRejoin()
 	{
 		HostGame();
@@ -252,28 +265,27 @@ public class ChatTests : IDisposable
 		Wait("- Network: QuitLobby()");
 		TestGame.Until(() => !client.m_isInLobby);
 
-		// It cannot join again: the host does not answer its pings, so its Join only says so (R,
-		// a refresh, marks where its input got to).
-		Wait("- Network: Refresh lobby");
-		int from = m_cursor;
-		Rect rows = m_client.GuiRect(SSingletonScreen<SScreenLobbies>.Inst.m_guiScroll);
-		m_client.ClickAt(new Vector2(rows.x + rows.width / 2, rows.yMax - 20));
-		m_client.Input("wait 120");
-		m_client.Click(SSingletonScreen<SScreenLobbies>.Inst.m_btJoin);
-		m_client.Input("down R", "up R");
-		Wait("- Network: RequestLobbbies()");
-		Assert.DoesNotContain("- Network: Join Lobby", m_client.Output.Substring(from, m_cursor - from));
+		// It cannot join again: it enters the Steam lobby, but the host closes its session and
+		// leaves it out, so no world comes.
+		ClickJoin();
+		Wait("- Network: Join Lobby");
+		Steamworks.CSteamID lobby = (Steamworks.CSteamID)SNetworkLobbies.CurrentLobby.m_lobbyId;
+		TestGame.Until(() => Steamworks.SteamMatchmaking.GetNumLobbyMembers(lobby) == 2);
+		TestGame.Frames(400);
+		Assert.DoesNotContain("- Join a multi game", m_client.Output.Substring(m_cursor));
 		Assert.False(client.m_isInLobby);
 	}
 
-	[Fact(Skip = "Unsteady when run after the other two-game test or under load; see the report.")]
+	[Fact]
 	public void TwoGames_TheHostReloads_TheClientRejoins_TheHostQuits_TheClientLeavesToo()
 	{
 		HostGame();
 		Join();
 		TestGame.Until(() => SNetwork.Players.Exists(p => p.m_steamId == m_client.m_steamId && p.m_isInLobby));
 
-		// Quick save, quick load: the client is told to wait (JoinMe phase 0), then to join again.
+		// Quick save (once the intro is over), quick load: the client is told to wait (JoinMe phase
+		// 0), then to join again.
+		TestGame.Until(() => !SGame.HideUI);
 		TestGame.Input("down F5", "up F5");
 		TestGame.Input("down F8", "up F8");
 		Wait("SMessageJoinMe(");

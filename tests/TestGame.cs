@@ -61,9 +61,13 @@ internal static class TestGame
 		UnityEngine.Input.MouseMove(p.x, p.y);
 	}
 
-	/// <summary>Hovers a widget for three frames (focus comes a frame after it is asked), then clicks it.</summary>
+	/// <summary>
+	/// Once the widget shows (the HUD hides during the intro), hovers it for three frames (focus
+	/// comes a frame after it is asked), then clicks it.
+	/// </summary>
 	internal static void Click(CGui gui)
 	{
+		Until(gui.IsVisible);
 		MoveMouseTo(gui);
 		Frames(3);
 		UnityEngine.Input.MouseButton(0, true);

@@ -81,6 +81,11 @@ public class UnitsTests
 		Assert.True(m_player.GetHp() < hpStart);
 		Assert.True(hound.GetLastFireTime() > 100f);
 		Assert.True(Mathf.Abs(hound.Pos.x - m_player.Pos.x) < 2f);
+
+		// The player's unit goes (its player left the game): the hound lets it go.
+		SSingleton<SUnits>.Inst.RemoveUnit_Local(m_player);
+		Run(1f);
+		Assert.Null(hound.Target);
 	}
 
 	[Fact]
