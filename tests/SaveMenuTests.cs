@@ -289,7 +289,8 @@ public class SaveMenuTests
 		SScreenCharacter character = SSingletonScreen<SScreenCharacter>.Inst;
 		TestGame.Until(() => character.IsActive(true), 60);
 		TestGame.Click(character.m_btOK);
-		TestGame.Until(() => SGame.Playing && !character.IsActive(false));
+		// The intro runs once the screen has faded out: it is cut.
+		TestGame.Until(() => SGame.Playing && character.GetAlpha() == 0);
 		GVars.m_cinematicIntroTime = -1f;
 		Assert.True(SOutgame.Params.m_startCheated);
 		Assert.True(SDataOptions.CheatedPlayed);

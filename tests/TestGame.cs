@@ -78,8 +78,8 @@ internal static class TestGame
 
 	/// <summary>
 	/// From the Launcher, Home or a game, gets to a freshly generated Solo game in play as a player
-	/// does: Home New, a level and Start, then the Character screen's OK. Returns when SGame.Playing
-	/// and no modal screen is open.
+	/// does: Home New, a level and Start, then the Character screen's OK. Returns when SGame.Playing,
+	/// no modal screen is open and the Character screen has faded out (the intro runs from then).
 	/// </summary>
 	internal static void NewSoloGame()
 	{
@@ -92,7 +92,7 @@ internal static class TestGame
 		Click(difficulty.m_btStart);
 		Until(() => character.IsActive(true), 60);
 		Click(character.m_btOK);
-		Until(() => SGame.Playing && !character.IsActive(false) && Array.TrueForAll(Screens(), s => !s.m_isModal || !s.IsActive(false)));
+		Until(() => SGame.Playing && character.GetAlpha() == 0 && Array.TrueForAll(Screens(), s => !s.m_isModal || !s.IsActive(false)));
 	}
 
 	/// <summary>
