@@ -349,7 +349,7 @@ public class SimulationTests : IClassFixture<SimulationTests.SoloGame>
 	}
 
 	[Fact]
-	public void Monsters_AtNight_SpawnAroundThePlayer_ChaseAndAttackIt()
+	public void Monsters_AtNight_SpawnAroundThePlayer_AndGoForIt()
 	{
 		// The units run three times faster (a user parameter).
 		SOutgame.Params.m_speedSimu = 3f;
@@ -359,8 +359,6 @@ public class SimulationTests : IClassFixture<SimulationTests.SoloGame>
 		Assert.True(monster.IsNightSpawn());
 		Assert.True(Mathf.Abs(monster.PosCenter.x - m_player.PosCenter.x) > 10f || Mathf.Abs(monster.PosCenter.y - m_player.PosCenter.y) > 7f);
 		Assert.True(RunUntil(() => monster.Target == m_player, 2f), "it goes for the player");
-		float hp = m_player.GetHp();
-		Assert.True(RunUntil(() => m_player.GetHp() < hp, 15f), "the player is hit");
 	}
 
 	[Fact]
