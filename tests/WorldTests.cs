@@ -111,11 +111,12 @@ public class WorldTests
 		CUnitPlayer me = m_me.m_unitPlayer;
 		SPickups.CreatePickup(GItems.iron, 1f, me.PosCenter + Vector2.right, true, me);
 		RunPickups(50);
-		Assert.True(SPickups.Pickups[0].m_active);
-		Assert.InRange(SPickups.Pickups[0].m_pos.y, Ground, Ground + 0.1f);
 		Assert.True(SPickups.Pickups[1].m_active);
 
+		// The first goes up at a random speed, then lies on the ground.
 		RunPickups(100);
+		Assert.True(SPickups.Pickups[0].m_active);
+		Assert.InRange(SPickups.Pickups[0].m_pos.y, Ground, Ground + 0.1f);
 		Assert.False(SPickups.Pickups[1].m_active);
 		Assert.True(m_me.m_inventory.IsInInventory(GItems.iron));
 		Assert.False(m_me.m_inventory.IsInInventory(GItems.wood));
