@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -221,13 +222,15 @@ public class ModesTests
 		SOutgame.Params.m_startCheated = false;
 
 		// A player's F4 is only the readout: the keypad gives no items, spawns nothing, moves nobody.
-		int items = me.m_inventory.Items.Count, units = SUnits.Units.Count;
+		int items = me.m_inventory.Items.Count;
+		List<CUnit> units = new List<CUnit>(SUnits.Units);
 		float x = G.m_player.Pos.x;
 		Press("Keypad0");
 		TestGame.Input("down LeftArrow", "down Keypad0", "up Keypad0", "up LeftArrow", "down Keypad6", "wait 10", "up Keypad6");
 		Assert.False(G.m_debug);
 		Assert.Equal(items, me.m_inventory.Items.Count);
-		Assert.Equal(units, SUnits.Units.Count);
+		// Monsters come out of sight; a keypad one would come at the mouse, by the player.
+		Assert.DoesNotContain(SUnits.Units, u => !units.Contains(u) && (u.PosCenter - G.m_player.PosCenter).magnitude < 5f);
 		Assert.InRange(G.m_player.Pos.x, x - 0.5f, x + 0.5f);
 
 		// The params' dev mode (a user param) opens the dev keys: keypad moves, clock keys.
