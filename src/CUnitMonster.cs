@@ -149,15 +149,14 @@ public class CUnitMonster : CUnitPF
 	}
 
 	/// <summary>
-	/// Keeps the target while it lives, is in the world (a player who left is not) and stays within
-	/// the following distance, else looks for a player nearby: close enough, seen, or heard. Night
-	/// spawns always go for the closest player.
+	/// Keeps the target while it lives and stays within the following distance, else looks for a
+	/// player nearby: close enough, seen, or heard. Night spawns always go for the closest player.
 	/// </summary>
 	protected virtual void UpdateTarget()
 	{
 		float mult = SEnvironment.GetEnvironmentCurrent().m_monsterAggroDistMult;
 		CUnit target = m_target;
-		if (target != null && (!target.IsAlive() || !SUnits.Units.Contains(target) || (target.PosCenter - PosCenter).magnitude > G.m_distStopFollowing * mult * (m_isNightSpawn ? 2f : 1f) || (target is CUnitPlayer && (target as CUnitPlayer).IsInvisible())))
+		if (target != null && (!target.IsAlive() || (target.PosCenter - PosCenter).magnitude > G.m_distStopFollowing * mult * (m_isNightSpawn ? 2f : 1f) || (target is CUnitPlayer && (target as CUnitPlayer).IsInvisible())))
 			target = null;
 		if (target == null && GVars.SimuTime > m_lastTargetSearchTime + 0.5f && (SOutgame.Params.m_difficulty >= 0 || m_isNightSpawn))
 		{

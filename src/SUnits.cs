@@ -285,11 +285,15 @@ public class SUnits : SSingleton<SUnits>
 		return unit;
 	}
 	/// <summary>
-	/// Removes the unit here only. A dead boss leaves the time of its death for its return.
+	/// Removes the unit here only; no monster keeps it as its target (each side removes it). A
+	/// dead boss leaves the time of its death for its return.
 	/// </summary>
 	public void RemoveUnit_Local(CUnit unit)
 	{
 		m_units.Remove(unit);
+		foreach (CUnit other in m_units)
+			if (other is CUnitMonster monster && monster.Target == unit)
+				monster.SetTargetFromNetwork(null);
 		if (unit is CUnitBoss && !unit.IsAlive())
 			m_bossesDeathTime[unit.UDesc] = unit.GetDeathTime();
 		CUnitPlayer unitPlayer = unit as CUnitPlayer;
