@@ -100,7 +100,7 @@ public class GuiTests
 						Assert.False(Overlap(guis[i].GetRect(), guis[j].GetRect()), screen.name + ": buttons overlap");
 			}
 		}
-		Assert.Equal(new[] { "SScreenPause", "SScreenSave", "SScreenOptions", "SScreenControls", "SScreenHelp", "SScreenPopup" }, modals);
+		Assert.Equal(new[] { "SScreenPause", "SScreenSave", "SScreenOptions", "SScreenControls", "SScreenHelp", "SScreenCredits", "SScreenPopup" }, modals);
 		SScreenHome home = SSingletonScreen<SScreenHome>.Inst;
 		Assert.Equal(4, Array.FindAll(home.m_spBts, s => s != null).Length);
 		Assert.NotEmpty(home.m_backgrounds);

@@ -264,6 +264,12 @@ public class SaveMenuTests
 		// Some forty seconds later the text has gone by and the credits close.
 		credits.m_timeStart -= 40f;
 		TestGame.Until(() => !credits.IsActive(false));
+		// Escape closes the credits, and Help beneath them with a second Escape.
+		TestGame.Click(help.m_btCredits);
+		TestGame.Until(() => credits.IsActive(true));
+		Key("Escape");
+		TestGame.Until(() => !credits.IsActive(false));
+		Assert.True(help.IsActive(true));
 		Key("Escape");
 		TestGame.Until(() => !help.IsActive(false));
 		Assert.True(home.IsActive(true));
