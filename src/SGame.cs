@@ -2,8 +2,8 @@
  * The game in progress. Playing is true from the end of a start (new game, join or load) until
  * QuitGame. Each simulation step advances the day clock (dawn ends the night for the mode), the
  * clouds and rain, the lava pressure, the intro and rocket cinematics and the autosave. Each frame
- * moves the world camera after the local player, applies the zoom and shakes, finds the mouse in
- * the world and picks the music ambiance.
+ * moves the world camera after the local player, applies the zoom and shakes, counts the play
+ * time, finds the mouse in the world and picks the music ambiance.
  */
 using UnityEngine;
 
@@ -40,14 +40,14 @@ public class SGame : SSingleton<SGame>
 	public static Vector2 MouseWorldPos => Inst.m_mouseWorldPos;
 	public static int2 MouseWorldPosInt => new int2(Mathf.FloorToInt(Inst.m_mouseWorldPos.x), Mathf.FloorToInt(Inst.m_mouseWorldPos.y));
 	/// <summary>
-	/// The cell under the mouse; an empty cell off the grid.
+	/// The cell under the mouse; an empty cell off the grid or with no grid.
 	/// </summary>
 	public static CCell MouseCell
 	{
 		get
 		{
 			int2 p = MouseWorldPosInt;
-			return p.x >= 0 && p.y >= 0 && p.x < SWorld.Gs.x && p.y < SWorld.Gs.y ? SWorld.Grid[p.x, p.y] : default(CCell);
+			return SWorld.Grid != null && p.x >= 0 && p.y >= 0 && p.x < SWorld.Gs.x && p.y < SWorld.Gs.y ? SWorld.Grid[p.x, p.y] : default(CCell);
 		}
 	}
 	public static bool HideUI => SScreenHud.m_hideUIOption || CinematicNoUINorSave;
@@ -319,6 +319,8 @@ public class SGame : SSingleton<SGame>
 	protected override void OnUpdate()
 	{
 		UpdateCamera();
+		// Play time, for the stats
+		SSingleton<SSteamStats>.Inst.IncreasePlayTime();
 
 		// The mouse in the world, through the camera just placed
 		Vector2 mouseFromCenter = (Vector2)Input.mousePosition - new Vector2(Screen.width, Screen.height) / 2f;

@@ -200,12 +200,29 @@ public class ModesTests
 		}
 		SSteamStats.SetStat("ach_test", 1, true);
 		Assert.Contains("ach_test=1", File.ReadAllText(file));
+		// The seconds played, counted each frame of the game, are stored when it is quit.
 		ToHome();
+		Assert.Matches("time_played_hours=[1-9]", File.ReadAllText(file));
 	}
 
 	[Fact]
 	public void F4ShowsTheReadout_KeypadCheatsStayLockedForAPlayer_TheParamsDevModeOpensTheDevKeys()
 	{
+		// At the program's start, before any world: F4 on Home shows the readout with no error.
+		ToHome();
+		string steam = Directory.CreateTempSubdirectory("debug-steam-").FullName;
+		using (TestProcess game = new TestProcess(steam, 76561198000000041, "Debug", 60))
+		{
+			game.WaitFor("Init application complete");
+			game.Input("wait 40");
+			game.Click(SSingletonScreen<SScreenLauncher>.Inst.m_btPlay);
+			game.WaitFor("Refresh screen size");
+			// A line the player cannot read marks, in its output, ten frames of the readout.
+			game.Input("wait 40", "down F4", "up F4", "wait 10", "readout shown");
+			game.WaitFor("cannot read the line 'readout shown'");
+			Assert.DoesNotContain("Exception", game.Output);
+		}
+		Directory.Delete(steam, true);
 		SoloGame();
 		SScreenDebug debug = SSingletonScreen<SScreenDebug>.Inst;
 		CPlayer me = SNetwork.GetMyPlayer();
