@@ -47,7 +47,7 @@ public class SGame : SSingleton<SGame>
 		get
 		{
 			int2 p = MouseWorldPosInt;
-			return SWorld.Grid != null && p.x >= 0 && p.y >= 0 && p.x < SWorld.Gs.x && p.y < SWorld.Gs.y ? SWorld.Grid[p.x, p.y] : default(CCell);
+			return SWorld.Grid != null && SWorld.IsInWorld(p, 0) ? SWorld.Grid[p.x, p.y] : default(CCell);
 		}
 	}
 	public static bool HideUI => SScreenHud.m_hideUIOption || CinematicNoUINorSave;

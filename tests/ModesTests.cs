@@ -209,7 +209,7 @@ public class ModesTests
 	public void F4ShowsTheReadout_KeypadCheatsStayLockedForAPlayer_TheParamsDevModeOpensTheDevKeys()
 	{
 		// At the program's start, before any world: F4 on Home shows the readout with no error.
-		ToHome();
+		TestGame.Boot();
 		string steam = Directory.CreateTempSubdirectory("debug-steam-").FullName;
 		using (TestProcess game = new TestProcess(steam, 76561198000000041, "Debug", 60))
 		{
