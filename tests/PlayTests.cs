@@ -80,7 +80,8 @@ public class PlayTests
 		int hairRandom = me.m_skinHairStyle;
 
 		TestGame.Click(character.m_btOK);
-		TestGame.Until(() => !character.IsActive(false));
+		// Fading out, it still pins the intro's start (TestGame.NewSoloGame).
+		TestGame.Until(() => !character.IsActive(false) && character.GetAlpha() == 0);
 		Assert.True(SGame.Playing);
 		Assert.False(SMain.IsPaused);
 		Assert.True(SSingletonScreen<SScreenHud>.Inst.IsActive(false));

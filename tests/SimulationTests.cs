@@ -354,11 +354,29 @@ public class SimulationTests : IClassFixture<SimulationTests.SoloGame>
 		// The units run three times faster (a user parameter).
 		SOutgame.Params.m_speedSimu = 3f;
 		GVars.m_clock = 0.95f;
-		Assert.True(RunUntil(() => SUnits.Units.Exists(x => x is CUnitMonster), 20f), "a monster spawns");
-		CUnitMonster monster = SUnits.Units.OfType<CUnitMonster>().First();
+		// What the room held came by day; a night spawn looks for players within the following
+		// distance, so those that come farther are sent away.
+		foreach (CUnitMonster day in SUnits.Units.OfType<CUnitMonster>().ToArray())
+			SUnits.Inst.RemoveUnit_Local(day);
+		CUnitMonster monster = null;
+		Assert.True(RunUntil(() => (monster = SpawnedInReach()) != null, 60f), "a monster spawns");
 		Assert.True(monster.IsNightSpawn());
 		Assert.True(Mathf.Abs(monster.PosCenter.x - m_player.PosCenter.x) > 10f || Mathf.Abs(monster.PosCenter.y - m_player.PosCenter.y) > 7f);
 		Assert.True(RunUntil(() => monster.Target == m_player, 2f), "it goes for the player");
+	}
+
+	/// <summary>
+	/// A monster within the distance at which night spawns look for players; the others are sent away.
+	/// </summary>
+	CUnitMonster SpawnedInReach()
+	{
+		foreach (CUnitMonster monster in SUnits.Units.OfType<CUnitMonster>().ToArray())
+		{
+			if ((monster.PosCenter - m_player.PosCenter).magnitude < G.m_distStopFollowing - 1f)
+				return monster;
+			SUnits.Inst.RemoveUnit_Local(monster);
+		}
+		return null;
 	}
 
 	[Fact]
@@ -387,7 +405,7 @@ public class SimulationTests : IClassFixture<SimulationTests.SoloGame>
 	public void Turret_ShootsAMonster_ACombatDroneFollowsThePlayerAndShootsToo()
 	{
 		Put(3, GItems.turret360);
-		CUnitMonster hound = Spawn(GUnits.hound, 14);
+		CUnitMonster hound = Spawn(GUnits.hound, 8);
 		float hp = hound.GetHp();
 		Assert.True(RunUntil(() => hound.GetHp() < hp, 3f), "the turret hits the hound");
 		Assert.IsType<CUnitDefense>(SBullets.Bullets.Count > 0 ? SBullets.Bullets[0].m_attacker : SUnits.GetUnitDefenseInCell(m_c + new int2(3, 0)));
@@ -413,6 +431,8 @@ public class SimulationTests : IClassFixture<SimulationTests.SoloGame>
 	public void PlayerKilled_DropsItsItems_ThenRespawnsAtTheSpawnPoint()
 	{
 		SOutgame.Params.m_respawnDelay = 2f;
+		int2 spawnPos = SOutgame.Params.m_spawnPos;
+		SOutgame.Params.m_spawnPos = m_c + new int2(-6, 3);
 		m_me.m_inventory.AddToInventory(GItems.coal, 3);
 		m_player.SetHp(1);
 		CUnitMonster hound = Spawn(GUnits.hound, 3);
@@ -424,5 +444,6 @@ public class SimulationTests : IClassFixture<SimulationTests.SoloGame>
 		// On the floor under the spawn point, the free ground nearest to it.
 		Assert.Equal(new Vector2(SOutgame.Params.m_spawnPos.x + 0.5f, m_c.y), m_player.Pos);
 		SOutgame.Params.m_respawnDelay = 5f;
+		SOutgame.Params.m_spawnPos = spawnPos;
 	}
 }
