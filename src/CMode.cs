@@ -156,7 +156,7 @@ public class CMode : CDesc
 
 	/// <summary>
 	/// Veins started in each period x period square of rect and kept inside it: random walks of
-	/// length cells, width cells thick. A null item digs tunnels. replaceOnly: null replaces anything, CItem.None only
+	/// length cells, width cells thick. A null item digs tunnels. replaceOnly: null replaces any filled cell, CItem.None only
 	/// empty cells, an item only cells of that item. bg, if given, becomes the cells' background;
 	/// clearWater removes the water of the cells written.
 	/// </summary>
@@ -276,7 +276,7 @@ public class CMode : CDesc
 			{
 				bool inDisc = (new Vector2(i + 0.5f, j + 0.5f) - center).sqrMagnitude <= radius * radius || (i == (int)center.x && j == (int)center.y);
 				ushort id = SWorld.Grid[i, j].m_contentId;
-				if (!inDisc || (replaceOnly == CItem.None ? id != 0 : replaceOnly != null && id != replaceOnly.m_id))
+				if (!inDisc || (replaceOnly == CItem.None ? id != 0 : replaceOnly != null ? id != replaceOnly.m_id : id == 0))
 				{
 					continue;
 				}

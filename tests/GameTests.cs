@@ -136,6 +136,12 @@ public class GameTests : IDisposable
 		// Solo puts the spawn one cell above its surface line, between rows 716 and 737.
 		Assert.InRange(SOutgame.Params.m_spawnPos.y, 717, 738);
 		AssertPlayerOnFreeGround();
+		// The rock veins stay in the ground: the air over the surface line, where the crash site
+		// is, holds none of their rock.
+		int[] surface = TestGame.GetField<int[]>(SOutgame.Mode, "m_surfaceLine");
+		for (int x = 1; x < SWorld.Gs.x - 1; x++)
+			for (int y = surface[x] + 1; y < 737; y++)
+				Assert.NotSame(GItems.rock, SWorld.Grid[x, y].GetContent());
 	}
 
 	[Fact]
