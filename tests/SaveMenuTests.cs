@@ -72,7 +72,8 @@ public class SaveMenuTests
 		Key("F8");
 		UntilLoaded();
 		Assert.NotSame(player, G.m_player);
-		Assert.Equal(pos, G.m_player.Pos);
+		// Where it was saved, give or take what a puddle's flow pushes it by.
+		Assert.InRange((G.m_player.Pos - pos).magnitude, 0f, 0.5f);
 		Assert.Same(content, SWorld.Grid[ground.x, ground.y].GetContent());
 		Assert.InRange(GVars.m_clock, clock - 0.11f, clock - 0.09f);
 	}
@@ -124,7 +125,7 @@ public class SaveMenuTests
 		TestGame.Click(TestGame.GetField<CGuiButton[]>(save, "m_btFiles")[row]);
 		TestGame.Click(save.m_btSave);
 		UntilLoaded();
-		Assert.Equal(pos, G.m_player.Pos);
+		Assert.InRange((G.m_player.Pos - pos).magnitude, 0f, 0.5f);
 		Assert.False(save.IsActive(false));
 
 		// Pause Load, the file, Delete and Yes remove it from the disk and the list.

@@ -433,6 +433,9 @@ public class SimulationTests : IClassFixture<SimulationTests.SoloGame>
 		SOutgame.Params.m_respawnDelay = 2f;
 		int2 spawnPos = SOutgame.Params.m_spawnPos;
 		SOutgame.Params.m_spawnPos = m_c + new int2(-6, 3);
+		// A rain's puddle on the floor keeps no one from spawning there.
+		for (int dx = -HalfWidth; dx <= HalfWidth; dx++)
+			SWorld.Grid[m_c.x + dx, m_c.y].m_water = 0.3f;
 		m_me.m_inventory.AddToInventory(GItems.coal, 3);
 		m_player.SetHp(1);
 		CUnitMonster hound = Spawn(GUnits.hound, 3);

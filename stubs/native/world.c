@@ -55,13 +55,14 @@ int DllGetSaveOffset(int build, int x)
 	return 0;
 }
 
-/* A cell and the one above it free and dry, with a block below. */
+/* A cell and the one above it free, with a block below: no lava at the feet and the head dry (a
+ * puddle the rain left is no bar). */
 static int IsSpawnCell(CCell *grid, CItem_PluginData *items, int x, int y)
 {
 	if (x < 1 || x >= g_gs.x - 1 || y < 1 || y >= g_gs.y - 2)
 		return 0;
 	CCell *c = &grid[IDX(x, y)];
-	return !IsBlocking(c, items) && !IsBlocking(c + 1, items) && c->m_water <= 0.01f && c[1].m_water <= 0.01f
+	return !IsBlocking(c, items) && !IsBlocking(c + 1, items) && !(c->m_flags & FLAG_LAVA) && c[1].m_water <= 0.01f
 		&& IsBlocking(c - 1, items);
 }
 
