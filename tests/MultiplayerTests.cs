@@ -138,6 +138,8 @@ public class MultiplayerTests : IDisposable
 		Host(host, "Cave", "secret");
 		OpenLobbies(client);
 		host.WaitFor("- Start game complete");
+		// The lobby is made once the game has started; the host lists it once its data is set.
+		host.WaitFor(": hostName=Hosty ");
 		// Listed with the game's params, then pinged: its build comes with the host's answer.
 		client.Input("down R", "up R");
 		Assert.Contains("creative=True", client.WaitFor(": hostName=Hosty "));

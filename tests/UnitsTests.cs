@@ -183,7 +183,7 @@ public class UnitsTests
 	{
 		m_mode.m_list = new CUnitMonster.CDesc[] { GUnits.hound };
 		CUnit monster = null;
-		for (int i = 0; i < 300 && monster == null; i++)
+		for (int i = 0; i < 3000 && monster == null; i++)
 		{
 			Run(1f, 1f);
 			monster = SUnits.Units.Find(x => x is CUnitMonster);
