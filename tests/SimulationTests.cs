@@ -354,10 +354,9 @@ public class SimulationTests : IClassFixture<SimulationTests.SoloGame>
 		// The units run three times faster (a user parameter).
 		SOutgame.Params.m_speedSimu = 3f;
 		GVars.m_clock = 0.95f;
-		// What the room held came by day; a night spawn looks for players within the following
-		// distance, so those that come farther are sent away.
-		foreach (CUnitMonster day in SUnits.Units.OfType<CUnitMonster>().ToArray())
-			SUnits.Inst.RemoveUnit_Local(day);
+		// What the room held came by day: it is made again at night. A night spawn looks for
+		// players within the following distance, so those that come farther are sent away.
+		Room(m_c);
 		CUnitMonster monster = null;
 		Assert.True(RunUntil(() => (monster = SpawnedInReach()) != null, 60f), "a monster spawns");
 		Assert.True(monster.IsNightSpawn());
