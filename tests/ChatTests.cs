@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -176,9 +177,9 @@ public class ChatTests : IDisposable
 
 	/// <summary>
 	/// In the other game's Lobbies (after Launcher Play and Home Multi when it starts), once the
-	/// list has come and shows: the first lobby, then Join.
+	/// list has come and shows (unless waited for already): the first lobby, then Join.
 	/// </summary>
-	void ClickJoin()
+	void ClickJoin(bool waitList = true)
 	{
 		if (m_client == null)
 		{
@@ -193,7 +194,7 @@ public class ChatTests : IDisposable
 			// The host's answer to its ping, which Join needs.
 			Wait("steamIdRemote=" + SNetwork.MySteamID);
 		}
-		else
+		else if (waitList)
 			Wait("- Network: OnLobbyRequested()");
 		m_client.Input("wait 30");
 		Rect list = m_client.GuiRect(SSingletonScreen<SScreenLobbies>.Inst.m_guiScroll);
@@ -265,14 +266,19 @@ public class ChatTests : IDisposable
 		Wait("- Network: QuitLobby()");
 		TestGame.Until(() => !client.m_isInLobby);
 
-		// It cannot join again: it enters the Steam lobby, but the host closes its session and
-		// leaves it out, so no world comes.
-		ClickJoin();
-		Wait("- Network: Join Lobby");
-		Steamworks.CSteamID lobby = (Steamworks.CSteamID)SNetworkLobbies.CurrentLobby.m_lobbyId;
-		TestGame.Until(() => Steamworks.SteamMatchmaking.GetNumLobbyMembers(lobby) == 2);
-		TestGame.Frames(400);
-		Assert.DoesNotContain("- Join a multi game", m_client.Output.Substring(m_cursor));
+		// It cannot join again: the host drops its messages, pings included. Once its lobby browser
+		// has had no answer for over 3 s, Join tells that the host does not answer: it does not
+		// enter the Steam lobby, and no world comes.
+		Wait("- Network: OnLobbyRequested()");
+		do Wait("because ping not received for ", 60);
+		while (float.Parse(m_client.Output.Substring(m_cursor).Split('s')[0], CultureInfo.InvariantCulture) <= 3);
+		int click = m_cursor;
+		ClickJoin(false);
+		m_client.Input("wait 30", "join clicked");
+		Wait("cannot read the line 'join clicked'");
+		Assert.DoesNotContain("- Network: Join Lobby", m_client.Output.Substring(click));
+		Assert.DoesNotContain("- Join a multi game", m_client.Output.Substring(click));
+		Assert.Equal(1, Steamworks.SteamMatchmaking.GetNumLobbyMembers((Steamworks.CSteamID)SNetworkLobbies.CurrentLobby.m_lobbyId));
 		Assert.False(client.m_isInLobby);
 	}
 

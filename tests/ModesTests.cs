@@ -239,6 +239,8 @@ public class ModesTests
 		SOutgame.Params.m_startCheated = false;
 
 		// A player's F4 is only the readout: the keypad gives no items, spawns nothing, moves nobody.
+		// With the world's pickups (the crash site's scrap) taken away, an item gained is a cheat's.
+		SSingleton<SPickups>.Inst.CleanAll();
 		int items = me.m_inventory.Items.Count;
 		List<CUnit> units = new List<CUnit>(SUnits.Units);
 		float x = G.m_player.Pos.x;
