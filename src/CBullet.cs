@@ -381,7 +381,7 @@ public class CBullet : CDesc
 							// The shield absorbs damage up to its current value first. 30 damage
 							// against a shield of 20 leaves 10 for the player, drops the shield to
 							// 0, and pops 20 as shield text.
-							CItem_Device shelfBool = SItems.GetMyInventory().GetBestActiveOfGroup("Shield", true);
+							CItem_Device shelfBool = (unit as CUnitPlayer).GetPlayer().m_inventory.GetBestActiveOfGroup("Shield", true);
 							if (shelfBool != null)
 							{
 								CItemVars vars = shelfBool.GetVars(unit as CUnitPlayer);

@@ -64,14 +64,13 @@ public class CItem
             m_tile.CreateSprite(m_tileTextureName);
         }
 
-        // An icon with neither sprites nor a texture name gets the shared items_icons sheet; in
-        // every other case where a tile exists, the icon is replaced by a copy of the tile's cell
-        // on the tile's texture.
+        // An icon with neither sprites nor a texture name gets the shared items_icons sheet; an
+        // item with no icon but a tile gets a copy of the tile's cell on the tile's texture.
         if (m_tileIcon != null && m_tileIcon.m_sprites == null && m_tileIcon.m_textureName == null)
         {
             m_tileIcon.m_textureName = "items_icons";
         }
-        else if (m_tile != null)
+        else if (m_tileIcon == null && m_tile != null)
         {
             m_tileIcon = new CTile(m_tile.m_tileIndex.x, m_tile.m_tileIndex.y, 1, m_tile.m_tileSize.x, m_tile.m_tileSize.y);
             m_tileIcon.m_textureName = m_tile.m_textureName;

@@ -25,7 +25,7 @@ public class CTile
 
 	public CTile Clone()
 	{
-		return new CTile(m_tileIndex.x, m_tileIndex.y, m_nbImages, m_tileSize.x, m_tileSize.y);
+		return new CTile(m_tileIndex.x, m_tileIndex.y, m_nbImages, m_tileSize.x, m_tileSize.y) { m_textureSize = m_textureSize };
 	}
 
 	/// <summary>
@@ -50,9 +50,9 @@ public class CTile
 		{
 			m_sprites[i] = SResources.GetSprite(textureName, new Rect(ti*m_tileSize.x, tj*m_tileSize.y, m_tileSize.x, m_tileSize.y));
 			ti++;
-			// After each image ti advances, and once (ti+1) times the tile width reaches
+			// After each image ti advances, and once ti times the tile width reaches
 			// m_textureSize, it restarts at column 0 of the next row.
-			if ((ti+1)*m_tileSize.x >= m_textureSize)
+			if (ti*m_tileSize.x >= m_textureSize)
 			{
 				ti = 0;
 				tj++;

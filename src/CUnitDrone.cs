@@ -55,7 +55,7 @@ public class CUnitDrone : CUnitPF
 					// player.
 					Damage(m_hp * 2f, this);
 					GVars.m_droneLastTimeDontEnter = GVars.SimuTime;
-					ComputeNewObjectiveCell();
+					cUnitDrone.ComputeNewObjectiveCell();
 					cUnitDrone.TeleportToObjective();
 				}
 				else

@@ -1,6 +1,6 @@
 /*
  * Moves a unit along a grid path made of small signed offsets relative to m_pfStart, the cell
- * under the unit's center when the path was set. ComputePathfinding asks the world route finder
+ * of the position the path was computed from. ComputePathfinding asks the world route finder
  * for a new path no more often than a delay allows. It then drops the front waypoint once the unit
  * is close enough, and records the first impassable waypoint. SetPfPath installs a path computed
  * elsewhere. Update draws the route when both debug flags are on. m_pfLastChangeTime is refreshed
@@ -58,8 +58,8 @@ public class CUnitPF : CUnit {
             m_pfPath.Add(pfPathComputed[i]);
         }
   
-        // Offsets are resolved against the cell under the unit's current center.
-        m_pfStart = new int2(PosCenter);
+        // Offsets are resolved against the cell of the position the path was computed from.
+        m_pfStart = new int2(startPos);
         m_pfObjective = objectivePos;
         m_pfLastTime = GVars.SimuTime;
         m_pfLastIsSuccessful = true;

@@ -136,7 +136,7 @@ public class SDataLua : SSingleton<SDataLua>
 		// Register list of floats
 		Script.GlobalOptions.CustomConverters.SetScriptToClrCustomConversion(DataType.Table, typeof(IList<float>), dynVal =>
 		{
-			return dynVal.Table.Values.Convert<float>(DataType.Table);
+			return dynVal.Table.Values.Convert<float>(DataType.Number).ToList();
 		});
 
 		// Register functions available on lua side

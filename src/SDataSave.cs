@@ -447,9 +447,9 @@ public class SDataSave : SSingleton<SDataSave>
                 while (numIter++ < 10000000 && mineralToCheck.m_nb < mineralToCheck.m_nbMin)
                 {
                     int2 pos = new int2(UnityEngine.Random.Range(checkRect.x, checkRect.xMax), UnityEngine.Random.Range(checkRect.y, checkRect.yMax));
-                    // After 2,000,000 tries, any mineral cell becomes eligible, not only the
-                    // previous material.
-                    if (SWorld.Grid[pos.x, pos.y].m_contentId == mineralToCheck.m_mineralPrevious.m_id || (numIter > 2000000 && SWorld.Grid[pos.x, pos.y].GetContent() is CItem_Mineral))
+                    // After 2,000,000 tries, any cell of another mineral becomes eligible, not only
+                    // the previous material.
+                    if (SWorld.Grid[pos.x, pos.y].m_contentId == mineralToCheck.m_mineralPrevious.m_id || (numIter > 2000000 && SWorld.Grid[pos.x, pos.y].GetContent() is CItem_Mineral && SWorld.Grid[pos.x, pos.y].m_contentId != mineralToCheck.m_mineral.m_id))
                     {
                         // The preference for being next to sky or tunnel is dropped after
                         // 1,000,000 tries, so placement can still finish.
@@ -483,7 +483,7 @@ public class SDataSave : SSingleton<SDataSave>
             sw.WriteLine("This folder is not used anymore since the v0.3 update and its save files are not compatible anymore. Please use the steam \"v0.25\" branch to continue playing them.");
             sw.WriteLine("v0.3+ saved games are now located in the [C:/Users/<username>/Documents/Dig or Die/<steamid>/Saves/Solo] folder.");
             sw.WriteLine("For any question, please use the game forum: http://steamcommunity.com/app/315460/discussions/");
-            sw.Flush();
+            sw.Close();
         }
     }
    

@@ -115,6 +115,8 @@ public class SEnvironment : SSingleton<SEnvironment>
                     // Remove non-chosable events
                     eventsToKick.RemoveAll(x => x == null || x.m_minDay > GVars.m_nbNightsSurvived);
                     debug += "\n- Events to choose - filtered: "; eventsToKick.ForEach(x => debug += (x.m_id + ", "));
+                    if (eventsToKick.Count == 0)
+                        return;
 
                     // Getting the N oldest events
                     eventsToKick = eventsToKick.GetRange(0, Mathf.Min(eventsToKick.Count, Mathf.Max(2, (int)(0.3f * possibleEnvs.Count))));

@@ -262,6 +262,7 @@ public class SItems : SSingleton<SItems>
                 // destinations start at 1.
                 if (CItem_MachineTeleport.TeleportersPos.Count > 0)
                 {
+                    m_activableItem = null;
                     m_activableItemPos = Vector2.zero;
                     maxDistance = float.MaxValue;
                     int2 refTelporterPos = CItem_MachineTeleport.TeleportersPos[0];

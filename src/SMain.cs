@@ -78,7 +78,7 @@ public class SMain : SSingletonMono<SMain>
 	protected void Awake()
 	{
 		// General
-		G.m_version = float.Parse((Resources.Load("version_number") as TextAsset).text);
+		G.m_version = float.Parse((Resources.Load("version_number") as TextAsset).text, System.Globalization.CultureInfo.InvariantCulture);
 		int versionBuild = int.Parse((Resources.Load("version_build") as TextAsset).text);
 		int devModeBoost = 0;
 		// Editor builds add 0 to the build number and player builds add 1.

@@ -30,7 +30,7 @@ public class SMessageRequestDig : SMessageSingleton<SMessageRequestDig>
 		ushort2 pos = m_buffer.ReadUShort2();
 		short damage = m_buffer.ReadShort();
 		CItemCell content = SWorld.Grid[pos.x, pos.y].GetContent();
-		UnityEngine.Color color = (UnityEngine.Color)((content != null) ? content.m_mainColor : ((SGame.MouseCell.GetBackwall() != null) ? SGame.MouseCell.GetBackwall().m_mainColor : new UnityEngine.Color32(byte.MaxValue, 127, 0, byte.MaxValue)));
+		UnityEngine.Color color = (UnityEngine.Color)((content != null) ? content.m_mainColor : ((SWorld.Grid[pos.x, pos.y].GetBackwall() != null) ? SWorld.Grid[pos.x, pos.y].GetBackwall().m_mainColor : new UnityEngine.Color32(byte.MaxValue, 127, 0, byte.MaxValue)));
 		SSingleton<SParticles>.Inst.EmitMultiple(3, new UnityEngine.Rect(pos.x, pos.y, 1f, 1f), 10f, color, SParticles.Type.Miniturizor, new UnityEngine.Rect(player.m_unitPlayerId, 1f, 0f, 0f));
 		CUnitPlayer cUnitPlayer = SUnits.GetUnit(player.m_unitPlayerId) as CUnitPlayer;
 		if (cUnitPlayer != null)

@@ -30,9 +30,11 @@ public class SMessageRequestRemoveWire : SMessageSingleton<SMessageRequestRemove
 			return;
 		}
 		ushort2 pos = m_buffer.ReadUShort2();
+		bool hadWire = SWorld.Grid[pos.x, pos.y].HasFlag(CCell.Flag_HasWireRight | CCell.Flag_HasWireTop);
 		SWorld.Grid[pos.x, pos.y].SetFlag(CCell.Flag_HasWireRight, val: false);
 		SWorld.Grid[pos.x, pos.y].SetFlag(CCell.Flag_HasWireTop, val: false);
 		SWorldNetwork.OnSetContent(pos.x, pos.y);
-		player.m_inventory.AddToInventory(GItems.electricWire, 1);
+		if (hadWire)
+			player.m_inventory.AddToInventory(GItems.electricWire, 1);
 	}
 }

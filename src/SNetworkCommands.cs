@@ -174,7 +174,7 @@ public class SNetworkCommands : SSingleton<SNetworkCommands>
                         CItemCell itemCell = SSingleton<SWorld>.Inst.GetCellContent(new int2(i, j));
                         if (itemCell != null && itemCell.m_codeName.ToLower().Contains(arg.ToLower()))
                         {
-                            if (nbFound++ <= 10)
+                            if (nbFound++ < 10)
                                 SSingletonScreen<SScreenHudChat>.Inst.AddChatMessage_Local(null, "- " + itemCell.m_codeName + " found at " + i + ":" + j, false);
                         }
                     }
@@ -183,7 +183,7 @@ public class SNetworkCommands : SSingleton<SNetworkCommands>
                 {
                     if (SPickups.Pickups[i] != null && SPickups.Pickups[i].m_active && SPickups.Pickups[i].m_item.m_codeName.ToLower().Contains(arg.ToLower()))
                     {
-                        if (nbFound++ <= 10)
+                        if (nbFound++ < 10)
                             SSingletonScreen<SScreenHudChat>.Inst.AddChatMessage_Local(null, "- " + SPickups.Pickups[i].m_item.m_codeName + " pickup found at " + SPickups.Pickups[i].m_pos);
                     }
                 }

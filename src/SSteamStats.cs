@@ -131,7 +131,7 @@ public class SSteamStats : SSingleton<SSteamStats>
 
     internal void IncreasePlayTime()
     {
-        m_playTime += SMain.DeltaTimeFrame;
+        m_playTime += SMain.DeltaTimeFrame / 3600f;
         // True once per whole second crossed: e.g. 9.98 to 10.01 gives 9 vs 10.
         if ((int)(SMain.TimeFrame) != (int)(SMain.TimeFrame - SMain.DeltaTimeFrame))
         {

@@ -573,8 +573,7 @@ public class SWorldDll : SSingleton<SWorldDll>
             for (int k = 0; grid[i, j + k].GetContent() == plant; k++)
             {
                 grid[i, j + k].SetDeadPlant(true);
-                // This notifies cell (i, j) on every pass, not (i, j+k).
-                SWorldNetwork.OnSetContent(i, j);
+                SWorldNetwork.OnSetContent(i, j + k);
             }
         }
     }

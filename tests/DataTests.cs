@@ -58,6 +58,8 @@ public class DataTests
 		string log = LoadMods();
 		Assert.DoesNotContain("Error:", log);
 		Assert.DoesNotContain("Lua error", log);
+		// A Lua list of numbers reads as a list of floats.
+		Assert.Equal(new[] { 1.5f, -2f }, new Script().DoString("return { 1.5, -2 }").ToObject<IList<float>>());
 
 		string[] sounds = SoundsAskedById.Concat(AttackSoundNames()).Distinct().ToArray();
 		Assert.Contains("fireball", sounds);

@@ -200,19 +200,21 @@ public class ModesTests
 		}
 		SSteamStats.SetStat("ach_test", 1, true);
 		Assert.Contains("ach_test=1", File.ReadAllText(file));
-		// The seconds played, counted each frame of the game, are stored when it is quit.
+		// The time played, counted each frame of the game, is stored in hours when it is quit.
 		ToHome();
-		Assert.Matches("time_played_hours=[1-9]", File.ReadAllText(file));
+		Assert.Matches("time_played_hours=0\\.0*[1-9]", File.ReadAllText(file));
 	}
 
 	[Fact]
 	public void F4ShowsTheReadout_KeypadCheatsStayLockedForAPlayer_TheParamsDevModeOpensTheDevKeys()
 	{
 		// At the program's start, before any world: F4 on Home shows the readout with no error.
+		// The language writes decimals with a comma: the version is read all the same.
 		TestGame.Boot();
 		string steam = Directory.CreateTempSubdirectory("debug-steam-").FullName;
-		using (TestProcess game = new TestProcess(steam, 76561198000000041, "Debug", 60))
+		using (TestProcess game = new TestProcess(steam, 76561198000000041, "Debug", 60, "LC_ALL=fr_FR.UTF-8"))
 		{
+			Assert.Contains("Version = 1,1 ", game.WaitFor("- Application started"));
 			game.WaitFor("Init application complete");
 			game.Input("wait 40");
 			game.Click(SSingletonScreen<SScreenLauncher>.Inst.m_btPlay);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -303,6 +304,13 @@ public class SimulationTests : IClassFixture<SimulationTests.SoloGame>
 		Run(0.2f);
 		Assert.NotSame(eclipse, SEnvironment.GetEvent());
 		Assert.Equal(G.m_sunLightDay, G.m_sunLight);
+		// While every event waits for more nights, the host picks none.
+		List<CEnvironment> envs = SDataLua.GetDescList<CEnvironment>("list_environments");
+		envs.ForEach(x => x.m_minDay += 100);
+		GVars.m_eventIdNum = -1;
+		TestGame.Call(SSingleton<SEnvironment>.Inst, "OnUpdateSimu");
+		envs.ForEach(x => x.m_minDay -= 100);
+		Assert.Null(SEnvironment.GetEvent());
 		SOutgame.Params.m_eventsActive = false;
 		GVars.m_eventIdNum = -1;
 	}

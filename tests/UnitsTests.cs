@@ -89,6 +89,22 @@ public class UnitsTests
 	}
 
 	[Fact]
+	public void MonsterBullet_IsTakenByTheShieldOfThePlayerItHits()
+	{
+		CPlayer other = new CPlayer(88) { m_unitPlayerId = 1 };
+		SNetwork.Players.Add(other);
+		CUnitPlayer remote = SUnits.SpawnUnit(GUnits.player, new Vector2(10.5f, Ground), 1) as CUnitPlayer;
+		other.m_inventory.AddToInventory(GItems.defenseShield, 1, false, false);
+		CItemVars shield = GItems.defenseShield.GetVars(other);
+		shield.IsPassiveItemOn = true;
+		shield.ShieldValue = 100;
+		CUnit ant = SUnits.SpawnUnit(GUnits.antDist, new Vector2(14.5f, Ground));
+		SSingleton<SBullets>.Inst.FireBullet(GUnits.antDist.m_attackDesc, ant, remote.PosCenter, remote.PosCenter);
+		Assert.Equal(remote.GetHpMax(), remote.GetHp());
+		Assert.True(shield.ShieldValue < 100);
+	}
+
+	[Fact]
 	public void Monster_IgnoresPlayersOutOfSight_UnlessNightSpawnOrHit()
 	{
 		// A wall between them hides the player.

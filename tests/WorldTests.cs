@@ -260,11 +260,35 @@ public class WorldTests
 		SSingleton<SWorld_PF>.Inst.GetPath(GUnits.firefly, start, new int2(44, Ground), path);
 		Assert.Equal(new int2(44, Ground), new int2(start) + (int2)path[path.Count - 1]);
 		Assert.All(path, s => Assert.True(SWorld.Grid[33 + s.x, Ground + s.y].IsPassable()));
+		// A path computed elsewhere leads a unit standing away from its start the same way.
+		CUnitPF firefly = SUnits.SpawnUnit(GUnits.firefly, new Vector2(25.5f, Ground + 3.5f)) as CUnitPF;
+		TestGame.Call(firefly, "SetPfPath", path, start, new int2(44, Ground));
+		Assert.Equal(new int2(start) + (int2)path[0], firefly.GetNextPfCell());
 
 		for (int j = 0; j < 40; j++)
 			world.SetContent(new int2(30, Ground + j), GItems.wallConcrete);
 		SSingleton<SWorld_PF>.Inst.GetPath(GUnits.hound, new Vector2(28.5f, Ground + 0.5f), new int2(31, Ground), path);
 		Assert.Equal(new int2(1, 0), (int2)path[path.Count - 1]);
+	}
+
+	[Fact]
+	public void Tiles_CutTheirImagesUpToTheSheetsLastColumn_InAClonesSheetWidthToo_AndAnItemsOwnIconStays()
+	{
+		CTile tile = new CTile(6, 0, 3) { m_textureSize = 2048 };
+		tile.CreateSprite("items");
+		CTile clone = tile.Clone();
+		clone.CreateSprite("items");
+		foreach (CTile t in new[] { tile, clone })
+			Assert.Equal(new[] { 768f, 896f, 1024f }, System.Array.ConvertAll(t.m_sprites, s => s.m_spriteRect.x));
+		CTile narrow = new CTile(6, 0, 3);
+		narrow.CreateSprite("items");
+		Assert.Equal(new Rect(896, 0, 128, 128), narrow.m_sprites[1].m_spriteRect);
+		Assert.Equal(new Rect(0, 128, 128, 128), narrow.m_sprites[2].m_spriteRect);
+
+		CItemCell item = new CItemCell(new CTile(0, 0), new CTile(3, 1) { m_textureName = "items_minerals" }, 10, 0, CItemCell.Anchor.Everywhere);
+		item.Init();
+		Assert.Equal("items_minerals", item.m_tileIcon.m_textureName);
+		Assert.Equal(new Rect(384, 128, 128, 128), item.m_tileIcon.m_sprites[0].m_spriteRect);
 	}
 
 	[Fact]
