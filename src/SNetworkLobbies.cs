@@ -234,7 +234,11 @@ public class SNetworkLobbies : SSingleton<SNetworkLobbies>
     private void OnCreateLobby(LobbyCreated_t data, bool bIOFailure)
     {
         ulong lobbyId = data.m_ulSteamIDLobby;
-        Debug.Log("- Network: OnCreateLobby() lobbyId=" + lobbyId + " bIOFailure=" + bIOFailure);
+        Debug.Log("- Network: OnCreateLobby() lobbyId=" + lobbyId + " bIOFailure=" + bIOFailure + " result=" + data.m_eResult);
+        if (bIOFailure || data.m_eResult != EResult.k_EResultOK)
+        {
+            return;
+        }
 
         // Save all params in the lobby
         string paramsStr = Convert.ToBase64String(SMisc.Serialize_Dynamic(SOutgame.Params, SDataLua.GetDescParamsCopy(true)));
@@ -250,7 +254,11 @@ public class SNetworkLobbies : SSingleton<SNetworkLobbies>
     private void OnLobbyEntered(LobbyEnter_t data, bool bIOFailure)
     {
         ulong lobbyId = data.m_ulSteamIDLobby;
-        Debug.Log("- Network: OnLobbyEntered() lobbyId=" + lobbyId);
+        Debug.Log("- Network: OnLobbyEntered() lobbyId=" + lobbyId + " bIOFailure=" + bIOFailure + " response=" + data.m_EChatRoomEnterResponse);
+        if (bIOFailure || data.m_EChatRoomEnterResponse != (uint)EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess)
+        {
+            return;
+        }
         m_currentLobby = UpdateLobbyData(lobbyId);
         // A host also receives OnLobbyEntered after creating a lobby, so skipping it here avoids a
         // second UpdatePlayerList.

@@ -8,8 +8,9 @@ using Xunit;
 /// <summary>
 /// Two games on this machine, run as two programs signed in as two Steam users who share the
 /// Steam stand-in's folder: one hosts a game through Home Multi, the other finds it in its
-/// Lobbies and joins; what one does reaches the other. Both are driven by input lines at the
-/// places where the test's own game (the same scene) lays out the widgets.
+/// Lobbies and joins (unless the lobby is full); what one does reaches the other. Both are
+/// driven by input lines at the places where the test's own game (the same scene) lays out the
+/// widgets.
 /// </summary>
 public class MultiplayerTests : IDisposable
 {
@@ -130,11 +131,12 @@ public class MultiplayerTests : IDisposable
 		Assert.Contains("difficulty='-1'", game.WaitFor("- Start new game"));
 	}
 
-	[Fact]
-	public void HostedLobby_IsJoinedWithItsPassword_ThenDigsAndMovesReachTheOtherSide()
+	/// <summary>
+	/// The host (Hosty) hosts with a password; the client finds the lobby in its Lobbies, listed
+	/// with the game's params and pinged, and clicks Join with the password.
+	/// </summary>
+	static void HostAndJoin(TestProcess host, TestProcess client)
 	{
-		using TestProcess host = new TestProcess(m_steamDir, 76561198000000021, "Hosty");
-		using TestProcess client = new TestProcess(m_steamDir, 76561198000000022, "Clienty");
 		Host(host, "Cave", "secret");
 		OpenLobbies(client);
 		host.WaitFor("- Start game complete");
@@ -154,6 +156,14 @@ public class MultiplayerTests : IDisposable
 		client.Input("text secret");
 		client.Click(popup.m_btPopinYes);
 		client.WaitFor("- Network: Join Lobby");
+	}
+
+	[Fact]
+	public void HostedLobby_IsJoinedWithItsPassword_ThenDigsAndMovesReachTheOtherSide()
+	{
+		using TestProcess host = new TestProcess(m_steamDir, 76561198000000021, "Hosty");
+		using TestProcess client = new TestProcess(m_steamDir, 76561198000000022, "Clienty");
+		HostAndJoin(host, client);
 		client.WaitFor("- Join a multi game");
 		client.WaitFor("- Start game complete");
 		host.WaitFor("- Network: OnPlayerJoinLobby(steamId=" + client.m_steamId);
@@ -182,5 +192,25 @@ public class MultiplayerTests : IDisposable
 		WaitProbe(client, p => Mathf.Abs(p.m_units[1].x - me.x) > 0.5f);
 		client.Input("up D", "up Space");
 		WaitProbe(host, p => Mathf.Abs(p.m_units[1].x - me.x) > 0.5f);
+	}
+
+	[Fact]
+	public void FullLobby_RefusesTheClient_WhoGetsNoCurrentLobbyNorWorld()
+	{
+		// The host's user params (in a home of its own, deleted with the stand-in's folder) take
+		// one player at the most: the host.
+		string home = Path.Combine(m_steamDir, "host-home");
+		string docs = Path.Combine(home, Path.GetRelativePath(Environment.GetEnvironmentVariable("HOME"), SOutgame.GetMyDocumentsFolder()), "Params", "Multi");
+		Directory.CreateDirectory(docs);
+		File.WriteAllText(Path.Combine(docs, "params.lua"), "params.m_nbPlayersMax = 1\n");
+		using TestProcess host = new TestProcess(m_steamDir, SNetwork.MySteamID, "Hosty", 180, "HOME=" + home);
+		using TestProcess client = new TestProcess(m_steamDir, 76561198000000022, "Clienty");
+		HostAndJoin(host, client);
+		Assert.Contains("- Network: Create Lobby (max 1 players)", host.Output);
+		string entered = client.WaitFor("- Network: OnLobbyEntered()");
+		client.Input("down R", "up R");
+		Assert.Contains("(current=0,", client.WaitFor("- Network: OnLobbyRequested()"));
+		Assert.Contains("response=" + (uint)Steamworks.EChatRoomEnterResponse.k_EChatRoomEnterResponseFull, entered);
+		Assert.DoesNotContain("- Join a multi game", client.Output);
 	}
 }

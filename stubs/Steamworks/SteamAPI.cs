@@ -3,6 +3,7 @@
 // machine meet in the folder STEAM_STANDIN_DIR (default <temp>/steam-standin):
 //   users/<id>     presence of a signed-in user: process id, name, app id, lobby, time of entering it
 //   lobbies/<id>   a lobby's data; its members are the users whose presence names it
+//   lobbies/<id>.max  the most members the lobby takes
 //   p2p/<id>/      the user's inbox, one file per packet named <sender>-<sequence>
 //   stats/<id>     the user's stats
 // Every shared file is written to a temporary name starting with '.', then renamed.

@@ -1,5 +1,6 @@
 // Stand-in for Steam: lobbies. A lobby's data is a file in the shared folder that any instance can
-// read; its members are the signed-in users whose presence names it, in the order they entered.
+// read, with the most members it takes in another beside it; its members are the signed-in users
+// whose presence names it, in the order they entered. A join is refused when the lobby is gone or full.
 // Each frame the instance compares its lobby's members with the last list it saw and posts a
 // LobbyChatUpdate_t for every arrival and departure. Every lobby is listed, whatever its type.
 using System.Collections.Generic;
@@ -20,6 +21,8 @@ namespace Steamworks
 
 		static string LobbyPath(ulong id) => Path.Combine(SteamAPI.s_dir, "lobbies", id.ToString());
 
+		static string MaxPath(ulong id) => LobbyPath(id) + ".max";
+
 		static List<ulong> Members(ulong id) => SteamAPI.Users().Where(p => p.m_lobby == id).OrderBy(p => p.m_entered).Select(p => p.m_id).ToList();
 
 		/// <summary>Whether the lobby has members; a lobby without any is deleted.</summary>
@@ -27,7 +30,15 @@ namespace Steamworks
 		{
 			if (Members(id).Count > 0) return File.Exists(LobbyPath(id));
 			File.Delete(LobbyPath(id));
+			File.Delete(MaxPath(id));
 			return false;
+		}
+
+		/// <summary>The most members its creator allowed; no limit when that is not known.</summary>
+		static int MaxMembers(ulong id)
+		{
+			try { return int.Parse(File.ReadAllText(MaxPath(id))); }
+			catch (IOException) { return int.MaxValue; }
 		}
 
 		static Dictionary<string, string> ReadData(ulong id)
@@ -76,20 +87,24 @@ namespace Steamworks
 		public static SteamAPICall_t CreateLobby(ELobbyType eLobbyType, int cMaxMembers)
 		{
 			ulong id = 0x0186000000000000UL | (ulong)System.Random.Shared.NextInt64(1, 1L << 40);
+			SteamAPI.WriteAtomic(MaxPath(id), System.Text.Encoding.UTF8.GetBytes(cMaxMembers.ToString()));
 			Enter(id);
 			WriteData(id, new Dictionary<string, string>());
-			return CallResult<LobbyCreated_t>.Post(new LobbyCreated_t { m_ulSteamIDLobby = id });
+			return CallResult<LobbyCreated_t>.Post(new LobbyCreated_t { m_eResult = EResult.k_EResultOK, m_ulSteamIDLobby = id });
 		}
 
-		/// <summary>Enters the lobby at once if it exists; LobbyEnter_t follows either way.</summary>
+		/// <summary>Enters the lobby at once if it exists and has room; LobbyEnter_t follows either way, with the answer.</summary>
 		public static SteamAPICall_t JoinLobby(CSteamID steamIDLobby)
 		{
+			EChatRoomEnterResponse response = EChatRoomEnterResponse.k_EChatRoomEnterResponseDoesntExist;
 			if (Exists(steamIDLobby.m_SteamID))
+				response = Members(steamIDLobby.m_SteamID).Count >= MaxMembers(steamIDLobby.m_SteamID) ? EChatRoomEnterResponse.k_EChatRoomEnterResponseFull : EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess;
+			if (response == EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess)
 			{
 				Enter(steamIDLobby.m_SteamID);
 				s_entering = true;
 			}
-			SteamAPICall_t handle = CallResult<LobbyEnter_t>.Post(new LobbyEnter_t { m_ulSteamIDLobby = steamIDLobby.m_SteamID });
+			SteamAPICall_t handle = CallResult<LobbyEnter_t>.Post(new LobbyEnter_t { m_ulSteamIDLobby = steamIDLobby.m_SteamID, m_EChatRoomEnterResponse = (uint)response });
 			SteamAPI.Post(() => s_entering = false);
 			return handle;
 		}

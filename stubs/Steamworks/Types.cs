@@ -46,11 +46,11 @@ namespace Steamworks
 
 	public struct P2PSessionConnectFail_t { public CSteamID m_steamIDRemote; public byte m_eP2PSessionError; }
 
-	public struct LobbyCreated_t { public ulong m_ulSteamIDLobby; }
+	public struct LobbyCreated_t { public EResult m_eResult; public ulong m_ulSteamIDLobby; }
 
 	public struct LobbyMatchList_t { public uint m_nLobbiesMatching; }
 
-	public struct LobbyEnter_t { public ulong m_ulSteamIDLobby; }
+	public struct LobbyEnter_t { public ulong m_ulSteamIDLobby; public uint m_EChatRoomEnterResponse; }
 
 	public struct LobbyDataUpdate_t { public ulong m_ulSteamIDLobby; public byte m_bSuccess; }
 
@@ -69,6 +69,10 @@ namespace Steamworks
 	public enum ELobbyComparison { k_ELobbyComparisonNotEqual = 3 }
 
 	public enum EFriendFlags { k_EFriendFlagImmediate = 4 }
+
+	public enum EResult { k_EResultOK = 1 }
+
+	public enum EChatRoomEnterResponse { k_EChatRoomEnterResponseSuccess = 1, k_EChatRoomEnterResponseDoesntExist = 2, k_EChatRoomEnterResponseFull = 4 }
 
 	public enum EChatMemberStateChange { k_EChatMemberStateChangeEntered = 1, k_EChatMemberStateChangeLeft = 2 }
 
