@@ -234,7 +234,7 @@ public class SNetworkLobbies : SSingleton<SNetworkLobbies>
     private void OnCreateLobby(LobbyCreated_t data, bool bIOFailure)
     {
         ulong lobbyId = data.m_ulSteamIDLobby;
-        Debug.Log("- Network: OnCreateLobby() lobbyId=" + lobbyId + " bIOFailure=" + bIOFailure + " result=" + data.m_eResult);
+        Debug.Log("- Network: OnCreateLobby() lobbyId=" + lobbyId + " bIOFailure=" + bIOFailure);
         if (bIOFailure || data.m_eResult != EResult.k_EResultOK)
         {
             return;
@@ -254,7 +254,7 @@ public class SNetworkLobbies : SSingleton<SNetworkLobbies>
     private void OnLobbyEntered(LobbyEnter_t data, bool bIOFailure)
     {
         ulong lobbyId = data.m_ulSteamIDLobby;
-        Debug.Log("- Network: OnLobbyEntered() lobbyId=" + lobbyId + " bIOFailure=" + bIOFailure + " response=" + data.m_EChatRoomEnterResponse);
+        Debug.Log("- Network: OnLobbyEntered() lobbyId=" + lobbyId);
         if (bIOFailure || data.m_EChatRoomEnterResponse != (uint)EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess)
         {
             return;

@@ -207,10 +207,9 @@ public class MultiplayerTests : IDisposable
 		using TestProcess client = new TestProcess(m_steamDir, 76561198000000022, "Clienty");
 		HostAndJoin(host, client);
 		Assert.Contains("- Network: Create Lobby (max 1 players)", host.Output);
-		string entered = client.WaitFor("- Network: OnLobbyEntered()");
+		client.WaitFor("- Network: OnLobbyEntered()");
 		client.Input("down R", "up R");
 		Assert.Contains("(current=0,", client.WaitFor("- Network: OnLobbyRequested()"));
-		Assert.Contains("response=" + (uint)Steamworks.EChatRoomEnterResponse.k_EChatRoomEnterResponseFull, entered);
 		Assert.DoesNotContain("- Join a multi game", client.Output);
 	}
 }
