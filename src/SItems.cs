@@ -28,7 +28,7 @@ public class SItems : SSingleton<SItems>
     /// Seconds the miniaturizor has been held while an action is still pending; it resets to 0
     /// whenever nothing is charging.
     /// </summary>
-    float m_miniaturizingDuration = float.MinValue;
+    float m_miniaturizingDuration = 0;
 
     int2 m_lastBlockDugPos = int2.negative;
     float m_lastBlockDugTime;
@@ -77,7 +77,7 @@ public class SItems : SSingleton<SItems>
         }
 
         m_lightningStrikes.Clear();
-        m_miniaturizingDuration = float.MinValue;
+        m_miniaturizingDuration = 0;
         m_lastBlockDugPos = int2.negative;
         m_lastBlockDugTime = 0;
         m_durationAutobuilderNotFoundInWorld = 0;
