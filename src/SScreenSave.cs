@@ -161,6 +161,8 @@ public class SScreenSave : SSingletonScreen<SScreenSave>
 
         // Load games
         m_files = SDataSave.Inst.GetFilesByDate("*.save");
+        // A new list (another mode's) has other rows, so no row stays selected.
+        m_selection = -1;
 
         // One extra button is added in save mode for creating a new save.
         m_btFiles = new CGuiButton[m_files.Length + (m_isSaveMode ? 1 : 0)];

@@ -64,17 +64,22 @@ public class ModesTests
 	static CGuiDropDownList ModeList(SScreenChooseMultiOptions options) =>
 		((CGuiOptionDropDown)typeof(SScreenChooseMultiOptions).GetField("m_guiMode", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(options)).DropDown;
 
+	/// <summary>From Home, the lobbies that its Custom button opens.</summary>
+	static SScreenLobbies CustomLobbies()
+	{
+		ToHome();
+		TestGame.Click(Home.m_btCustom);
+		TestGame.Until(() => SSingletonScreen<SScreenLobbies>.Inst.IsActive(true));
+		return SSingletonScreen<SScreenLobbies>.Inst;
+	}
+
 	static int Monsters() => SUnits.Units.Count(u => u is CUnitMonster && !(u is CUnitBoss) && u.IsAlive());
 
 	[Fact]
 	public void HomeCustom_Lobbies_New_StartsTheChosenCustomModesWorldAndLobby_DefenseWavesComeAtNight()
 	{
-		TestGame.Boot();
-		SScreenLobbies lobbies = SSingletonScreen<SScreenLobbies>.Inst;
+		SScreenLobbies lobbies = CustomLobbies();
 		SScreenChooseMultiOptions options = SSingletonScreen<SScreenChooseMultiOptions>.Inst;
-		ToHome();
-		TestGame.Click(Home.m_btCustom);
-		TestGame.Until(() => lobbies.IsActive(true));
 		Assert.Equal(SOutgame.ModNamesCustom[0], SOutgame.Mode.m_name);
 		TestGame.Click(lobbies.m_btNew);
 		TestGame.Until(() => options.IsActive(true));
@@ -102,6 +107,30 @@ public class ModesTests
 		TestGame.Until(() => Monsters() > before);
 
 		Assert.All(SUnits.Units.OfType<CUnitMonster>().Where(u => !(u is CUnitBoss) && u.IsAlive()), u => Assert.True(u.IsNightSpawn() && SUnits.IsSpeciesKilled(u.UDesc)));
+		ToHome();
+	}
+
+	[Fact]
+	public void HomeCustom_Lobbies_Load_ASelectedSaveIsDroppedWhenTheModeListChanges()
+	{
+		SScreenLobbies lobbies = CustomLobbies();
+		SScreenSave save = SSingletonScreen<SScreenSave>.Inst;
+		// More saves in the first custom mode than in the second, so its last row is past the
+		// second's list.
+		string[] folders = Array.ConvertAll(SOutgame.ModNamesCustom.GetRange(0, 2).ToArray(), m => Path.Combine(Path.GetDirectoryName(SOutgame.GetSaveFolder()), m));
+		int fewer = Directory.CreateDirectory(folders[1]).GetFiles("*.save").Length;
+		for (int i = 0; i <= fewer; i++)
+			File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(folders[0]).FullName, "Listed" + i + ".save"), new byte[] { 1 });
+		SDataOptions.LastCustomMode = SOutgame.ModNamesCustom[0];
+		TestGame.Click(lobbies.m_btLoad);
+		TestGame.Until(() => save.IsActive(true));
+		CGuiButton[] rows = TestGame.GetField<CGuiButton[]>(save, "m_btFiles");
+		TestGame.Click(rows[rows.Length - 1]);
+		Pick(TestGame.GetField<CGuiOptionDropDown>(save, "m_guiMode").DropDown, 1);
+		Assert.Equal(SOutgame.ModNamesCustom[1], SOutgame.Mode.m_name);
+		Assert.True(TestGame.GetField<bool>(save.m_btSave, "m_isLocked"));
+		foreach (string file in Directory.GetFiles(folders[0], "Listed*.save"))
+			File.Delete(file);
 		ToHome();
 	}
 
