@@ -98,6 +98,8 @@ public class CGuiButton : CGui
 
 	protected override void OnInit()
 	{
+		// Text not given through SetText is drawn at the base size.
+		m_textSizeModified = m_textSize;
 		if (m_textId != string.Empty)
 		{
 			m_text = SLoc.GetText(m_textId, false);

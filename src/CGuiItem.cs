@@ -155,7 +155,7 @@ public class CGuiItem : CGui
 		{
 			// Custom name and description each replace the item's own text independently.
 			if( ( m_stack != null && m_stack.m_item != null) || m_tooltipCustomName != null )
-				SSingletonScreen<SScreenTooltip>.Inst.ShowTooltip( GetRect(), m_tooltipCustomName != null ? m_tooltipCustomName : m_stack.m_item.Name, m_tooltipCustomDesc != null ? m_tooltipCustomDesc : m_stack.m_item.Desc );
+				SSingletonScreen<SScreenTooltip>.Inst.ShowTooltip( GetRect(), m_tooltipCustomName != null ? m_tooltipCustomName : m_stack.m_item.Name, m_tooltipCustomDesc != null ? m_tooltipCustomDesc : ( m_stack != null && m_stack.m_item != null ? m_stack.m_item.Desc : string.Empty ) );
 		}
 
 		// Focus is only asked for when m_setFocus is set; a locked slot never reports hover.

@@ -35,6 +35,14 @@ public class GuiTests
 		TestGame.Until(() => screen.IsActive(true) && Array.TrueForAll(Screens(), s => s == screen || s.IsActive(false) || s.GetAlpha() == 0));
 	}
 
+	/// <summary>Home alone on screen, the game booted.</summary>
+	static SScreenHome ShowHome()
+	{
+		TestGame.Boot();
+		ShowOnly(SSingletonScreen<SScreenHome>.Inst);
+		return SSingletonScreen<SScreenHome>.Inst;
+	}
+
 	[Fact]
 	public void LauncherPlayOpensHome_HomeOptionsOpensOptions_WhichLocksHomeUntilClosed()
 	{
@@ -138,9 +146,7 @@ public class GuiTests
 	[Fact]
 	public void HiddenParentHidesItsSubtree_InitAgainMovesAWidgetToItsNewParent()
 	{
-		TestGame.Boot();
-		SScreenHome home = SSingletonScreen<SScreenHome>.Inst;
-		ShowOnly(home);
+		SScreenHome home = ShowHome();
 		// Two groups at the same empty spot between Home's two panels, one of them hidden.
 		CGuiBasic hidden = new CGuiBasic(home, home.m_bmpBack, EAnchor.Center, 0, -300);
 		CGuiBasic shown = new CGuiBasic(home, home.m_bmpBack, EAnchor.Center, 0, -300);
@@ -162,5 +168,24 @@ public class GuiTests
 		button.Init(save, save.m_scrollFiles.GetScrollChild());
 		Assert.True(button.IsScrolled());
 		Assert.False(save.m_scrollFiles.IsScrolled());
+	}
+
+	/// <summary>Whether a text mesh shows the text at a size above zero.</summary>
+	static bool Drawn(string text) => Array.Exists(Object.FindObjectsOfType<TextMesh>(), t => t.text == text && t.characterSize > 0);
+
+	[Fact]
+	public void AButtonsLiteralText_AndASlotsCustomTooltipName_AreDrawn()
+	{
+		SScreenHome home = ShowHome();
+		CGuiButton button = new CGuiButton { m_text = "Literal", m_x = -200, m_y = -300 };
+		button.Init(home, home.m_bmpBack);
+		// A slot with a name of its own, no description and no stack.
+		CGuiItem slot = new CGuiItem(home, home.m_bmpBack, EAnchor.Center, 200, -300) { m_tooltipCustomName = "Custom" };
+		TestGame.Frames(1);
+		TestGame.MoveMouseTo(slot);
+		TestGame.Until(() => Drawn("Custom"), 3);
+		Assert.True(Drawn("Literal"));
+		button.SetVisible(false);
+		slot.SetVisible(false);
 	}
 }
