@@ -99,6 +99,8 @@ public class CGuiInput : CGui
 			// place.
 			return;
 		}
+		// Without focus no typing is read, so an Enter of the last focused frame is dropped.
+		m_lastInputStr = string.Empty;
 		CMesh<CMeshSprite>.Get(m_screen).DrawGui(m_guiRect, GResources.m_spUiWhite.Sprite, SMisc.GetColor(11384761u));
 		CMesh<CMeshSprite>.Get(m_screen).DrawGui(new Rect(m_guiRect.x + 1f, m_guiRect.y + 1f, m_guiRect.width - 2f, m_guiRect.height - 2f), GResources.m_spUiWhite.Sprite, SMisc.GetColor(1254440u));
 		CMesh<CMeshText>.Get(m_screen).DrawGui(m_text, new Vector2(m_guiRect.x, m_guiRect.center.y), m_textSize, EAnchor.MiddleLeft, SMisc.GetColor(11384761u), CMeshText.FontFamily.Normal, TextAlignment.Center);

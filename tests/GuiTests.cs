@@ -188,4 +188,19 @@ public class GuiTests
 		button.SetVisible(false);
 		slot.SetVisible(false);
 	}
+
+	[Fact]
+	public void AnInputsEnter_HoldsOnlyWhileItHasFocus()
+	{
+		SScreenHome home = ShowHome();
+		CGuiInput input = new CGuiInput(home, home.m_bmpBack, EAnchor.Center, 0, -300);
+		input.SetFocus(true);
+		TestGame.Input("down Return", "up Return");
+		Assert.True(input.IsInputEnter());
+		// Submitted, the field lets go of focus: the Enter is not read again.
+		input.SetFocus(false);
+		TestGame.Frames(2);
+		Assert.False(input.IsInputEnter());
+		input.SetVisible(false);
+	}
 }
