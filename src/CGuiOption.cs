@@ -151,6 +151,7 @@ public class CGuiOptionColorPick : CGuiOption
 	{
 		// Pixel (3,2) becomes ((3.5)/48, (2.5)/8).
 		m_cusorPos01 = new Vector2( ( i + 0.5f ) / m_txSize.x, ( j + 0.5f ) / m_txSize.y );
+		RefreshColorValue();
 	}
 
 	public void SetCursorPos( float x, float y )

@@ -203,4 +203,16 @@ public class GuiTests
 		Assert.False(input.IsInputEnter());
 		input.SetVisible(false);
 	}
+
+	[Fact]
+	public void AColourPick_ReadsTheTexelItsCursorIsSetTo()
+	{
+		TestGame.Boot();
+		CGuiOptionColorPick pick = new CGuiOptionColorPick(SSingletonScreen<SScreenCharacter>.Inst, new CGuiBasic(), EAnchor.Center, 0, 0, "CHARACTER_HAIR_COLOR", 250, 480);
+		pick.SetCursorPixelPos(10, 2);
+		Color color = pick.ColorValue;
+		Vector2 p = pick.GetCursorPos01();
+		pick.SetCursorPos(p.x, p.y);
+		Assert.Equal(pick.ColorValue, color);
+	}
 }
