@@ -70,9 +70,9 @@ public class CMeshQuadLit : CMesh<CMeshQuadLit>
             m_uvs[i].x = (spr.textureRect.x + (inverseX ? (1 - m_uvCoords[i].x) : m_uvCoords[i].x) * spr.textureRect.width) / spr.texture.width;
             m_uvs[i].y = (spr.textureRect.y + m_uvCoords[i].y * spr.textureRect.height) / spr.texture.height;
 
-            // Light is sampled at each rotated corner, one unit wide, so both the lighting and its
-            // mirroring follow the sprite.
-            Vector2 v = m_vertCoords[inverseX ? 3 - i : i];
+            // Light is sampled at each rotated corner, one unit wide, so the lighting follows the
+            // sprite; mirroring flips only the UVs, so each corner keeps its own light.
+            Vector2 v = m_vertCoords[i];
             if (angleRad != 0)
             {
                 float cosA = Mathf.Cos(angleRad);

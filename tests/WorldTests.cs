@@ -306,4 +306,17 @@ public class WorldTests
 		world.UpdateLightSunValue();
 		Assert.InRange(G.m_sunLight, 0.5f, 0.6f);
 	}
+
+	[Fact]
+	public void AMirroredTile_IsLitAtEachCornerAsAPlainOne()
+	{
+		// Dark left of x 31.5, bright from 32.5: the tile at x 32 spans both.
+		for (int i = 0; i < SWorld.Gs.x; i++)
+			for (int j = 0; j < SWorld.Gs.y; j++)
+				SWorld.Grid[i, j].m_light = i < 32 ? new Color24(10, 10, 10) : new Color24(200, 200, 200);
+		CTile tile = GItems.rocketTop.m_tile;
+		CMeshQuadLit plain = CMeshQuadLit.Get("Items").DrawTile(tile, 0, new Vector2(32, 30.5f), Color.white);
+		CMeshQuadLit mirrored = CMeshQuadLit.Get("Items").DrawTile(tile, 0, new Vector2(32, 30.5f), Color.white, true);
+		Assert.Equal(TestGame.GetField<Color[]>(plain, "m_colors"), TestGame.GetField<Color[]>(mirrored, "m_colors"));
+	}
 }
