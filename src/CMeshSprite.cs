@@ -100,9 +100,8 @@ public class CMeshSprite : CMesh<CMeshSprite>
     public void Tint(Color colorMult)
     {
         Color previous = m_spriteRenderer.color;
-        // The red channel of the current color is used as the blend weight and multiplier, not its
-        // alpha.
-        float origAlpha = previous.r;
+        // The alpha of the current color is used as the blend weight and multiplier.
+        float origAlpha = previous.a;
         m_spriteRenderer.color = Color.Lerp(previous
                                             , new Color(colorMult.r * origAlpha
                                                        , colorMult.g * origAlpha

@@ -319,4 +319,12 @@ public class WorldTests
 		CMeshQuadLit mirrored = CMeshQuadLit.Get("Items").DrawTile(tile, 0, new Vector2(32, 30.5f), Color.white, true);
 		Assert.Equal(TestGame.GetField<Color[]>(plain, "m_colors"), TestGame.GetField<Color[]>(mirrored, "m_colors"));
 	}
+
+	[Fact]
+	public void ATint_ShowsOnAnOpaqueSpriteWhateverItsColour()
+	{
+		CMeshSprite sprite = CMeshSprite.Get("Items").Draw(new Vector2(32, 30.5f), 1, GResources.m_spUiWhite.Sprite, Color.green, 0, false);
+		sprite.Tint(Color.red);
+		Assert.Equal(Color.red, sprite.m_spriteRenderer.color);
+	}
 }
