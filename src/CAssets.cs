@@ -98,7 +98,7 @@ public class CAssetMaterial : CAsset<Material>
 				m_asset = (Resources.Load("Materials/" + m_filename) as Material);
 
 				// if custom shader, assign texture
-				if (m_texture != null)
+				if (m_texture != null && m_asset != null)
 				{
 					// The copy keeps the texture assignment off the material loaded from
 					// Resources.
@@ -157,6 +157,7 @@ public class CAssetSprite : CAsset<Sprite>
 					if (tex == null)
 					{
 						Debug.LogError("Error loading texture " + m_filename);
+						return null;
 					}
 					
 					// Flips Y because the rectangle is measured from the texture's top while
