@@ -39,6 +39,6 @@ public class CGuiBitmapTile : CGui
 	protected override Vector2 GetGuiSize()
 	{
 		// For example, a 64x32 sprite with m_scale 1.5 gives a 96x48 size.
-		return (!(m_tile == null)) ? (m_tile.m_sprites[0].Sprite.rect.size * m_scale) : Vector2.zero;
+		return (!(m_tile == null) && m_tile.m_sprites != null) ? (m_tile.m_sprites[0].Sprite.rect.size * m_scale) : Vector2.zero;
 	}
 }
