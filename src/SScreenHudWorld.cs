@@ -128,7 +128,7 @@ public class SScreenHudWorld : SSingletonScreen<SScreenHudWorld>
 						player.m_mouseOverLastTime = Time.frameCount;
 						// Allows a one-frame difference between the two frame stamps, so the hover
 						// state does not flicker.
-						if(player.m_mouseOverDraggingLastTime <= Time.frameCount+1) // One more frame
+						if(player.m_mouseOverDraggingLastTime >= Time.frameCount-1) // One more frame
 							hasMouse = true;
 					}
 				}
