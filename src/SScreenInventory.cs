@@ -917,10 +917,9 @@ public class SScreenInventory : SSingletonScreen<SScreenInventory>
                 // The hash stops repainting the same cell every frame while the button is held; it
                 // is reset to 0 on release so the next click always paints.
                 int2 p = SGame.MouseWorldPosInt;
-                // Both selection terms use the background index, so changing only the mineral
-                // selection leaves the hash unchanged and does not repaint the cell the mouse is
-                // still on while the button is held.
-                int hash = 101149 * p.x + 150991 * p.y + 181813 * m_barCreativeSelectionBg + 281807 * m_barCreativeSelectionBg;
+                // Both selections are in the hash, so changing either one repaints the cell the
+                // mouse is still on while the button is held.
+                int hash = 101149 * p.x + 150991 * p.y + 181813 * m_barCreativeSelectionBg + 281807 * m_barCreativeSelectionMins;
                 if (Input.GetMouseButton(0))
                 {
                     if (SWorld.GridRectM2.Contains(p.ToVector2()) && hash != m_barCreativeHash)
