@@ -388,6 +388,8 @@ public class SScreenOptions : SSingletonScreen<SScreenOptions>
             SDataOptions.Fullscreen.Value = Screen.fullScreen;
             SDataOptions.AntiAliasing.Value = QualitySettings.antiAliasing != 0;
             SDataOptions.VSync.Value = QualitySettings.vSyncCount != 0;
+            SDataOptions.RunInBackground.Value = Application.runInBackground;
+            SDataOptions.FrameRate.Value = Application.targetFrameRate;
             Deactivate(true);
         }
         if (m_btOk.IsClicked())
