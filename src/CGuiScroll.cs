@@ -76,11 +76,12 @@ public class CGuiScroll : CGui
 
 		int2 guiSize = new int2( (int)( m_size.x * SOutgame.GuiToScreen ), (int)( m_size.y * SOutgame.GuiToScreen ) );
 		// Rebuilt on size change or when the GPU loses it; the camera is detached before
-		// releasing.
+		// releasing, and the old texture is destroyed.
 		if( guiSize.x != m_renderTexture.width || guiSize.y != m_renderTexture.height || !m_renderTexture.IsCreated() )
 		{
 			m_camera.targetTexture = null;
 			m_renderTexture.Release();
+			Object.Destroy( m_renderTexture );
 			m_renderTexture = new RenderTexture( guiSize.x, guiSize.y, 0, RenderTextureFormat.Default );
 			m_renderTexture.isPowerOfTwo = false;
 			m_renderTexture.wrapMode = TextureWrapMode.Clamp;
