@@ -217,7 +217,7 @@ public class ModesTests
 		TestGame.Frames(1);
 		string stats = File.ReadAllText(file);
 		Assert.Matches("ach11_luckyShot=[3-9]", stats);
-		Assert.Matches("stat_weaponTime_gunFlamethrower=0\\.0*[1-9]", stats);
+		Assert.InRange(Hours(stats, "stat_weaponTime_gunFlamethrower"), 1e-6, 0.01);
 
 		// Locked achievements, the post-game, a dead player or a multiplayer mode send none.
 		foreach (Action<bool> state in new Action<bool>[] { b => GVars.m_achievementsLocked = b, b => GVars.m_postGame = b, b => G.m_player.SetHp(b ? 0 : G.m_player.GetHpMax()), b => SOutgame.SetModeIFN(b ? "Multi" : "Solo") })
@@ -231,8 +231,12 @@ public class ModesTests
 		Assert.Contains("ach_test=1", File.ReadAllText(file));
 		// The time played, counted each frame of the game, is stored in hours when it is quit.
 		ToHome();
-		Assert.Matches("time_played_hours=0\\.0*[1-9]", File.ReadAllText(file));
+		Assert.InRange(Hours(File.ReadAllText(file), "time_played_hours"), 1e-4, 0.1);
 	}
+
+	/// <summary>A stat of hours in the stats file (a few seconds write as 1E-05 hours).</summary>
+	static double Hours(string stats, string name) =>
+		double.Parse(Regex.Match(stats, name + "=(\\S+)").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
 
 	[Fact]
 	public void F4ShowsTheReadout_KeypadCheatsStayLockedForAPlayer_TheParamsDevModeOpensTheDevKeys()
