@@ -35,7 +35,7 @@ public class CUnitDrone : CUnitPF
 	{
 		get
 		{
-			return PosCenter + SMisc.GetVector(m_lookingAngleRad + (float)((m_lookingDirection.x > 0f) ? (-1.57f) : 1.57f), m_uDesc.m_size.x * 0.5f);
+			return PosCenter + SMisc.GetVector(m_lookingAngleRad + ((m_lookingDirection.x > 0f) ? (-1.57f) : 1.57f), m_uDesc.m_size.x * 0.5f);
 		}
 	}
 
@@ -46,21 +46,21 @@ public class CUnitDrone : CUnitPF
 		// and the other is killed with twice its current hp.
 		for (int i = 0; i < SUnits.Units.Count; i++)
 		{
-			CUnitDrone cUnitDrone = SUnits.Units[i] as CUnitDrone;
-			if (cUnitDrone != null && cUnitDrone.IsAlive())
+			CUnitDrone otherDrone = SUnits.Units[i] as CUnitDrone;
+			if (otherDrone != null && otherDrone.IsAlive())
 			{
-				if (cUnitDrone.UDesc.m_itemDrone.m_customValue > UDesc.m_itemDrone.m_customValue)
+				if (otherDrone.UDesc.m_itemDrone.m_customValue > UDesc.m_itemDrone.m_customValue)
 				{
 					// This new drone loses, so it dies, and the survivor is moved next to the
 					// player.
 					Damage(m_hp * 2f, this);
 					GVars.m_droneLastTimeDontEnter = GVars.SimuTime;
-					cUnitDrone.ComputeNewObjectiveCell();
-					cUnitDrone.TeleportToObjective();
+					otherDrone.ComputeNewObjectiveCell();
+					otherDrone.TeleportToObjective();
 				}
 				else
 				{
-					cUnitDrone.Damage(cUnitDrone.m_hp * 2f, this);
+					otherDrone.Damage(otherDrone.m_hp * 2f, this);
 					GVars.m_droneLastTimeEnters = GVars.SimuTime;
 				}
 			}
@@ -115,17 +115,17 @@ public class CUnitDrone : CUnitPF
 		}
 		// Regenerates 1 hp per simulated second, capped at max hp.
 		m_hp = Mathf.Min(GetHpMax(), m_hp + SMain.SimuDeltaTime);
-		CUnitPlayer cUnitPlayer = GetPlayerMaster();
+		CUnitPlayer master = GetPlayerMaster();
 		// If the master is missing or dead, the drone adopts the closest player; the master may
 		// still be null.
-		if (cUnitPlayer == null || !cUnitPlayer.IsAlive())
+		if (master == null || !master.IsAlive())
 		{
-			cUnitPlayer = SUnits.GetClosestPlayer(PosCenter);
-			SetPlayerMaster(cUnitPlayer);
+			master = SUnits.GetClosestPlayer(PosCenter);
+			SetPlayerMaster(master);
 		}
 		// The objective is recomputed only once the player's last ground or water position drifts
 		// more than 3 cells from it.
-		if (cUnitPlayer != null && ((Vector2)m_pfObjective - cUnitPlayer.PosLastOnGroundOrWater).magnitude > 3f)
+		if (master != null && ((Vector2)m_pfObjective - master.PosLastOnGroundOrWater).magnitude > 3f)
 		{
 			ComputeNewObjectiveCell();
 		}
@@ -146,22 +146,22 @@ public class CUnitDrone : CUnitPF
 			TeleportToObjective();
 		}
 		// A zero vector stands for "no target" here and in GetUnitTargetPos.
-		Vector2 zero = Vector2.zero;
+		Vector2 targetPos = Vector2.zero;
 		CAttackDesc attackDesc = UDesc.m_attackDesc;
 		if (attackDesc != null)
 		{
-			zero = GetUnitTargetPos();
-			if (zero != Vector2.zero)
+			targetPos = GetUnitTargetPos();
+			if (targetPos != Vector2.zero)
 			{
-				Vector2 vector = zero - PosFire;
-				float num = Mathf.Atan2(vector.y, vector.x) * 57.29578f;
+				Vector2 toTarget = targetPos - PosFire;
+				float targetAngleDeg = Mathf.Atan2(toTarget.y, toTarget.x) * 57.29578f;
 				// Turns at 600 degrees per second, so a half turn takes 0.3 s.
-				m_lookingAngleRad = Mathf.MoveTowardsAngle(m_lookingAngleRad * 57.29578f, num, (float)(10 * 60) * SMain.SimuDeltaTime) * (Mathf.PI / 180f);
+				m_lookingAngleRad = Mathf.MoveTowardsAngle(m_lookingAngleRad * 57.29578f, targetAngleDeg, 600f * SMain.SimuDeltaTime) * Mathf.Deg2Rad;
 				// A burst fires m_nbAttacks shots 0.1 s apart. The first shot waits the cooldown
 				// minus the burst's own length, so bursts start every m_cooldown. For example, a
 				// cooldown of 2 with 4 shots gives 1.7 + 0.3 = 2. Firing also needs range, a clear
 				// line and aim within 5 degrees.
-				if (vector.magnitude < attackDesc.m_range && ((m_attacksNbLeft == 0 && GVars.m_simuTimeD > m_lastFireTime + (attackDesc.m_cooldown - (attackDesc.m_nbAttacks - 1) * 0.1f)) || (m_attacksNbLeft > 0 && GVars.m_simuTimeD > m_lastFireTime + 0.1f)) && SMiscCols.CheckCol_SegmentGround(PosFire, zero) == Vector2.zero && Mathf.Abs(Mathf.DeltaAngle(m_lookingAngleRad * 57.29578f, num)) < 5f)
+				if (toTarget.magnitude < attackDesc.m_range && ((m_attacksNbLeft == 0 && GVars.m_simuTimeD > m_lastFireTime + (attackDesc.m_cooldown - (attackDesc.m_nbAttacks - 1) * 0.1f)) || (m_attacksNbLeft > 0 && GVars.m_simuTimeD > m_lastFireTime + 0.1f)) && SMiscCols.CheckCol_SegmentGround(PosFire, targetPos) == Vector2.zero && Mathf.Abs(Mathf.DeltaAngle(m_lookingAngleRad * 57.29578f, targetAngleDeg)) < 5f)
 				{
 					// Starts a new burst at m_nbAttacks - 1 remaining shots, or else counts one
 					// down.
@@ -174,10 +174,10 @@ public class CUnitDrone : CUnitPF
 		}
 		// With no target, the drone faces the way it moves, or faces the player when horizontal
 		// movement is slight.
-		if (zero == Vector2.zero)
+		if (targetPos == Vector2.zero)
 		{
-			Vector2 v = (Mathf.Abs(m_pfDir.x) > 0.2f || cUnitPlayer == null) ? m_pfDir : (cUnitPlayer.PosCenter - PosCenter);
-			m_lookingAngleRad = ((!(v.x < 0f)) ? 0f : 3.1415927f);
+			Vector2 v = (Mathf.Abs(m_pfDir.x) > 0.2f || master == null) ? m_pfDir : (master.PosCenter - PosCenter);
+			m_lookingAngleRad = ((!(v.x < 0f)) ? 0f : Mathf.PI);
 		}
 		m_lookingDirection = SMisc.GetVector(m_lookingAngleRad);
 		return base.Update();
@@ -193,25 +193,25 @@ public class CUnitDrone : CUnitPF
 		CUnitPlayer playerMaster = GetPlayerMaster();
 		m_pfObjective = int2.negative;
 		Vector2 posLastOnGroundOrWater = playerMaster.PosLastOnGroundOrWater;
-		float num = 3.40282347E+38f;
-		Vector2 zero = Vector2.zero;
-		Vector2 b = posLastOnGroundOrWater + new Vector2(playerMaster.IsFacingRight() ? (-1) : 1, 2.5f);
+		float bestDist = float.MaxValue;
+		Vector2 bestPos = Vector2.zero;
+		Vector2 spot = posLastOnGroundOrWater + new Vector2(playerMaster.IsFacingRight() ? (-1) : 1, 2.5f);
 		for (int i = 0; i < 20; i++)
 		{
-			Vector2 a = b + Random.insideUnitCircle * 3f;
-			if (SMiscCols.CheckCol_SegmentGround(playerMaster.PosCenter, a) == Vector2.zero && SWorld.Grid[(int)a.x, (int)a.y].m_water < 0.2f && !SWorld.Grid[(int)a.x, (int)a.y].IsLava())
+			Vector2 candidate = spot + Random.insideUnitCircle * 3f;
+			if (SMiscCols.CheckCol_SegmentGround(playerMaster.PosCenter, candidate) == Vector2.zero && SWorld.Grid[(int)candidate.x, (int)candidate.y].m_water < 0.2f && !SWorld.Grid[(int)candidate.x, (int)candidate.y].IsLava())
 			{
-				float magnitude = (a - b).magnitude;
-				if (magnitude < num)
+				float dist = (candidate - spot).magnitude;
+				if (dist < bestDist)
 				{
-					num = magnitude;
-					zero = a;
+					bestDist = dist;
+					bestPos = candidate;
 				}
 			}
 		}
-		if (num != 3.40282347E+38f)
+		if (bestDist != float.MaxValue)
 		{
-			m_pfObjective = new int2(zero);
+			m_pfObjective = new int2(bestPos);
 		}
 	}
 
@@ -231,52 +231,52 @@ public class CUnitDrone : CUnitPF
 
 	private void UpdateMoveForces()
 	{
-		Vector2 vector = (Vector2)m_pfObjective + Vector2.one * 0.5f - m_pos;
+		Vector2 toObjective = (Vector2)m_pfObjective + Vector2.one * 0.5f - m_pos;
 		// Adds upward force each frame to offset gravity, so the drone hovers.
-		m_forces.y += (float)(5 * 10) * SMain.SimuDeltaTime;
-		Vector2 zero = Vector2.zero;
+		m_forces.y += Gravity * SMain.SimuDeltaTime;
+		Vector2 force = Vector2.zero;
 		// True when the next two path cells line up with the current heading within 30 degrees.
 		// Force is then tripled.
-		bool flag = Vector3.Angle((Vector2)GetNextPfCell() + 0.5f * Vector2.one - PosCenter, GetNextPfCell2() - GetNextPfCell()) < 30f;
-		float num = (m_pfDir.y > 0f) ? 10 : (-10);
+		bool isPathStraight = Vector3.Angle((Vector2)GetNextPfCell() + 0.5f * Vector2.one - PosCenter, GetNextPfCell2() - GetNextPfCell()) < 30f;
+		float forceY = (m_pfDir.y > 0f) ? 10 : (-10);
 		// On a level path segment with vertical speed above 2, the vertical push is reversed to
 		// brake.
 		if (GetNextPfCell2() != int2.negative && Mathf.Abs(GetNextPfCell2().y - GetNextPfCell().y) < 0.1f && Mathf.Abs(m_speed.y) > 2f)
 		{
-			num = 0f - num;
+			forceY = 0f - forceY;
 		}
-		if (GetNextPfCell() != int2.negative && GetNextPfCell2() != int2.negative && flag)
+		if (GetNextPfCell() != int2.negative && GetNextPfCell2() != int2.negative && isPathStraight)
 		{
-			num *= 3f;
+			forceY *= 3f;
 		}
 		// Force fades near the objective: full at 2 or more, down to 10% of full.
-		num *= Mathf.Clamp(vector.magnitude / 2f, 0.1f, 1f);
-		if (vector.magnitude < 1f)
+		forceY *= Mathf.Clamp(toObjective.magnitude / 2f, 0.1f, 1f);
+		if (toObjective.magnitude < 1f)
 		{
 			// Close to the objective, a small oscillation makes the drone bob.
-			num += 2f * Mathf.Cos(2f * GVars.SimuTime);
+			forceY += 2f * Mathf.Cos(2f * GVars.SimuTime);
 		}
-		if (vector.magnitude > 3f && m_speed.magnitude < 0.5f)
+		if (toObjective.magnitude > 3f && m_speed.magnitude < 0.5f)
 		{
 			// When the drone is stuck far away, it jitters up and down every 0.1 s, with the phase
 			// offset by m_rand.
-			num += ((GVars.m_simuTimeD + 10f * m_rand) % 0.20000000298023224 < 0.10000000149011612) ? 13 : (-13);
+			forceY += ((GVars.m_simuTimeD + 10f * m_rand) % 0.2f < 0.1f) ? 13 : (-13);
 		}
-		zero.y += num * SMain.SimuDeltaTime;
-		float num2 = (m_pfDir.x > 0f) ? 10 : (-10);
+		force.y += forceY * SMain.SimuDeltaTime;
+		float forceX = (m_pfDir.x > 0f) ? 10 : (-10);
 		if (GetNextPfCell2() != int2.negative && Mathf.Abs(GetNextPfCell2().x - GetNextPfCell().x) < 0.1f && Mathf.Abs(m_speed.x) > 2f)
 		{
-			num2 = 0f - num2;
+			forceX = 0f - forceX;
 		}
-		if (GetNextPfCell() != int2.negative && GetNextPfCell2() != int2.negative && flag)
+		if (GetNextPfCell() != int2.negative && GetNextPfCell2() != int2.negative && isPathStraight)
 		{
-			num2 *= 3f;
+			forceX *= 3f;
 		}
-		num2 *= Mathf.Clamp(vector.magnitude / 2f, 0.1f, 1f);
-		zero.x += num2 * SMain.SimuDeltaTime;
+		forceX *= Mathf.Clamp(toObjective.magnitude / 2f, 0.1f, 1f);
+		force.x += forceX * SMain.SimuDeltaTime;
 		if (m_speed.magnitude < m_uDesc.m_speedMax)
 		{
-			m_forces += zero;
+			m_forces += force;
 		}
 	}
 
@@ -288,18 +288,18 @@ public class CUnitDrone : CUnitPF
 	{
 		CAttackDesc attackDesc = UDesc.m_attackDesc;
 		Vector2 result = Vector2.zero;
-		float num = 3.40282347E+38f;
+		float bestScore = float.MaxValue;
 		for (int i = 0; i < SUnits.Units.Count; i++)
 		{
-			CUnitMonster cUnitMonster = SUnits.Units[i] as CUnitMonster;
-			if (cUnitMonster != null && cUnitMonster.IsAlive() && (cUnitMonster.PosCenter - PosCenter).sqrMagnitude < attackDesc.m_range * attackDesc.m_range && !(SMiscCols.CheckCol_SegmentGround(PosCenter, cUnitMonster.PosCenter) != Vector2.zero))
+			CUnitMonster monster = SUnits.Units[i] as CUnitMonster;
+			if (monster != null && monster.IsAlive() && (monster.PosCenter - PosCenter).sqrMagnitude < attackDesc.m_range * attackDesc.m_range && !(SMiscCols.CheckCol_SegmentGround(PosCenter, monster.PosCenter) != Vector2.zero))
 			{
-				Vector2 vector = cUnitMonster.PosCenter - PosCenter;
-				float num2 = vector.magnitude / attackDesc.m_range + 0.7f * (Mathf.Abs(Mathf.DeltaAngle(m_lookingAngleRad * 57.29578f, Mathf.Atan2(vector.y, vector.x) * 57.29578f)) / 180f);
-				if (num2 < num && (SUnits.IsSpeciesKilled(cUnitMonster.UDesc) || cUnitMonster is CUnitBoss))
+				Vector2 toMonster = monster.PosCenter - PosCenter;
+				float score = toMonster.magnitude / attackDesc.m_range + 0.7f * (Mathf.Abs(Mathf.DeltaAngle(m_lookingAngleRad * 57.29578f, Mathf.Atan2(toMonster.y, toMonster.x) * 57.29578f)) / 180f);
+				if (score < bestScore && (SUnits.IsSpeciesKilled(monster.UDesc) || monster is CUnitBoss))
 				{
-					num = num2;
-					result = cUnitMonster.PosCenter;
+					bestScore = score;
+					result = monster.PosCenter;
 				}
 			}
 		}
