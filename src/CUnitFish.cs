@@ -32,33 +32,33 @@ public class CUnitFish : CUnitMonster
 		base.UpdateMoveForces();
 		float simuDeltaTime = SMain.SimuDeltaTime;
 		// Removes 10 units of upward force per second.
-		m_forces.y -= (float)(1 * 10) * simuDeltaTime;
+		m_forces.y -= 10f * simuDeltaTime;
 		if (m_isInWater)
 		{
 			// Moving without a pursued target uses 70% thrust.
-			float num = (m_target != null && m_pfDir != Vector2.zero) ? 1f : 0.7f;
+			float thrustFactor = (m_target != null && m_pfDir != Vector2.zero) ? 1f : 0.7f;
 			if (m_pfDir.x > 0.05f && m_speed.x < m_uDesc.GetSpeedMax())
 			{
-				m_forces.x += 50f * simuDeltaTime * num;
+				m_forces.x += 50f * simuDeltaTime * thrustFactor;
 			}
 			else if (m_pfDir.x < -0.05f && m_speed.x > 0f - m_uDesc.GetSpeedMax())
 			{
-				m_forces.x -= 50f * simuDeltaTime * num;
+				m_forces.x -= 50f * simuDeltaTime * thrustFactor;
 			}
 			if (m_pfDir.y > 0.05f && m_speed.y < m_uDesc.GetSpeedMax())
 			{
-				m_forces.y += 20f * simuDeltaTime * num;
+				m_forces.y += 20f * simuDeltaTime * thrustFactor;
 			}
 			else if (m_pfDir.y < -0.05f && m_speed.y > 0f - m_uDesc.GetSpeedMax())
 			{
-				m_forces.y -= 20f * simuDeltaTime * num;
+				m_forces.y -= 20f * simuDeltaTime * thrustFactor;
 			}
 		}
 		else if (m_onGround && GVars.SimuTime > m_lastJumpTime + 0.5f)
 		{
 			m_lastJumpTime = GVars.SimuTime;
 			m_forces.y += 5f + 3f;
-			m_forces.x += (float)((int)(2f * ((m_pfDir.x > 0f) ? 1 : (-1))));
+			m_forces.x += 2f * ((m_pfDir.x > 0f) ? 1 : (-1));
 		}
 	}
 }

@@ -23,20 +23,20 @@ public class CUnitGround : CUnitMonster
 		{
 			return;
 		}
-		// flag marks the situations where jumping takes over from walking. Horizontal walking
+		// Marks the situations where jumping takes over from walking. Horizontal walking
 		// force is then skipped, even while the jump cooldown blocks the jump itself.
-		bool flag;
+		bool wantsToJump;
 		if (m_onGround && (m_pfDir.y > 0.6f || Mathf.Abs(m_pfDir.x) > 1.5f))
 		{
-			flag = true;
+			wantsToJump = true;
 		}
 		else if (m_isFootInWater && SWorld.Grid[PosCell.x, PosCell.y + 1].m_water < 0.2f)
 		{
-			flag = (m_pfDir.y > 0.3f);
+			wantsToJump = (m_pfDir.y > 0.3f);
 		}
 		else
 		{
-			flag = false;
+			wantsToJump = false;
 		}
 		if ((m_onGround && (m_pfDir.y > 0.6f || Mathf.Abs(m_pfDir.x) > 1.5f) && GVars.SimuTime > m_lastJumpTime + 0.4f) || (m_isFootInWater && SWorld.Grid[PosCell.x, PosCell.y + 1].m_water < 0.2f && m_pfDir.y > 0.3f && GVars.SimuTime > m_lastJumpTime + 1.1f))
 		{
@@ -47,20 +47,20 @@ public class CUnitGround : CUnitMonster
 			{
 				m_lastJumpTime = GVars.SimuTime;
 				m_forces.y += 8f + Mathf.Min(5f, m_pfDir.y) * 8f;
-				m_forces.x += Mathf.Sign(m_pfDir.x) * (float)((Mathf.Min(3f, Mathf.Abs(m_pfDir.x)) < 1.5f) ? 1 : 5);
+				m_forces.x += Mathf.Sign(m_pfDir.x) * ((Mathf.Min(3f, Mathf.Abs(m_pfDir.x)) < 1.5f) ? 1 : 5);
 			}
 		}
-		if (!flag)
+		if (!wantsToJump)
 		{
-			float num = (m_target != null && m_pfDir != Vector2.zero) ? 1f : 0.7f;
+			float walkFactor = (m_target != null && m_pfDir != Vector2.zero) ? 1f : 0.7f;
 			// Walking is capped at 67% of max speed in water.
 			if (m_pfDir.x > 0.05f && m_speed.x < m_uDesc.GetSpeedMax() * ((!m_isInWater) ? 1f : 0.67f))
 			{
-				m_forces.x += 50f * SMain.SimuDeltaTime * num;
+				m_forces.x += 50f * SMain.SimuDeltaTime * walkFactor;
 			}
 			else if (m_pfDir.x < -0.05f && m_speed.x > 0f - m_uDesc.GetSpeedMax() * ((!m_isInWater) ? 1f : 0.67f))
 			{
-				m_forces.x -= 50f * SMain.SimuDeltaTime * num;
+				m_forces.x -= 50f * SMain.SimuDeltaTime * walkFactor;
 			}
 		}
 		if (m_isInWater && m_pfDir.y < 0f)
