@@ -41,7 +41,7 @@ public class CUnitBossBird : CUnitBoss
         base.UpdateMoveForces();
         float flyUp = (m_pfDir.y > 0.0f ? 58.0f : 42.0f);
         flyUp += (m_speed.y < 0.0f ? 5.0f : -5.0f);
-        flyUp += (m_speed.y < -3.0f ? m_bigFireNb : m_speed.y > 3.0f ? -20.0f : 0.0f);
+        flyUp += (m_speed.y < -3.0f ? 20.0f : m_speed.y > 3.0f ? -20.0f : 0.0f);
         flyUp += ((GVars.m_simuTimeD + 10.0f * m_rand) %0.2f < 0.1f ? 13.0f : -13.0f);
         m_forces.y += flyUp * SMain.SimuDeltaTime; 
         if (m_pfDir.x > 0.05f && m_speed.x < m_uDesc.GetSpeedMax()) {
@@ -82,9 +82,9 @@ public class CUnitBossBird : CUnitBoss
             Vector2 dir = target.PosCenter - PosFire;
             // Sweeps the aim from (19-10)*0.1 = +0.9 rad to -1.0 rad; the 0.01 factor keeps shots
             // at a defense within about 0.1 rad.
-            float angle = Mathf.Atan2( dir.y, dir.x) + (m_bigFireNbLeft - m_bigFireCooldown) * (target is CUnitDefense ? 0.01f : 0.1f);
+            float angle = Mathf.Atan2( dir.y, dir.x) + (m_bigFireNbLeft - 10.0f) * (target is CUnitDefense ? 0.01f : 0.1f);
             if (att.m_bulletDesc != null && att.m_nbAttacks > 0) {
-                SSingleton<SBullets>.Inst.FireBullet( att, this, PosFire, PosFire + SMisc.GetVector( angle, m_bigFireCooldown));
+                SSingleton<SBullets>.Inst.FireBullet( att, this, PosFire, PosFire + SMisc.GetVector( angle, 10.0f));
             }
         }
     }
