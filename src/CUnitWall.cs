@@ -31,16 +31,16 @@ public class CUnitWall : CUnitMonster
 	{
 		CTile anim = defaultAnim;
 		float angle = 0f;
-		bool openX = false;
+		bool inverseX = false;
 
 		if (!m_isWalkingOnWalls)
-			openX = m_lookingDirection.x < 0;
+			inverseX = m_lookingDirection.x < 0;
 		else
 		{
 			// Stick to top wall
 			if (Pos.y % 1 < 0.2f && !SWorld.Grid[PosCell.x, PosCell.y - 1].IsPassable())
 			{
-				openX = m_lookingDirection.x < 0;
+				inverseX = m_lookingDirection.x < 0;
 				// Snaps the drawn position to the cell centre so the sprite sits flush against the
 				// wall.
 				pos.y = PosCell.y + 0.5f;
@@ -48,26 +48,26 @@ public class CUnitWall : CUnitMonster
 			// Stick to bottom wall
 			else if (Pos.y % 1 + UDesc.m_size.y > 0.8f && !SWorld.Grid[PosCell.x, PosCell.y + 1].IsPassable())
 			{
-				openX = m_lookingDirection.x > 0;
+				inverseX = m_lookingDirection.x > 0;
 				angle = Mathf.PI;
 				pos.y = PosCell.y + 0.5f;
 			}
 			// Stick to right wall
 			else if (Pos.x % 1 + 0.5f * UDesc.m_size.x > 0.7f && SWorld.Grid[PosCell.x + 1, PosCell.y].IsContentBlock())
 			{
-				openX = m_lookingDirection.y < 0;
+				inverseX = m_lookingDirection.y < 0;
 				angle = .5f * Mathf.PI;
 				pos.x = PosCell.x + 0.5f;
 			}
 			// Stick to left wall
 			else if (Pos.x % 1 - 0.5f * UDesc.m_size.x < 0.3f && SWorld.Grid[PosCell.x - 1, PosCell.y].IsContentBlock())
 			{
-				openX = m_lookingDirection.y > 0;
+				inverseX = m_lookingDirection.y > 0;
 				angle = 1.5f * Mathf.PI;
 				pos.x = PosCell.x + 0.5f;
 			}
 			else if (!(SWorld.Grid[PosCell.x, PosCell.y]).HasBgSurfaceOrBackwall())
-				openX = m_lookingDirection.x < 0;
+				inverseX = m_lookingDirection.x < 0;
 			else
 			{
 				// No adjacent wall but a background surface: stand, run and fight map to their
@@ -82,7 +82,7 @@ public class CUnitWall : CUnitMonster
 			}
 		}
 
-		CMesh<CMeshSprite>.Get("Units").DrawTile(anim, frame, pos, openX, angle, 1, alpha);
+		CMesh<CMeshSprite>.Get("Units").DrawTile(anim, frame, pos, inverseX, angle, 1, alpha);
 	}
 
 	protected override void UpdateMoveForces()
