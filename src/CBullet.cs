@@ -346,19 +346,19 @@ public class CBullet : CDesc
 						// Critical chance applies only to player shots. It is the base rate plus
 						// the critics potion bonus while that potion is active, scaled by the
 						// current environment.
-						float ricoChance = owner != null ? Desc.m_criticsRate : 0;
+						float criticalChance = owner != null ? Desc.m_criticsRate : 0;
 						if (owner != null)
 						{
-							ricoChance += GItems.potionCritics.IsDurationItemActive(owner.GetPlayer()) ? GItems.potionCritics.m_customValue : 0;
-							ricoChance *= SEnvironment.GetEnvironmentCurrent().m_criticalMult;
+							criticalChance += GItems.potionCritics.IsDurationItemActive(owner.GetPlayer()) ? GItems.potionCritics.m_customValue : 0;
+							criticalChance *= SEnvironment.GetEnvironmentCurrent().m_criticalMult;
 						}
 
-						bool ricochet = UnityEngine.Random.value < ricoChance;
+						bool isCritical = UnityEngine.Random.value < criticalChance;
 
 						// A critical triples damage. The armor multiplier applies, then flat armor
 						// is subtracted unless the bullet pierces armor, with a floor of 1. For 10
 						// damage, multiplier 1 and armor 4, the result is 6, or 26 on a critical.
-						ushort damages = (ushort)Mathf.Max(1, (int)(m_attackDesc.GetDamage(m_attacker) * (ricochet ? 3 : 1) * unit.GetArmorMult()) - (Desc.m_pierceArmor ? 0 : unit.GetArmor()));
+						ushort damages = (ushort)Mathf.Max(1, (int)(m_attackDesc.GetDamage(m_attacker) * (isCritical ? 3 : 1) * unit.GetArmorMult()) - (Desc.m_pierceArmor ? 0 : unit.GetArmor()));
 
 						// Z-Fighter gives bonus damage if monster has been targeted already
 						if (Desc == GBullets.zf0bullet)
@@ -381,10 +381,10 @@ public class CBullet : CDesc
 							// The shield absorbs damage up to its current value first. 30 damage
 							// against a shield of 20 leaves 10 for the player, drops the shield to
 							// 0, and pops 20 as shield text.
-							CItem_Device shelfBool = (unit as CUnitPlayer).GetPlayer().m_inventory.GetBestActiveOfGroup("Shield", true);
-							if (shelfBool != null)
+							CItem_Device shield = (unit as CUnitPlayer).GetPlayer().m_inventory.GetBestActiveOfGroup("Shield", true);
+							if (shield != null)
 							{
-								CItemVars vars = shelfBool.GetVars(unit as CUnitPlayer);
+								CItemVars vars = shield.GetVars(unit as CUnitPlayer);
 								if (vars != null && vars.ShieldValue > 0)
 								{
 									ushort shieldDamaged = Math.Min(damages, (ushort)vars.ShieldValue);
@@ -406,7 +406,7 @@ public class CBullet : CDesc
 							// Criticals show the critical text; other hits show the plain number.
 							// Monsters get the damage style, everything else the self-damage
 							// style.
-							string msg = ricochet ? SLoc.GetText("DAMAGE_CRITICAL", false, (float)damages) : SResources.GetCachedText("{1}", damages);
+							string msg = isCritical ? SLoc.GetText("DAMAGE_CRITICAL", false, damages) : SResources.GetCachedText("{1}", damages);
 							Vector2 pos = new Vector2(h.x, unit.RectCol.yMax);
 							hud.AddPopText(msg, pos, unit is CUnitMonster ? SScreenHud.PopTextType.DamageOnMonsters : SScreenHud.PopTextType.DamageOnPlayer);
 
