@@ -173,8 +173,7 @@ public class CUnitPlayerLocal : CUnitPlayer
 					m_forces.y += 20f * SMain.SimuDeltaTime;
 			}
 		}
-		bool res = base.Update();
-		return res;
+		return base.Update();
 	}
 
 	override protected void OnDeath(CUnit attacker, string damageCause = "")

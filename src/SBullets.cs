@@ -13,9 +13,8 @@ public class SBullets : SSingleton<SBullets>
         // For player shots the direction is aimed from the unit centre, not the muzzle, so bullets
         // head to the cursor.
         Vector2 dir = aimedPos - (attacker != null && attacker is CUnitPlayer ? attacker.PosCenter : firePos);
-        // Atan2 returns radians despite the variable name.
-        float angleDeg = Mathf.Atan2(dir.y, dir.x);
-        var bullet = new CBullet(attackDesc, attacker, firePos, angleDeg, aimedPos);
+        float angleRad = Mathf.Atan2(dir.y, dir.x);
+        var bullet = new CBullet(attackDesc, attacker, firePos, angleRad, aimedPos);
         m_bullets.Add(bullet);
     }
 
@@ -26,14 +25,12 @@ public class SBullets : SSingleton<SBullets>
 
     protected override void OnUpdateSimu()
     {
-        int b = 0;
         // Finished bullets are nulled rather than removed so indices stay valid during the loop;
         // bullets added by Update are also processed this frame.
         for (int i = 0; i < m_bullets.Count; i++)
         {
             if (m_bullets[i] != null)
             {
-                b++;
                 bool keepBullet = m_bullets[i].Update();
                 if (!keepBullet)
                     m_bullets[i] = null;
