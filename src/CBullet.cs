@@ -316,19 +316,19 @@ public class CBullet : CDesc
 				//monsters dont hit monsters, players don't hit players
 				if (!(!attackerIsMonster && monster == null) && !(attackerIsMonster && (player == null && defense == null)))
 				{
-					Vector2 h = Vector2.zero;
+					Vector2 hitPos = Vector2.zero;
 					if (checkMove)
 					{
 						// Tests a moving circle of the bullet's radius. The spawn-time branch
 						// instead uses the unit's collision rect and reports the unit's centre.
-						h = SMiscCols.CheckCol_UnitMovingCircle(unit, oldPos, m_pos, Desc.m_radius);
+						hitPos = SMiscCols.CheckCol_UnitMovingCircle(unit, oldPos, m_pos, Desc.m_radius);
 					}
 					else if (unit.RectCol.Contains(m_pos))
 					{
-						h = unit.PosCenter;
+						hitPos = unit.PosCenter;
 					}
 
-					if (h != Vector2.zero)
+					if (hitPos != Vector2.zero)
 					{
 						// While the ZF0 lock is active, the bullet passes through every unit
 						// except the locked target.
@@ -392,7 +392,7 @@ public class CBullet : CDesc
 									vars.ShieldValue = Mathf.Max(0, vars.ShieldValue - shieldDamaged);
 									vars.ShieldLastHitTime = GVars.SimuTime;
 									vars.ShieldLastHitAngle = m_angleRad * Mathf.Rad2Deg + 180;
-									SSingletonScreen<SScreenHud>.Inst.AddPopText(SResources.GetCachedText("{1}", shieldDamaged), new Vector2(h.x, unit.RectCol.yMax), SScreenHud.PopTextType.Shield);
+									SSingletonScreen<SScreenHud>.Inst.AddPopText(SResources.GetCachedText("{1}", shieldDamaged), new Vector2(hitPos.x, unit.RectCol.yMax), SScreenHud.PopTextType.Shield);
 								}
 							}
 						}
@@ -407,7 +407,7 @@ public class CBullet : CDesc
 							// Monsters get the damage style, everything else the self-damage
 							// style.
 							string msg = isCritical ? SLoc.GetText("DAMAGE_CRITICAL", false, damages) : SResources.GetCachedText("{1}", damages);
-							Vector2 pos = new Vector2(h.x, unit.RectCol.yMax);
+							Vector2 pos = new Vector2(hitPos.x, unit.RectCol.yMax);
 							hud.AddPopText(msg, pos, unit is CUnitMonster ? SScreenHud.PopTextType.DamageOnMonsters : SScreenHud.PopTextType.DamageOnPlayer);
 
 							//ig on fire, yeah
@@ -448,7 +448,7 @@ public class CBullet : CDesc
 						if (!Desc.m_goThroughEnnemies)
 						{
 							// Non-piercing bullets snap to the hit point and start dying.
-							m_pos = h;
+							m_pos = hitPos;
 							m_deathTime = GVars.SimuTime;
 						}
 
