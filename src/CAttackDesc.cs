@@ -11,7 +11,7 @@ public class CAttackDesc
 	public string m_soundName;				//sound when attacking
 	public bool m_isFromMonster;
 
-	public CAttackDesc(float range, int damage, int nbAttacks = 0, float cooldown = 0, float knockbackOwn = 0, float knockbackTarget = 0, CBulletDesc projDesc = null, string sound = null)
+	public CAttackDesc(float range, int damage, int nbAttacks = 0, float cooldown = 0, float knockbackOwn = 0, float knockbackTarget = 0, CBulletDesc bulletDesc = null, string sound = null)
 	{
 		m_range = range;
 		m_damage = damage;
@@ -19,7 +19,7 @@ public class CAttackDesc
 		m_cooldown = cooldown;
 		m_knockbackOwn = knockbackOwn;
 		m_knockbackTarget = knockbackTarget;
-		m_bulletDesc = projDesc;
+		m_bulletDesc = bulletDesc;
 		m_soundName = sound;
 	}
 

@@ -62,7 +62,7 @@ public class CUnitPlayer : CUnit
 	const float AirDuration = 15f;
 
 	protected bool m_isFacingRight = true;
-	protected float m_lastTimeOnGroundOnWater;
+	protected float m_lastTimeOnGroundOrWater;
 	protected bool m_isInWaterLastFrame;
 	protected bool m_onGroundLastFrame;
 
@@ -89,7 +89,7 @@ public class CUnitPlayer : CUnit
 		bool res = base.Update();
 		if (m_onGround || m_isInWater)
 		{
-			m_lastTimeOnGroundOnWater = GVars.SimuTime;
+			m_lastTimeOnGroundOrWater = GVars.SimuTime;
 			m_posLastOnGroundOrWater = m_pos;
 		}
 		if (IsNetworkControlled())

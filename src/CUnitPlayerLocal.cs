@@ -93,7 +93,7 @@ public class CUnitPlayerLocal : CUnitPlayer
 
 			// With a jetpack the coefficient ramps from 0.5 at takeoff to 1.5 once about 0.63 s
 			// have passed since last touching ground or water, plus half the item's custom value.
-			float jetPackCoef = itemJetpack != null ? (0.5f + Mathf.Clamp01(3f * (GVars.SimuTime - m_lastTimeOnGroundOnWater - 0.3f)) + itemJetpack.m_customValue * 0.5f) : 1f;
+			float jetPackCoef = itemJetpack != null ? (0.5f + Mathf.Clamp01(3f * (GVars.SimuTime - m_lastTimeOnGroundOrWater - 0.3f)) + itemJetpack.m_customValue * 0.5f) : 1f;
 			// Only the headroom between the scaled limit and the current horizontal speed is
 			// allowed, floored at 0; e.g. limit 10 at speed 7 clamps the force to ±3.
 			float speedMaxMvt = Mathf.Max(0.0f, m_uDesc.m_speedMax * jetPackCoef * (itemPotionSpeed != null ? itemPotionSpeed.m_customValue : 1f) * (SInputs.shift.IsKey() ? 0.5f : 1f) - Mathf.Abs(m_speed.x));
