@@ -8,7 +8,7 @@ public class CPickup : CListElement
 	public CItem m_item;
 	public Vector2 m_pos;
 	public Vector2 m_speed;
-	public CUnitPlayer m_threwByPlayer;
+	public CUnitPlayer m_thrownByPlayer;
 	public CUnitPlayer m_moveToPlayer;
 	public float m_creationTime;
 	public float m_lastUpdateTime;

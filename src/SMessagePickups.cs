@@ -34,7 +34,7 @@ public class SMessagePickups : SMessageSingleton<SMessagePickups>
 					m_buffer.WriteUShort(cPickup.m_item.m_id);
 					m_buffer.WriteVector2_asUShort2(cPickup.m_pos, 1024f);
 					m_buffer.WriteVector2_asShort2(cPickup.m_speed, 128f);
-					m_buffer.WriteShort((cPickup.m_threwByPlayer == null) ? ((cPickup.m_moveToPlayer == null) ? ((short)(-1)) : ((short)(cPickup.m_moveToPlayer.Id + 10000))) : ((short)cPickup.m_threwByPlayer.Id));
+					m_buffer.WriteShort((cPickup.m_thrownByPlayer == null) ? ((cPickup.m_moveToPlayer == null) ? ((short)(-1)) : ((short)(cPickup.m_moveToPlayer.Id + 10000))) : ((short)cPickup.m_thrownByPlayer.Id));
 				}
 				player.m_pickupsSendTime[cPickup.m_id] = GVars.SimuTime;
 			}
@@ -62,7 +62,7 @@ public class SMessagePickups : SMessageSingleton<SMessagePickups>
 			cPickup.m_pos = m_buffer.ReadVector2_FromUshort2(1024f);
 			cPickup.m_speed = m_buffer.ReadVector2_FromShort2(128f);
 			short num2 = m_buffer.ReadShort();
-			cPickup.m_threwByPlayer = ((num2 < 0 || num2 >= 10000) ? null : (SUnits.GetUnit((ushort)num2) as CUnitPlayer));
+			cPickup.m_thrownByPlayer = ((num2 < 0 || num2 >= 10000) ? null : (SUnits.GetUnit((ushort)num2) as CUnitPlayer));
 			cPickup.m_moveToPlayer = ((num2 < 10000) ? null : (SUnits.GetUnit((ushort)(num2 - 10000)) as CUnitPlayer));
 			cPickup.m_creationTime = GVars.SimuTime;
 		}

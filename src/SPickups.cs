@@ -55,13 +55,13 @@ public class SPickups : SSingleton<SPickups>
 	/// game) creates pickups; a thrown one is held back from its thrower for a while, one with a
 	/// moveTo player flies to that player, and random gives it a random push.
 	/// </summary>
-	public static void CreatePickup(CItem item, float probability, Vector2 pos, bool isThrown, CUnitPlayer threwBy = null, CUnitPlayer moveTo = null, bool random = false)
+	public static void CreatePickup(CItem item, float probability, Vector2 pos, bool isThrown, CUnitPlayer thrownBy = null, CUnitPlayer moveTo = null, bool random = false)
 	{
 		if (item == null || SNetwork.IsClient() || (probability < 1f && Random.value >= probability))
 			return;
 		Vector2 speed = random ? Random.insideUnitCircle * 6f : (isThrown ? Vector2.zero : new Vector2(Random.Range(-1f, 1f), Random.Range(2f, 4f)));
 		CPickup pickup = Inst.Create(item, pos, speed);
-		pickup.m_threwByPlayer = threwBy;
+		pickup.m_thrownByPlayer = thrownBy;
 		pickup.m_moveToPlayer = moveTo;
 	}
 
@@ -75,7 +75,7 @@ public class SPickups : SSingleton<SPickups>
 		pickup.m_item = item;
 		pickup.m_pos = pos;
 		pickup.m_speed = speed;
-		pickup.m_threwByPlayer = null;
+		pickup.m_thrownByPlayer = null;
 		pickup.m_moveToPlayer = null;
 		pickup.m_creationTime = GVars.SimuTime;
 		pickup.m_lastUpdateTime = GVars.SimuTime;
@@ -174,7 +174,7 @@ public class SPickups : SSingleton<SPickups>
 		for (int i = 0; i < SNetwork.Players.Count; i++)
 		{
 			CUnitPlayer unit = SNetwork.Players[i].m_unitPlayer;
-			if (unit == null || !unit.IsAlive() || (unit == pickup.m_threwByPlayer && GVars.SimuTime < pickup.m_creationTime + ThrowerPreventDuration))
+			if (unit == null || !unit.IsAlive() || (unit == pickup.m_thrownByPlayer && GVars.SimuTime < pickup.m_creationTime + ThrowerPreventDuration))
 				continue;
 			float dist = (unit.PosCenter - pickup.m_pos).magnitude;
 			if (dist < bestDist)
