@@ -25,7 +25,7 @@ public class CGuiButton : CGui
 	public bool m_isCentered = true;
 
 	[NonSerialized]
-	public bool m_isHighligted;
+	public bool m_isHighlighted;
 
 	[NonSerialized]
 	public bool m_hasBackground = true;
@@ -131,7 +131,7 @@ public class CGuiButton : CGui
 		// default. A highlight then replaces any of them without the alpha change, and a lock
 		// halves the alpha afterwards.
 		Color color = GetColorAlphaModified((!flag) ? ((!m_isOver) ? GColors.m_uiButton.Color : GColors.m_uiButtonOver.Color) : GColors.m_uiButtonPressed.Color);
-		if (m_isHighligted)
+		if (m_isHighlighted)
 		{
 			color = GColors.m_uiButtonHL.Color;
 		}

@@ -97,7 +97,7 @@ public class CGuiOptionColorPick : CGuiOption
 	private float m_controlWidth;
 	private CGuiBitmap m_bitmapColor;
 	private Texture2D m_txColors;
-	private Vector2 m_cusorPos01;
+	private Vector2 m_cursorPos01;
 	private bool m_isDragging;
 	private Color m_colorValue;
 	/// <summary>
@@ -150,20 +150,20 @@ public class CGuiOptionColorPick : CGuiOption
 	public void SetCursorPixelPos( int i, int j )
 	{
 		// Pixel (3,2) becomes ((3.5)/48, (2.5)/8).
-		m_cusorPos01 = new Vector2( ( i + 0.5f ) / m_txSize.x, ( j + 0.5f ) / m_txSize.y );
+		m_cursorPos01 = new Vector2( ( i + 0.5f ) / m_txSize.x, ( j + 0.5f ) / m_txSize.y );
 		RefreshColorValue();
 	}
 
 	public void SetCursorPos( float x, float y )
 	{
 		// Floor then +0.5 keeps reads on one texel; x=0.5 maps to column 24, i.e. 24.5/48.
-		m_cusorPos01 = new Vector2( ( Mathf.Floor( m_txSize.x * x ) + 0.5f ) / m_txSize.x, ( Mathf.Floor( m_txSize.y * y ) + 0.5f ) / m_txSize.y );
+		m_cursorPos01 = new Vector2( ( Mathf.Floor( m_txSize.x * x ) + 0.5f ) / m_txSize.x, ( Mathf.Floor( m_txSize.y * y ) + 0.5f ) / m_txSize.y );
 		RefreshColorValue();
 	}
 
 	public Vector2 GetCursorPos01()
 	{
-		return m_cusorPos01;
+		return m_cursorPos01;
 	}
 
 	private void DrawSquare( int squareI, int squareJ, Color24 c24, bool fullColors = false )
@@ -202,13 +202,13 @@ public class CGuiOptionColorPick : CGuiOption
 		}
 
 		// Cross centred on the cursor after the size offset below.
-		Rect r3 = new Rect( r2.position + new Vector2( r2.width * m_cusorPos01.x, r2.height * m_cusorPos01.y ), GResources.m_spCross.Sprite.textureRect.size );
+		Rect r3 = new Rect( r2.position + new Vector2( r2.width * m_cursorPos01.x, r2.height * m_cursorPos01.y ), GResources.m_spCross.Sprite.textureRect.size );
 		r3.position -= r3.size / 2;
 		CMesh<CMeshSprite>.Get( m_screen, false ).DrawGui( r3, GResources.m_spCross.Sprite, GColors.m_uiButtonPressed.Color );
     }
 
 	private void RefreshColorValue()
 	{
-		m_colorValue = m_txColors.GetPixel( (int)( m_cusorPos01.x * m_txSize.x ), (int)( m_cusorPos01.y * m_txSize.y ) );
+		m_colorValue = m_txColors.GetPixel( (int)( m_cursorPos01.x * m_txSize.x ), (int)( m_cursorPos01.y * m_txSize.y ) );
 	}
 }

@@ -68,7 +68,7 @@ public class SScreenChooseDifficulty : SSingletonScreen<SScreenChooseDifficulty>
 		{
 			// Toggles the highlight, but the loop below overwrites it from m_selection in the same
 			// frame.
-			m_btPeaceful.m_isHighligted = !m_btPeaceful.m_isHighligted;
+			m_btPeaceful.m_isHighlighted = !m_btPeaceful.m_isHighlighted;
 		}
 
 		for (int i = 0; i < m_btsLevels.Length; ++i)
@@ -78,7 +78,7 @@ public class SScreenChooseDifficulty : SSingletonScreen<SScreenChooseDifficulty>
 			{
 				m_selection = i;
 			}
-			gui.m_isHighligted = m_selection == i;
+			gui.m_isHighlighted = m_selection == i;
 			if (gui.IsOver())
 			{
 				if (gui == m_btEasy || gui == m_btNormal)

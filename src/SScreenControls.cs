@@ -159,7 +159,7 @@ public class SScreenControls : SSingletonScreen<SScreenControls>
 					str = "???";
 
 				guiInput.m_bts[b].SetText(str);
-				guiInput.m_bts[b].m_isHighligted = false;
+				guiInput.m_bts[b].m_isHighlighted = false;
 
 				for (int i2 = 0; i2 < nbBindings; i2++)
 				{
@@ -175,7 +175,7 @@ public class SScreenControls : SSingletonScreen<SScreenControls>
 							{
 								if (binding.m_keyCodes[b] == binding2.m_keyCodes[b2])
 								{
-									guiInput.m_bts[b].m_isHighligted = true;
+									guiInput.m_bts[b].m_isHighlighted = true;
 								}
 							}
 						}

@@ -91,8 +91,8 @@ public class SScreenHud : SSingletonScreen<SScreenHud>
 			for (int y = 0; y < tx.height; y++)
 			{
 				Color32 color = new Color(0f, 0f, 0f, 0f);
-				float lenght = new Vector2(x - baseRadius, y - baseRadius).magnitude;
-				if (lenght < baseRadius)
+				float length = new Vector2(x - baseRadius, y - baseRadius).magnitude;
+				if (length < baseRadius)
 				{
 					// The angle runs from 0 at the bottom to π at the top, the same on both sides.
 					// The night sector grows upward symmetrically, with three dusk bands of 0.1
@@ -252,7 +252,7 @@ public class SScreenHud : SSingletonScreen<SScreenHud>
 		// Help
 		if (SInputs.help.IsKeyDown() && !IsInputLocked() || m_btHelp.IsClicked())
 			SSingletonScreen<SScreenHelp>.Inst.Activate();
-		m_btHelp.m_isHighligted = !SDataOptions.HelpViewed && (SMain.TimeFrame % 1 < 0.5f);
+		m_btHelp.m_isHighlighted = !SDataOptions.HelpViewed && (SMain.TimeFrame % 1 < 0.5f);
 
 		// Items and units
 		for (int i = items.Count - 1; i > 0; i--)
