@@ -126,11 +126,11 @@ public class CGuiButton : CGui
 		// button, and focus from AskForFocus. With && short-circuiting, AskForFocus is only called
 		// when all the other checks pass.
 		m_isOver = m_guiRect.Contains(SOutgame.MouseGuiPos) && m_visible && !m_screen.IsInputLocked() && !m_isLocked && SSingleton<SDisplay>.Inst.AskForFocus(this);
-		bool flag = m_isOver && Input.GetMouseButton(0);
+		bool isPressed = m_isOver && Input.GetMouseButton(0);
 		// The pressed colour takes priority over the hover colour, which takes priority over the
 		// default. A highlight then replaces any of them without the alpha change, and a lock
 		// halves the alpha afterwards.
-		Color color = GetColorAlphaModified((!flag) ? ((!m_isOver) ? GColors.m_uiButton.Color : GColors.m_uiButtonOver.Color) : GColors.m_uiButtonPressed.Color);
+		Color color = GetColorAlphaModified((!isPressed) ? ((!m_isOver) ? GColors.m_uiButton.Color : GColors.m_uiButtonOver.Color) : GColors.m_uiButtonPressed.Color);
 		if (m_isHighlighted)
 		{
 			color = GColors.m_uiButtonHL.Color;

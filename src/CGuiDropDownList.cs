@@ -62,12 +62,12 @@ public class CGuiDropDownList : CGui
 	{
 		// Returns true only while the list is still Opened. OnUpdate closes the list on that same
 		// release, so this sees the click only if called before OnUpdate in that frame.
-		bool num = m_isOpen == State.Opened && m_selectionOver > -1 && Input.GetMouseButtonUp(0);
-		if (num)
+		bool isClicked = m_isOpen == State.Opened && m_selectionOver > -1 && Input.GetMouseButtonUp(0);
+		if (isClicked)
 		{
 			SetSelection(m_selectionOver);
 		}
-		return num;
+		return isClicked;
 	}
 
 	public bool IsOver()

@@ -119,10 +119,10 @@ public class SOutgame : SSingleton<SOutgame> {
 		CItem_Weapon weapon = SItems.GetMyInventory().GetItemSelected() as CItem_Weapon;
 		if (!SMain.IsPaused && SGame.Playing && weapon != null)
 		{
-			float norme = weapon.GetMyVars().Heating;
+			float heating = weapon.GetMyVars().Heating;
 
 			// Heat 0.5 gives index 6, or 27 while cooling down or at maximum heat.
-			index = (weapon.IsInCooldown() || weapon.IsHeatMax() ? 21 : 0) + Mathf.RoundToInt(Mathf.Clamp(norme * 12f, 0, 20));
+			index = (weapon.IsInCooldown() || weapon.IsHeatMax() ? 21 : 0) + Mathf.RoundToInt(Mathf.Clamp(heating * 12f, 0, 20));
 		}
 
 		if (m_cursorIndex != index)

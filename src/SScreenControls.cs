@@ -8,7 +8,7 @@ public class SScreenControls : SSingletonScreen<SScreenControls>
 {
 	public CGuiBitmap    m_bmpBack;
 	public CGuiPanel     m_btPanel;
-	private CGuiInput[]  m_guiInputs;
+	private CInputRow[]  m_guiInputs;
 	public CGuiButton    m_btDefault;
 	public CGuiButton    m_btOk;
 	public CGuiButton    m_btBack;
@@ -20,7 +20,7 @@ public class SScreenControls : SSingletonScreen<SScreenControls>
 		return IsActive() && m_inputEdited != int2.negative;
 	}
 
-	class CGuiInput
+	class CInputRow
 	{
 		public CGuiText     m_txt;
 		public CGuiButton[] m_bts = new CGuiButton[2];
@@ -36,11 +36,11 @@ public class SScreenControls : SSingletonScreen<SScreenControls>
 		// Bindings split into two columns; the left one takes the extra row when the count is odd,
 		// e.g. 7 inputs give 4 on the left and 3 on the right.
 		int nbInputsAside = Mathf.CeilToInt(nbInputs / 2.0f);
-		m_guiInputs       = new CGuiInput[nbInputs];
+		m_guiInputs       = new CInputRow[nbInputs];
 
 		for (int i = 0; i < nbInputs; i++)
 		{
-			CGuiInput guiInput = m_guiInputs[i] = new CGuiInput();
+			CInputRow guiInput = m_guiInputs[i] = new CInputRow();
 			// Rows are centred on the panel: with 4 rows per column, row index 0..3 gives y =
 			// 2,1,0,-1 times 55, plus 10.
 			guiInput.m_txt = new CGuiText(  this, m_btPanel, EAnchor.Center, (i < nbInputsAside ? -800 : 0) + 50, (nbInputsAside / 2 - i % nbInputsAside) * 55 + 10, EAnchor.MiddleLeft, "-", 25.0f, true);
@@ -146,7 +146,7 @@ public class SScreenControls : SSingletonScreen<SScreenControls>
 		for (int i = 0; i < nbBindings; i++)
 		{
 			SInputs.KeyBinding binding = SInputs.m_inputs[i];
-			CGuiInput          guiInput  = m_guiInputs[i];
+			CInputRow          guiInput  = m_guiInputs[i];
 
 			guiInput.m_txt.SetText(SLoc.GetText("INPUT_" + binding.m_name) + ":");
 

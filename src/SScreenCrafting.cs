@@ -144,11 +144,11 @@ public class SScreenCrafting : SSingletonScreen<SScreenCrafting>
 		Vector2    activableItemPos  = SItems.ActivableItemPos;
 		// Use key targets the machine under SItems.ActivableItemPos; Vector2.zero there means
 		// nothing to use.
-		CItem_MachineAutoBuilder          newAutobuParamEd = activableItemPos != Vector2.zero ? SWorld.Inst.GetCellContent(activableItemPos) as CItem_MachineAutoBuilder : null;
-		List<CRecipe> newMachNCFt = newAutobuParamEd != null ? newAutobuParamEd.GetRecipes() : null;
+		CItem_MachineAutoBuilder          newAutobuilder = activableItemPos != Vector2.zero ? SWorld.Inst.GetCellContent(activableItemPos) as CItem_MachineAutoBuilder : null;
+		List<CRecipe> newRecipes = newAutobuilder != null ? newAutobuilder.GetRecipes() : null;
 
-		CItem_MachineAutoBuilder          machAutobuParamEd     = m_openAutobuilderPos != int2.negative ? SWorld.Grid[m_openAutobuilderPos.x, m_openAutobuilderPos.y].GetContent() as CItem_MachineAutoBuilder : null;
-		List<CRecipe>             machRecipes = machAutobuParamEd != null ? machAutobuParamEd.GetRecipes() : null;
+		CItem_MachineAutoBuilder          openAutobuilder     = m_openAutobuilderPos != int2.negative ? SWorld.Grid[m_openAutobuilderPos.x, m_openAutobuilderPos.y].GetContent() as CItem_MachineAutoBuilder : null;
+		List<CRecipe>             machRecipes = openAutobuilder != null ? openAutobuilder.GetRecipes() : null;
 
 		// button - open menu
 		if (SInputs.use.IsKeyDown())
@@ -157,23 +157,23 @@ public class SScreenCrafting : SSingletonScreen<SScreenCrafting>
 			{
 				// Comparing recipe lists tells whether the targeted machine differs from the open
 				// one: another machine switches the panel, the same one closes it.
-				if (newMachNCFt != null && newMachNCFt != machRecipes)
+				if (newRecipes != null && newRecipes != machRecipes)
 					OpenPanel(new int2(activableItemPos));
 				else
 					Close();
 			}
 			else
 			{
-				if (newMachNCFt != null)
+				if (newRecipes != null)
 					OpenPanel(new int2(activableItemPos));
 			}
 		}
 
 		if (IsOpen())
 		{
-			Vector2 autobupos = (Vector2)m_openAutobuilderPos + 0.5f * Vector2.one - G.m_player.PosCenter;
+			Vector2 toAutobuilder = (Vector2)m_openAutobuilderPos + 0.5f * Vector2.one - G.m_player.PosCenter;
 			// Distance is from the player centre to the cell centre, hence the 0.5 offset.
-			if (autobupos.magnitude > 3.8f		// close because too far
+			if (toAutobuilder.magnitude > 3.8f		// close because too far
 				|| GetOpenRecipes() == null		// close because did not find item we come to browse
 				|| m_btClose.IsClicked())
 				Close();
@@ -208,7 +208,7 @@ public class SScreenCrafting : SSingletonScreen<SScreenCrafting>
 
 
 			machRecipes = GetOpenRecipes();
-			bool allFree = (machAutobuParamEd != null ? machAutobuParamEd.m_allFree : false);
+			bool allFree = (openAutobuilder != null ? openAutobuilder.m_allFree : false);
 			bool justUpgraded = false;
 
 
@@ -314,8 +314,8 @@ public class SScreenCrafting : SSingletonScreen<SScreenCrafting>
 					// Shift crafts 10 at once.
 					CraftItem(guiRecipe, recipe, SInputs.shift.IsKey() ? 10 : 1, ref justUpgraded, allFree);
 
-					if (machAutobuParamEd != null)
-						GVars.m_autoBuilderLevelUsed = Mathf.Max(GVars.m_autoBuilderLevelUsed, (int) machAutobuParamEd.m_customValue);
+					if (openAutobuilder != null)
+						GVars.m_autoBuilderLevelUsed = Mathf.Max(GVars.m_autoBuilderLevelUsed, (int) openAutobuilder.m_customValue);
 				}
 			}
 

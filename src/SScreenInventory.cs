@@ -344,13 +344,13 @@ public class SScreenInventory : SSingletonScreen<SScreenInventory>
         if (SInputs.item0.IsKeyDown()) SelectItemShortcut(9 + offset);
 
         // Mouse scroll
-        int mi = (int)(100f * Input.GetAxis("Mouse ScrollWheel"));
-        if (!m_isOpen && !SScreenCrafting.IsOpen() && mi != 0)
+        int wheel = (int)(100f * Input.GetAxis("Mouse ScrollWheel"));
+        if (!m_isOpen && !SScreenCrafting.IsOpen() && wheel != 0)
         {
             int slot = MyInvent.GetSlotSelected();
             CStack stackSelected = null;
             for (int n = 1; n < m_guiBarItems.Count && stackSelected == null; n++)
-                stackSelected = MyInvent.GetItemInSlot(SMisc.Modulo(slot + (mi > 0 ? -n : n), m_guiBarItems.Count));
+                stackSelected = MyInvent.GetItemInSlot(SMisc.Modulo(slot + (wheel > 0 ? -n : n), m_guiBarItems.Count));
             MyInvent.ItemSelected = stackSelected;
         }
 
@@ -402,10 +402,10 @@ public class SScreenInventory : SSingletonScreen<SScreenInventory>
             SDisplay.Inst.AskForFocus(m_guiDrag, 0);
             // The icon follows the mouse from where it was grabbed, so it does not jump to center
             // on the cursor.
-            Vector2 cell = m_dragGuiSource.GetCenter() + SOutgame.MouseGuiPos - m_dragStartMousePos;
+            Vector2 dragPos = m_dragGuiSource.GetCenter() + SOutgame.MouseGuiPos - m_dragStartMousePos;
 
             // Move icon
-            m_guiDrag.SetGuiPos(cell);
+            m_guiDrag.SetGuiPos(dragPos);
 
             // Set in bar
             TryReleaseDragOnBar();
@@ -502,11 +502,11 @@ public class SScreenInventory : SSingletonScreen<SScreenInventory>
                 if (Input.GetMouseButtonUp(0))
                 {
                     // Reorganize bar
-                    int prevOrganize = MyInvent.RemoveItemFromBar(m_guiDrag.m_stack);
+                    int previousSlot = MyInvent.RemoveItemFromBar(m_guiDrag.m_stack);
                     // When dragging from the bar, the stack already in the target slot goes to the
                     // dragged item's old slot, swapping the two.
-                    if (m_drag == Drag.FromBar && prevOrganize >= 0)
-                        MyInvent.SetItemToBar(MyInvent.BarItems[n], prevOrganize, false);
+                    if (m_drag == Drag.FromBar && previousSlot >= 0)
+                        MyInvent.SetItemToBar(MyInvent.BarItems[n], previousSlot, false);
 
                     // Set item in bar
                     MyInvent.SetItemToBar(m_guiDrag.m_stack, n, m_drag == Drag.FromStock);

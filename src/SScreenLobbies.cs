@@ -216,13 +216,13 @@ public class SScreenLobbies : SSingletonScreen<SScreenLobbies>
             lobbyGui.m_nbPlayers.SetText(lobby.m_nbPlayers);
 
             // Ping.
-            SNetwork.CPingInfos steamIdToPing = SNetwork.GetPing(lobby.HostId);
-            bool bValidPing = steamIdToPing.GetTimeSinceReceived() < 3;
-            lobbyGui.m_ping.SetText(bValidPing ? steamIdToPing.m_pingStr : SMisc.GetWaitString());
+            SNetwork.CPingInfos ping = SNetwork.GetPing(lobby.HostId);
+            bool bValidPing = ping.GetTimeSinceReceived() < 3;
+            lobbyGui.m_ping.SetText(bValidPing ? ping.m_pingStr : SMisc.GetWaitString());
             lobbyGui.m_ping.m_textColor = !bValidPing ?  GColors.m_textBlueLight.Color :
-                  steamIdToPing.m_ping < 50 ? Color.green :
-                  steamIdToPing.m_ping < 100 ? Color.yellow :
-                  steamIdToPing.m_ping < 150 ? new Color(1, 0.6f, 0) :
+                  ping.m_ping < 50 ? Color.green :
+                  ping.m_ping < 100 ? Color.yellow :
+                  ping.m_ping < 150 ? new Color(1, 0.6f, 0) :
                   Color.red;
 
             y -= m_xHostName;
