@@ -144,13 +144,13 @@ public class CGuiDropDownList : CGui
 			m_selectionOver = -1;
 			// The list background spans m_texts.Count rows below the box; for example, 4 entries
 			// of 30 give a rect 120 high whose y is 120 below the box's y.
-			CMeshSprite.DrawGuiSpliced(m_screen, IsScrolled(), new Rect(m_guiRect.x, m_guiRect.y - (float)(m_texts.Count * m_textListSize), m_guiRect.width, m_texts.Count * m_textListSize), GResources.m_spUiDropDownListBottom.Sprite, GColors.m_uiButton.Color);
+			CMeshSprite.DrawGuiSpliced(m_screen, IsScrolled(), new Rect(m_guiRect.x, m_guiRect.y - m_texts.Count * m_textListSize, m_guiRect.width, m_texts.Count * m_textListSize), GResources.m_spUiDropDownListBottom.Sprite, GColors.m_uiButton.Color);
 			for (int i = 0; i < m_texts.Count; i++)
 			{
 				color = GColors.m_uiButton.Color;
 				// Row i covers from m_guiRect.y-(i+1)*size up to m_guiRect.y-i*size, so row 0 sits
 				// directly under the box.
-				Rect rect = new Rect(m_guiRect.x, m_guiRect.y - (float)((i + 1) * m_textListSize), m_guiRect.width, m_textListSize);
+				Rect rect = new Rect(m_guiRect.x, m_guiRect.y - (i + 1) * m_textListSize, m_guiRect.width, m_textListSize);
 				if (rect.Contains(SOutgame.MouseGuiPos))
 				{
 					m_selectionOver = i;
@@ -160,7 +160,7 @@ public class CGuiDropDownList : CGui
 				// The text centre is the box centre moved down by half the box height plus (i+0.5)
 				// rows. For example, with height 80 and row size 30, row 1 is 40+45=85 below the
 				// centre.
-				Vector2 position = m_guiRect.center - Vector2.up * (((float)i + 0.5f) * (float)m_textListSize + 0.5f * m_guiRect.height);
+				Vector2 position = m_guiRect.center - Vector2.up * ((i + 0.5f) * m_textListSize + 0.5f * m_guiRect.height);
 				CMesh<CMeshText>.Get(this).DrawGui(m_texts[i], position, m_textListSize, EAnchor.Center, GColors.m_textWhite.Color, CMeshText.FontFamily.Normal, TextAlignment.Center);
 			}
 			SDisplay.m_sortingOrder -= 1000;

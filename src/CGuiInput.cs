@@ -111,10 +111,10 @@ public class CGuiInput : CGui
 		float guiToScreen = SOutgame.GuiToScreen;
 		// The GUI rect is scaled by GuiToScreen, and y is flipped because IMGUI measures from the
 		// top; yMax maps to the top edge on screen.
-		Rect position = new Rect(m_guiRect.x * guiToScreen, (float)Screen.height - m_guiRect.yMax * guiToScreen, m_guiRect.width * guiToScreen, m_guiRect.height * guiToScreen);
+		Rect position = new Rect(m_guiRect.x * guiToScreen, Screen.height - m_guiRect.yMax * guiToScreen, m_guiRect.width * guiToScreen, m_guiRect.height * guiToScreen);
 		// This writes the shared GUI.skin, so the font size also applies to text fields drawn
 		// after it.
-		GUI.skin.textField.fontSize = (int)((float)m_textSize * SOutgame.GuiToScreen);
+		GUI.skin.textField.fontSize = (int)(m_textSize * SOutgame.GuiToScreen);
 		GUI.SetNextControlName(m_focusControlName);
 		m_text = GUI.TextField(position, m_text);
 		GUI.FocusControl(m_focusControlName);

@@ -40,7 +40,7 @@ public class CGuiScroll : CGui
 		m_renderTexture = new RenderTexture( 2, 2, 3 );
 		m_guiScroll = new CGuiBasic( m_screen, this, EAnchor.UpperLeft, 0, 0, EAnchor.UpperLeft );
 
-		m_camera = (Camera)Object.Instantiate( Resources.Load<Camera>( "Prefabs/_CameraScroll" ) );
+		m_camera = Object.Instantiate( Resources.Load<Camera>( "Prefabs/_CameraScroll" ) );
         m_camera.name = "SCROLL " + m_screen.name;
 		m_camera.gameObject.SetActive( false );
 	}
