@@ -106,7 +106,7 @@ public class SLoc : SSingleton<SLoc>
 	/// <summary>
 	/// float.MinValue is the default for unused arguments.
 	/// </summary>
-	public static string GetText(string id, bool forceRegenDynamic, float arg1, float arg2 = -3.40282347E+38f, float arg3 = -3.40282347E+38f, float arg4 = -3.40282347E+38f)
+	public static string GetText(string id, bool forceRegenDynamic, float arg1, float arg2 = float.MinValue, float arg3 = float.MinValue, float arg4 = float.MinValue)
 	{
 		CSentence sentence = null;
 		Inst.m_dico.TryGetValue(id, out sentence);

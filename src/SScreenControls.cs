@@ -127,7 +127,7 @@ public class SScreenControls : SSingletonScreen<SScreenControls>
 			// Escape stores KeyCode 0, which shows as an empty slot; -1 means nothing was pressed
 			// yet.
 			if (SInputs.IsEscapePressedInScreen(this))
-				keyCode = (KeyCode)0;
+				keyCode = KeyCode.None;
 
 			if ((int)keyCode >= 0)
 			{
@@ -153,7 +153,7 @@ public class SScreenControls : SSingletonScreen<SScreenControls>
 			for (int b = 0; b < guiInput.m_bts.Length; b++)
 			{
 				// Code 0 is an unbound slot: shown blank and never marked as a clash.
-				string str = (int)binding.m_keyCodes[b] == 0 ? string.Empty : binding.m_keyCodes[b].ToString();
+				string str = binding.m_keyCodes[b] == KeyCode.None ? string.Empty : binding.m_keyCodes[b].ToString();
 
 				if (m_inputEdited.x == i && m_inputEdited.y == b)
 					str = "???";
@@ -169,7 +169,7 @@ public class SScreenControls : SSingletonScreen<SScreenControls>
 					{
 						// A slot is highlighted when any other slot, in any binding, holds the
 						// same key.
-						if ((int)binding.m_keyCodes[b] != 0)
+						if (binding.m_keyCodes[b] != KeyCode.None)
 						{
 							if (i != i2 || b != b2)
 							{
