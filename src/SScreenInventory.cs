@@ -72,7 +72,7 @@ public class SScreenInventory : SSingletonScreen<SScreenInventory>
         // x = 72*(0-10)-50 = -770 and slot 19 at 72*9-50 = 598.
         for (int i = 20, n = 0; n < i; n++)
         {
-            CGuiItem gui = new CGuiItem(this, m_guiItemsBar, EAnchor.LowerLeft, (int)(72 * (n - i / 2)) - 50, 44, EAnchor.Center);
+            CGuiItem gui = new CGuiItem(this, m_guiItemsBar, EAnchor.LowerLeft, 72 * (n - i / 2) - 50, 44, EAnchor.Center);
             gui.m_bmpAdditionnal.m_sprite = m_spItemCooldown;
             m_guiBarItems.Add(gui);
             gui.SetShortcut(n);
@@ -250,7 +250,7 @@ public class SScreenInventory : SSingletonScreen<SScreenInventory>
                     m_txtTypes[indStockTypes].m_str.Set(SLoc.GetText(item.m_categoryId), ":");
                 // Puts the title 20 + 72 units above the running y, i.e. just above the row that
                 // starts right after it.
-                m_txtTypes[indStockTypes].m_y = y - nbCols - 72 - nbCols;
+                m_txtTypes[indStockTypes].m_y = y - 10 - 72 - 10;
                 m_txtTypes[indStockTypes].SetVisible();
                 indStockTypes++;
                 y -= 50;
@@ -675,7 +675,7 @@ public class SScreenInventory : SSingletonScreen<SScreenInventory>
 
         // Shift throws up to ten; each unit is sent and removed on its own, and the request is
         // sent even when no unit was left to remove.
-        int nbNeeded = SInputs.shift.IsKey() ? nbCols : 1;
+        int nbNeeded = SInputs.shift.IsKey() ? 10 : 1;
         for (int n = 0; n < nbNeeded; n++)
         {
             SMessageSingleton<SMessageRequestThrow>.Inst.Send(item, pos);
@@ -693,7 +693,7 @@ public class SScreenInventory : SSingletonScreen<SScreenInventory>
         if (m_guiBarItems.FindIndex(x => { return x.IsOverEvenLocked(); }) >= 0)
             return;
 
-        int nbNeeded = SInputs.shift.IsKey() ? nbCols : 1;
+        int nbNeeded = SInputs.shift.IsKey() ? 10 : 1;
         for (int n = 0; n < nbNeeded; n++)
         {
             SMessageSingleton<SMessageRequestThrow>.Inst.Send(item, pos, false, player.m_unitPlayer);

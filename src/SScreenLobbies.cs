@@ -68,7 +68,7 @@ public class SScreenLobbies : SSingletonScreen<SScreenLobbies>
             m_nbDays = new CGuiText(screen, m_gui, EAnchor.Center, m_xNbDays, 0, EAnchor.MiddleLeft, string.Empty, 20, false);
             m_nbPlayers = new CGuiText(screen, m_gui, EAnchor.Center, m_xNbPlayers, 0, EAnchor.MiddleLeft, string.Empty, 20, false);
             m_ping = new CGuiText(screen, m_gui, EAnchor.Center, m_xPing, 0, EAnchor.MiddleLeft, string.Empty, 20, false);
-            m_bt = new CGuiButton(screen, m_gui, EAnchor.Center, 0, 0, EAnchor.MiddleLeft) { m_textSize = 20, m_width = (int)size.x - 20, m_height = m_xHostName, m_hasBackground = false };
+            m_bt = new CGuiButton(screen, m_gui, EAnchor.Center, 0, 0, EAnchor.MiddleLeft) { m_textSize = 20, m_width = (int)size.x - 20, m_height = 30, m_hasBackground = false };
         }
     }
 
@@ -225,10 +225,10 @@ public class SScreenLobbies : SSingletonScreen<SScreenLobbies>
                   ping.m_ping < 150 ? new Color(1, 0.6f, 0) :
                   Color.red;
 
-            y -= m_xHostName;
+            y -= 30;
 
             // Interaction.
-            bool bSelected = (object)lobbies[i] == (object)m_lobbySelected;
+            bool bSelected = lobbies[i] == m_lobbySelected;
             lobbyGui.m_bmpBack.SetVisible(lobbyGui.m_bt.IsOver() || bSelected || (i % 2) == 0);
             Color col = bSelected ? new Color(1, 0, 0, 0.7f) : new Color(1, 1, 1, lobbyGui.m_bt.IsOver() ? 0.3f : 0.05f);
             lobbyGui.m_bmpBack.SetColor(col);
@@ -236,7 +236,7 @@ public class SScreenLobbies : SSingletonScreen<SScreenLobbies>
         }
         for (int i = 0; i < m_guiLobbies.Count; ++i)
             m_guiLobbies[i].m_gui.SetVisible(i < index);
-        m_guiScroll.m_zoneHeight = (index * m_xHostName) + m_xHostName;
+        m_guiScroll.m_zoneHeight = (index * 30) + 30;
         m_guiScroll.SetVisible(!SSingletonScreen<SScreenSave>.Inst.IsActive(false));
     }
 
