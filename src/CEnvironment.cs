@@ -32,8 +32,8 @@ public class CEnvironment : CDesc
     /// <summary>
     /// Starting at the lowest float means the first Update fires and shakes at once.
     /// </summary>
-    internal static float m_lastTimeFired = -3.402823466e+38f;
-    internal static float m_lastTimeShake = -3.402823466e+38f;
+    internal static float m_lastTimeFired = float.MinValue;
+    internal static float m_lastTimeShake = float.MinValue;
     private static CAttackDesc m_meteorShowerBullet = new CAttackDesc(800, 200, 0, 0, 0, 10, GBullets.meteor);
 
     public float GetBeginEndSmoothingValue(float fadingDuration)
@@ -82,8 +82,8 @@ public class CEnvironment : CDesc
                 {
                     pos = new Vector2(Random.Range(13f, SWorld.Gs.x-13), Random.Range(m_meteorShowerYMin, m_meteorShowerYMax));
                     dest = pos + new Vector2(200, -1000);
-                    Vector2 myPos = SMiscCols.CheckCol_SegmentGround(pos, dest);
-                    if (SWorld.Grid[(int)pos.x, (int)pos.y].IsPassable() && myPos != Vector2.zero && (myPos - pos).magnitude > 50) break;
+                    Vector2 posCol = SMiscCols.CheckCol_SegmentGround(pos, dest);
+                    if (SWorld.Grid[(int)pos.x, (int)pos.y].IsPassable() && posCol != Vector2.zero && (posCol - pos).magnitude > 50) break;
                 }
                 FireMeteor_Local(pos, dest);
                 SMessageSingleton<SMessageFireMeteor>.Inst.Send(pos, dest);

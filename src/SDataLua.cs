@@ -293,12 +293,11 @@ public class SDataLua : SSingleton<SDataLua>
 	}
 	static CDesc LuaClone(CDesc prototype)
 	{
-		CDesc newObj = prototype.Clone<CDesc>();
-		return newObj;
+		return prototype.Clone<CDesc>();
 	}
-	static void LuaDebug(object prototype)
+	static void LuaDebug(object value)
 	{
-		UnityEngine.Debug.Log(prototype +" ("+ (prototype != null ? prototype.GetType().ToString() : "-")+")");
+		UnityEngine.Debug.Log(value +" ("+ (value != null ? value.GetType().ToString() : "-")+")");
 	}
 
 	static class CDesc_ListOf1Type<T> where T : CDesc

@@ -226,7 +226,7 @@ public class SDataSave : SSingleton<SDataSave>
         float version = r.ReadSingle();
         int build = r.ReadInt32();
         // Files with a build below 481 are rejected.
-        if (!Check(build >= 481, "Saved file version (v" + version + " build " + build + ") not compatible with the game version (v" + G.m_version + " build " + G.m_versionBuild + ")"))
+        if (!Check(build >= G.m_buildSaveMin, "Saved file version (v" + version + " build " + build + ") not compatible with the game version (v" + G.m_version + " build " + G.m_versionBuild + ")"))
         {
             yield break;
         }

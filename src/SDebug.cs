@@ -139,8 +139,7 @@ public class SDebug : SSingleton<SDebug>
             m_messagesNb.Clear();
             m_messagesSize.Clear();
 
-            string str = m_statsString.ToString();
-            Debug.Log(str);
+            Debug.Log(m_statsString.ToString());
 
             // Reset stats
             m_fpsTimesCumulated.Clear();
