@@ -58,7 +58,7 @@ public class SMain : SSingletonMono<SMain>
 	
 	public bool IsInitialized()
 	{
-		return this.m_initialized;
+		return m_initialized;
 	}
 	
 	public float GetTimeRealF()
@@ -66,13 +66,13 @@ public class SMain : SSingletonMono<SMain>
 		// Ticks are divided as decimals to get seconds before conversion, then the start time is
 		// subtracted.
 		decimal ticks = new decimal(System.DateTime.Now.Ticks);
-		return (float)((double)(ticks / new decimal(TimeSpan.TicksPerSecond)) - this.m_timeAppStart);
+		return (float)((double)(ticks / new decimal(TimeSpan.TicksPerSecond)) - m_timeAppStart);
 	}
 	
 	public double GetTimeReal()
 	{
 		decimal ticks = new decimal(System.DateTime.Now.Ticks);
-		return (double)(ticks / new decimal(TimeSpan.TicksPerSecond)) - this.m_timeAppStart;
+		return (double)(ticks / new decimal(TimeSpan.TicksPerSecond)) - m_timeAppStart;
 	}
 
 	protected void Awake()
@@ -92,13 +92,13 @@ public class SMain : SSingletonMono<SMain>
 		}
 
 		G.m_versionBuild = versionBuild + devModeBoost;
-		Debug.Log((((SDebug.TabsBegin + "- Start Application (" + Time.realtimeSinceStartup) + "s). Version = ") + G.m_version + " (build " + G.m_versionBuild + ")...\n"));
+		Debug.Log(SDebug.TabsBegin + "- Start Application (" + Time.realtimeSinceStartup + "s). Version = " + G.m_version + " (build " + G.m_versionBuild + ")...\n");
 		Screen.SetResolution(624, 384, false);
 		Application.runInBackground = true;
 		Application.targetFrameRate = 120;
 		// Records the start time on the same tick-to-second scale that GetTimeReal uses.
-		this.m_timeAppStart = (double)(new decimal(DateTime.Now.Ticks) / new decimal(TimeSpan.TicksPerSecond));
-		Debug.Log((SDebug.Tabs + "- Steam initialized: " + SteamManager.Initialized + "\n"));
+		m_timeAppStart = (double)(new decimal(DateTime.Now.Ticks) / new decimal(TimeSpan.TicksPerSecond));
+		Debug.Log(SDebug.Tabs + "- Steam initialized: " + SteamManager.Initialized + "\n");
 		// Without Steam, and without the skip flag, only the error message is shown. Update never
 		// calls InitApp in that state, so the app stays on that message.
 		if ((!(SteamManager.Initialized) && !(G.m_skipSteam)))
@@ -108,23 +108,23 @@ public class SMain : SSingletonMono<SMain>
 		}
 		
 		SSingleton<SLoc>.Inst.InitBase();
-		Debug.Log((((SDebug.TabsEnd + "- Application started (" + Time.realtimeSinceStartup) + "s). Version = ") + G.m_version + " (build " + G.m_versionBuild + ")...\n"));
+		Debug.Log(SDebug.TabsEnd + "- Application started (" + Time.realtimeSinceStartup + "s). Version = " + G.m_version + " (build " + G.m_versionBuild + ")...\n");
 	}
 
 	protected void Update()
 	{
-		this.m_onGuiCallbacksCurrentFrame.Clear();
+		m_onGuiCallbacksCurrentFrame.Clear();
 		// Initialisation waits until frame 11 or later and until Steam is ready or skipped. That
 		// frame returns without updating.
 		if ((!(this.m_initialized) && (SteamManager.Initialized || G.m_skipSteam) && (Time.frameCount > 10)))
 		{
-			this.InitApp();
+			InitApp();
 			return;
 		}
 		
-		if (this.m_initialized)
+		if (m_initialized)
 		{
-			this.UpdateApp();
+			UpdateApp();
 		}
 		
 	}
@@ -138,9 +138,9 @@ public class SMain : SSingletonMono<SMain>
 		
 		// Unity may call OnGUI several times per frame, so every queued callback runs on each
 		// call.
-		for (int i = 0; (i < this.m_onGuiCallbacksCurrentFrame.Count); i++)
+		for (int i = 0; i < m_onGuiCallbacksCurrentFrame.Count; i++)
 		{
-			this.m_onGuiCallbacksCurrentFrame[i]();
+			m_onGuiCallbacksCurrentFrame[i]();
 		}
 		
 		if (G.m_debugCrashesFull)
@@ -153,7 +153,7 @@ public class SMain : SSingletonMono<SMain>
 	protected void OnApplicationFocus(bool focus)
 	{
 		// Audio is muted while the window is unfocused and restored when focus returns.
-		AudioListener.volume = ((float)((focus ? 1 : 0)));
+		AudioListener.volume = focus ? 1 : 0;
 	}
 
 	protected void OnApplicationQuit()
@@ -163,12 +163,12 @@ public class SMain : SSingletonMono<SMain>
 	
 	private void InitApp()
 	{
-		Debug.Log(((SDebug.TabsBegin + "- Init application (" + Time.realtimeSinceStartup) + "s)...\n"));
+		Debug.Log(SDebug.TabsBegin + "- Init application (" + Time.realtimeSinceStartup + "s)...\n");
 		Time.timeScale = 1f;
 		GVars.m_simuTimeD = 0d;
 		GVars.m_worldTimeD = 0d;
 		// Fills G.m_randomList with new random values each time the app starts.
-		for (int i = 0; (i < G.m_randomList.Length); i++)
+		for (int i = 0; i < G.m_randomList.Length; i++)
 		{
 			G.m_randomList[i] = UnityEngine.Random.value;
 		}
@@ -200,9 +200,9 @@ public class SMain : SSingletonMono<SMain>
 		SSingletonScreen<SScreenTooltip>.Inst.Activate();
 		// In the editor with an auto-create mode set, a game starts immediately instead of showing
 		// the launcher.
-		if ((UnityEngine.Application.isEditor && (G.m_autoCreateMode != null)))
+		if (UnityEngine.Application.isEditor && G.m_autoCreateMode != null)
 		{
-			StartCoroutine(this.AutoCreate_Coroutine());
+			StartCoroutine(AutoCreate_Coroutine());
 		}
 		else
 		{
@@ -210,8 +210,8 @@ public class SMain : SSingletonMono<SMain>
 		}
 		
 		// This is set last, so UpdateApp first runs on the next frame.
-		this.m_initialized = true;
-		Debug.Log(((SDebug.TabsEnd + "- Init application complete (" + Time.realtimeSinceStartup) + "s)\n"));
+		m_initialized = true;
+		Debug.Log(SDebug.TabsEnd + "- Init application complete (" + Time.realtimeSinceStartup + "s)\n");
 	}
 	
 	private IEnumerator AutoCreate_Coroutine()
@@ -239,51 +239,51 @@ public class SMain : SSingletonMono<SMain>
 		
 		SDebug.BeginFPS("Scripts");
 		// Clock
-		float timeFrame = this.GetTimeRealF();
-		this.m_deltaTimeFrame = (timeFrame - this.m_timeFrame);
-		this.m_timeFrame = timeFrame;
+		float timeFrame = GetTimeRealF();
+		m_deltaTimeFrame = timeFrame - m_timeFrame;
+		m_timeFrame = timeFrame;
 		// When paused, timeScale becomes 0. When not paused, a timeScale of 0 is put back to 1 and
 		// any other value is kept.
-		Time.timeScale = (((SMain.IsPaused ? 1 : 0) != 0) ? 0f : ((Time.timeScale == 0f) ? 1f : Time.timeScale));
+		Time.timeScale = SMain.IsPaused ? 0f : (Time.timeScale == 0f ? 1f : Time.timeScale);
 		// Example: with m_fps at 10 and a 0.02-second frame, 1/0.02 is 50, so the new value is
 		// 0.8*10 + 0.2*50 = 18. A zero delta keeps the old value.
-		this.m_fps = ((0.8f * this.m_fps) + ((0.2f * ((this.m_deltaTimeFrame != 0f) ? (1f / this.m_deltaTimeFrame) : this.m_fps))));
+		m_fps = 0.8f * m_fps + 0.2f * (m_deltaTimeFrame != 0f ? 1f / m_deltaTimeFrame : m_fps);
 		// The step is capped at 0.2 seconds times timeScale and then scaled by the game's speed. A
 		// 0.5-second stall with speed 1 advances only 0.2 seconds, and pausing gives 0.
-		this.m_simuDeltaTimeD = (Math.Min((0.2 * Time.timeScale), (double)Time.deltaTime) * ((SOutgame.Params != null) ? SOutgame.Params.m_speedSimu : 1f));
+		m_simuDeltaTimeD = Math.Min(0.2 * Time.timeScale, Time.deltaTime) * (SOutgame.Params != null ? SOutgame.Params.m_speedSimu : 1f);
 		// During the three frames after a save, the step is capped further at 0.02 times
 		// timeScale.
-		if ((Time.frameCount < (SSingleton<SDataSave>.Inst.LastSaveFrame + 3)))
+		if (Time.frameCount < SSingleton<SDataSave>.Inst.LastSaveFrame + 3)
 		{
-			this.m_simuDeltaTimeD = Math.Min((0.02 * Time.timeScale), this.m_simuDeltaTimeD);
+			m_simuDeltaTimeD = Math.Min(0.02 * Time.timeScale, m_simuDeltaTimeD);
 		}
 		
 		// For the first three frames after play begins, the step is forced to 0.001.
-		if (!(SGame.Playing))
+		if (!SGame.Playing)
 		{
-			this.m_lastFrameNotPlaying = Time.frameCount;
+			m_lastFrameNotPlaying = Time.frameCount;
 		}
-		else if ((Time.frameCount <= (this.m_lastFrameNotPlaying + 3)))
+		else if (Time.frameCount <= m_lastFrameNotPlaying + 3)
 		{
-			this.m_simuDeltaTimeD = 0.001f;
+			m_simuDeltaTimeD = 0.001f;
 		}
 		
-		GVars.m_simuTimeD += this.m_simuDeltaTimeD;
+		GVars.m_simuTimeD += m_simuDeltaTimeD;
 		// World time is capped at 0.025 seconds times timeScale per frame. With locked speed it
 		// follows the simulation step times the world speed instead.
-		this.m_worldDeltaTimeD = (Math.Min((0.025 * Time.timeScale), (double)Time.deltaTime) * ((SOutgame.Params != null) ? SOutgame.Params.m_speedSimuWorld : 1f));
-		if (((SOutgame.Params != null) && SOutgame.Params.m_speedSimuWorldLocked))
+		m_worldDeltaTimeD = Math.Min(0.025 * Time.timeScale, Time.deltaTime) * (SOutgame.Params != null ? SOutgame.Params.m_speedSimuWorld : 1f);
+		if (SOutgame.Params != null && SOutgame.Params.m_speedSimuWorldLocked)
 		{
-			this.m_worldDeltaTimeD = (this.m_simuDeltaTimeD * ((SOutgame.Params != null) ? SOutgame.Params.m_speedSimuWorld : 1f));
+			m_worldDeltaTimeD = m_simuDeltaTimeD * (SOutgame.Params != null ? SOutgame.Params.m_speedSimuWorld : 1f);
 		}
 		
-		GVars.m_worldTimeD += this.m_worldDeltaTimeD;
+		GVars.m_worldTimeD += m_worldDeltaTimeD;
 		// A zero engine delta counts as ratio 1. Both ratios are smoothed with weight 0.1 per
 		// frame.
-		float speedRatio_Simu_Real = ((Time.deltaTime != 0f) ? (((float)this.m_simuDeltaTimeD) / Time.deltaTime) : 1f);
-		this.m_speedRatio_Simu_Time = ((0.9f * this.m_speedRatio_Simu_Time) + ((0.1f * speedRatio_Simu_Real)));
-		float speedRatio_World_Simu = (((float)this.m_simuDeltaTimeD) != 0f) ? (((float)this.m_worldDeltaTimeD) / ((float)this.m_simuDeltaTimeD)) : 1f;
-		this.m_speedRatio_World_Simu = ((0.9f * this.m_speedRatio_World_Simu) + ((0.1f * speedRatio_World_Simu)));
+		float speedRatio_Simu_Real = Time.deltaTime != 0f ? (float)m_simuDeltaTimeD / Time.deltaTime : 1f;
+		m_speedRatio_Simu_Time = 0.9f * m_speedRatio_Simu_Time + 0.1f * speedRatio_Simu_Real;
+		float speedRatio_World_Simu = (float)m_simuDeltaTimeD != 0f ? (float)m_worldDeltaTimeD / (float)m_simuDeltaTimeD : 1f;
+		m_speedRatio_World_Simu = 0.9f * m_speedRatio_World_Simu + 0.1f * speedRatio_World_Simu;
 		
 		// Outgame
 		SSingleton<SOutgame>.Inst.UpdateBase();
@@ -297,9 +297,9 @@ public class SMain : SSingletonMono<SMain>
 		SSingleton<SInputs>.Inst.UpdateBase();
 		SSingleton<SDebug>.Inst.UpdateBase();
 		// Game
-		if ((SGame.Playing && (G.m_player != null)))
+		if (SGame.Playing && G.m_player != null)
 		{
-			if (!(this.m_isPaused))
+			if (!m_isPaused)
 			{
 				SSingleton<SUnits>.Inst.UpdateSimuBase();
 				SSingleton<SItems>.Inst.UpdateSimuBase();
@@ -322,7 +322,7 @@ public class SMain : SSingletonMono<SMain>
 		SScreen.OnUpdateAll();
 		SSingleton<SDisplay>.Inst.UpdateBase();
 		// Multi
-		if ((SGame.Playing && !(this.m_isPaused)))
+		if (SGame.Playing && !m_isPaused)
 		{
 			// World network sync also stops while paused.
 			SSingleton<SWorldNetwork>.Inst.UpdateBase();
@@ -342,7 +342,7 @@ public class SMain : SSingletonMono<SMain>
 
 	protected void LateUpdate()
 	{
-		if (this.m_initialized)
+		if (m_initialized)
 		{
 			SSingleton<SNetworkMessages>.Inst.SendAllMessages();
 		}
