@@ -35,7 +35,7 @@ public class SGameStartEnd : SSingleton<SGameStartEnd>
 		// Unlike the other entry points, joining is refused only when the loading screen is up and
 		// the join-me phase is None. A join that arrives mid-handshake can therefore go ahead
 		// while loading.
-		if ((SSingletonScreen<SScreenLoading>.Inst.IsActive() && (SMessageSingleton<SMessageJoinMe>.Inst.Phase == EPhase.None)))
+		if (SSingletonScreen<SScreenLoading>.Inst.IsActive() && SMessageSingleton<SMessageJoinMe>.Inst.Phase == EPhase.None)
 		{
 			Debug.LogWarning("Attempt to join during a creation/saving/loading");
 			return;
@@ -57,16 +57,16 @@ public class SGameStartEnd : SSingleton<SGameStartEnd>
 		SOutgame.SetModeIFN(modeName);
 		// With no name, the last entry of GetFilesByDate("*.save") is used, without its extension.
 		// If there are no saves, name stays null and nothing happens, with no message.
-		if ((name == null))
+		if (name == null)
 		{
 			FileInfo[] files = SSingleton<SDataSave>.Inst.GetFilesByDate("*.save");
-			if ((files.Length > 0))
+			if (files.Length > 0)
 			{
-				name = Path.GetFileNameWithoutExtension(files[(files.Length - 1)].Name);
+				name = Path.GetFileNameWithoutExtension(files[files.Length - 1].Name);
 			}
 		}
 		
-		if ((name != null))
+		if (name != null)
 		{
 			SSingletonMono<SMain>.Inst.StartCoroutine(SSingleton<SGameStartEnd>.Inst.LoadGame_Coroutine(name));
 		}
@@ -88,9 +88,9 @@ public class SGameStartEnd : SSingleton<SGameStartEnd>
 		// Saving is reached from the save and pause screens, so both are closed and the game is
 		// unpaused.
 		SMain.IsPaused = false;
-		if (!(hideMessage))
+		if (!hideMessage)
 		{
-			SSingletonScreen<SScreenMessages>.Inst.AddMessage(SLoc.GetText("MESSAGE_SAVED", false, name), SScreenMessages.MessageType.Normal, (Vector2.up * 300f), 1.5f, 0.1f, 0.3f);
+			SSingletonScreen<SScreenMessages>.Inst.AddMessage(SLoc.GetText("MESSAGE_SAVED", false, name), SScreenMessages.MessageType.Normal, Vector2.up * 300f, 1.5f, 0.1f, 0.3f);
 		}
 		
 		SMisc.ExportWorldToPNG();
@@ -103,7 +103,7 @@ public class SGameStartEnd : SSingleton<SGameStartEnd>
 	/// </summary>
 	public static void QuitGame(bool closeLobby = true)
 	{
-		Debug.Log((SDebug.Tabs + "- QuitGame (quitLobby=" + closeLobby + ")"));
+		Debug.Log(SDebug.Tabs + "- QuitGame (quitLobby=" + closeLobby + ")");
 		if (closeLobby)
 		{
 			SSingleton<SNetworkLobbies>.Inst.CloseLobby();
@@ -133,7 +133,7 @@ public class SGameStartEnd : SSingleton<SGameStartEnd>
 	
 	private IEnumerator StartNewGame_Coroutine()
 	{
-		Debug.Log((((SDebug.TabsBegin + "- Start new game (" + Time.realtimeSinceStartup) + ") with mode \'" + SOutgame.Mode.m_name) + "\' and difficulty=\'" + SOutgame.Params.m_difficulty + "\'...\n"));
+		Debug.Log(SDebug.TabsBegin + "- Start new game (" + Time.realtimeSinceStartup + ") with mode \'" + SOutgame.Mode.m_name + "\' and difficulty=\'" + SOutgame.Params.m_difficulty + "\'...\n");
 		// The loading screen is activated before QuitGame so the entry-point guards reject any
 		// re-entry during teardown and generation.
 		SSingletonScreen<SScreenLoading>.Inst.Activate();
@@ -152,7 +152,7 @@ public class SGameStartEnd : SSingleton<SGameStartEnd>
 		// Achievements are locked if the Lua params were modified, the mode is neither "Solo" nor
 		// "Multi", the start is cheated, or events are active. For example, an unmodified "Solo"
 		// game with no cheats and no events leaves them unlocked.
-		GVars.m_achievementsLocked = (SSingleton<SDataLua>.Inst.ParamsSoloMultiModified || (((SOutgame.Mode.m_name != "Solo") && (SOutgame.Mode.m_name != "Multi")) || (SOutgame.Params.m_startCheated || SOutgame.Params.m_eventsActive)));
+		GVars.m_achievementsLocked = SSingleton<SDataLua>.Inst.ParamsSoloMultiModified || (SOutgame.Mode.m_name != "Solo" && SOutgame.Mode.m_name != "Multi") || SOutgame.Params.m_startCheated || SOutgame.Params.m_eventsActive;
 		// The native world is reset to grid size Gs and an empty world is made, so generation
 		// starts from a blank grid.
 		SSingleton<SWorldDll>.Inst.ResetDll(SWorld.Gs);
@@ -160,7 +160,7 @@ public class SGameStartEnd : SSingleton<SGameStartEnd>
 		SSingletonScreen<SScreenLoading>.Inst.Refresh(3, null);
 		yield return null;
 		// Waits for GenerateWorld to finish; it moves the progress from 4 to 97.
-		yield return SSingletonMono<SMain>.Inst.StartCoroutine(this.GenerateWorld());
+		yield return SSingletonMono<SMain>.Inst.StartCoroutine(GenerateWorld());
 		SSingletonScreen<SScreenLoading>.Inst.Refresh(98, null);
 		yield return null;
 		SOutgame.Mode.OnNewGame();
@@ -173,7 +173,7 @@ public class SGameStartEnd : SSingleton<SGameStartEnd>
 		SSingletonScreen<SScreenLoading>.Inst.Refresh(100, null);
 		yield return null;
 		SSingletonScreen<SScreenCharacter>.Inst.Activate();
-		this.StartGame_FinalStep();
+		StartGame_FinalStep();
 		// The lobby is only created once the game has fully started.
 		if (SNetwork.IsMulti())
 		{
@@ -183,12 +183,12 @@ public class SGameStartEnd : SSingleton<SGameStartEnd>
 	
 	private IEnumerator JoinMultiGame_Coroutine()
 	{
-		Debug.Log((((SDebug.TabsBegin + "- Join a multi game (" + Time.realtimeSinceStartup) + ") with mode \'" + SOutgame.Mode.m_name) + "\' ...\n"));
+		Debug.Log(SDebug.TabsBegin + "- Join a multi game (" + Time.realtimeSinceStartup + ") with mode \'" + SOutgame.Mode.m_name + "\' ...\n");
 		SSingletonScreen<SScreenLoading>.Inst.Activate();
 		SGameStartEnd.QuitGame(false);
 		// QuitGame removed all units, so each player's unit reference is cleared and none points
 		// at a destroyed unit.
-		for (int i = 0; (i < SNetwork.Players.Count); i++)
+		for (int i = 0; i < SNetwork.Players.Count; i++)
 		{
 			SNetwork.Players[i].m_unitPlayer = null;
 		}
@@ -206,7 +206,7 @@ public class SGameStartEnd : SSingleton<SGameStartEnd>
 		SSingletonScreen<SScreenLoading>.Inst.Refresh(99, null);
 		yield return null;
 		// A negative hair style marks an unset character, so the character screen opens.
-		if ((SNetwork.GetMyPlayer().m_skinHairStyle < 0))
+		if (SNetwork.GetMyPlayer().m_skinHairStyle < 0)
 		{
 			SSingletonScreen<SScreenCharacter>.Inst.Activate();
 		}
@@ -214,22 +214,22 @@ public class SGameStartEnd : SSingleton<SGameStartEnd>
 		SOutgame.Mode.OnJoinGame();
 		SSingletonScreen<SScreenLoading>.Inst.Refresh(100, null);
 		yield return null;
-		this.StartGame_FinalStep();
+		StartGame_FinalStep();
 	}
 	
 	private IEnumerator LoadGame_Coroutine(string name)
 	{
-		Debug.Log((((SDebug.TabsBegin + "- Load game ") + name) + " (mod=" + SOutgame.Mode.m_name + ")\n"));
+		Debug.Log(SDebug.TabsBegin + "- Load game " + name + " (mod=" + SOutgame.Mode.m_name + ")\n");
 		SSingletonScreen<SScreenLoading>.Inst.Activate();
 		SGameStartEnd.QuitGame(false);
 		List<ulong> connectedPlayers = new List<ulong>();
 		// Other lobby members are recorded and told phase None before loading, then told Starting
 		// once loading is done. Only players recorded here receive the second message.
-		if ((SNetwork.IsMulti() && (SNetworkLobbies.CurrentLobby != null)))
+		if (SNetwork.IsMulti() && SNetworkLobbies.CurrentLobby != null)
 		{
-			for (int i = 0; (i < SNetwork.Players.Count); i++)
+			for (int i = 0; i < SNetwork.Players.Count; i++)
 			{
-				if ((!(SNetwork.Players[i].IsMe()) && SNetwork.Players[i].m_isInLobby))
+				if (!SNetwork.Players[i].IsMe() && SNetwork.Players[i].m_isInLobby)
 				{
 					connectedPlayers.Add(SNetwork.Players[i].m_steamId);
 					SMessageSingleton<SMessageJoinMe>.Inst.Send(SNetwork.Players[i].m_steamId, EPhase.None);
@@ -244,12 +244,12 @@ public class SGameStartEnd : SSingleton<SGameStartEnd>
 		yield return SSingletonMono<SMain>.Inst.StartCoroutine(SSingleton<SDataSave>.Inst.LoadData(name));
 		// A non-null LoadingError aborts the load. QuitGame has already run, so the player returns
 		// to the home screen with no game.
-		if ((SSingleton<SDataSave>.Inst.LoadingError != null))
+		if (SSingleton<SDataSave>.Inst.LoadingError != null)
 		{
-			Debug.LogError((("Error loading game: " + SSingleton<SDataSave>.Inst.LoadingError) + "\n"));
+			Debug.LogError("Error loading game: " + SSingleton<SDataSave>.Inst.LoadingError + "\n");
 			// This one error is shown with its own text key; any other error uses the generic key
 			// and passes the error string as the last argument.
-			if ((SSingleton<SDataSave>.Inst.LoadingError == "LOADING_ERROR_preV0.3"))
+			if (SSingleton<SDataSave>.Inst.LoadingError == "LOADING_ERROR_preV0.3")
 			{
 				SSingletonScreen<SScreenPopup>.Inst.Show(null, SSingleton<SDataSave>.Inst.LoadingError, "COMMON_OK", null, false, null);
 			}
@@ -263,7 +263,7 @@ public class SGameStartEnd : SSingleton<SGameStartEnd>
 			yield break;
 		}
 		
-		if ((SNetwork.GetMyPlayer().m_skinHairStyle < 0))
+		if (SNetwork.GetMyPlayer().m_skinHairStyle < 0)
 		{
 			Debug.Log("- Detect unset character skin, launch character window");
 			SSingletonScreen<SScreenCharacter>.Inst.Activate();
@@ -273,18 +273,18 @@ public class SGameStartEnd : SSingleton<SGameStartEnd>
 		yield return null;
 		SSingletonScreen<SScreenSave>.Inst.Deactivate();
 		SSingletonScreen<SScreenPause>.Inst.Deactivate();
-		this.StartGame_FinalStep();
+		StartGame_FinalStep();
 		if (SNetwork.IsMulti())
 		{
 			// A multiplayer save loaded without a lobby creates one. Otherwise the recorded
 			// players are re-invited with phase Starting.
-			if ((SNetworkLobbies.CurrentLobby == null))
+			if (SNetworkLobbies.CurrentLobby == null)
 			{
 				SSingleton<SNetworkLobbies>.Inst.CreateLobby();
 			}
 			else
 			{
-				for (int i = 0; (i < connectedPlayers.Count); i++)
+				for (int i = 0; i < connectedPlayers.Count; i++)
 				{
 					SMessageSingleton<SMessageJoinMe>.Inst.Send(connectedPlayers[i], EPhase.Starting);
 				}
@@ -326,7 +326,7 @@ public class SGameStartEnd : SSingleton<SGameStartEnd>
 		
 		SSingleton<SGame>.Inst.OnStartFinalStep();
 		SMain.IsPaused = false;
-		Debug.Log(((SDebug.TabsEnd + "- Start game complete (achievementsLocked=" + GVars.m_achievementsLocked) + ")\n"));
+		Debug.Log(SDebug.TabsEnd + "- Start game complete (achievementsLocked=" + GVars.m_achievementsLocked + ")\n");
 	}
 	
 	/// <summary>
@@ -335,7 +335,7 @@ public class SGameStartEnd : SSingleton<SGameStartEnd>
 	/// </summary>
 	private IEnumerator GenerateWorld()
 	{
-		Debug.Log(((SDebug.Tabs + "- GenerateWorld()... (mod=" + SOutgame.Mode.m_name) + ")"));
+		Debug.Log(SDebug.Tabs + "- GenerateWorld()... (mod=" + SOutgame.Mode.m_name + ")");
 		SSingletonScreen<SScreenLoading>.Inst.Refresh(4, "GENERATION_START");
 		yield return null;
 		SOutgame.Mode.GenerateGround();
@@ -343,9 +343,9 @@ public class SGameStartEnd : SSingleton<SGameStartEnd>
 		yield return null;
 		// Every cell's own content is written back through SetContent, so SetContent's per-cell
 		// handling runs over the whole generated grid.
-		for (int i = 0; (i < SWorld.Gs.x); i++)
+		for (int i = 0; i < SWorld.Gs.x; i++)
 		{
-			for (int j = 0; (j < SWorld.Gs.y); j++)
+			for (int j = 0; j < SWorld.Gs.y; j++)
 			{
 				SSingleton<SWorld>.Inst.SetContent(i, j, SWorld.Grid[i, j].GetContent());
 			}
@@ -357,41 +357,41 @@ public class SGameStartEnd : SSingleton<SGameStartEnd>
 		SSingleton<SWorld>.Inst.UpdateLightSunValue();
 		// Fifteen lighting passes cover cells 1 to Gs-1 on each axis, so row 0 and column 0 are
 		// outside the processed square.
-		for (int i = 0; (i < 15); i++)
+		for (int i = 0; i < 15; i++)
 		{
-			SSingleton<SWorldDll>.Inst.ProcessLightingSquare(new int2(1, 1), new int2((SWorld.Gs.x - 1), (SWorld.Gs.y - 1)), default(RectInt));
+			SSingleton<SWorldDll>.Inst.ProcessLightingSquare(new int2(1, 1), new int2(SWorld.Gs.x - 1, SWorld.Gs.y - 1), default(RectInt));
 		}
 		
 		SSingletonScreen<SScreenLoading>.Inst.Refresh(14, "GENERATION_LIGHT");
 		yield return null;
 		G.m_sunLight = 1f;
-		for (int i = 0; (i < 42); i++)
+		for (int i = 0; i < 42; i++)
 		{
 			// In the editor, fast auto-create skips these steps entirely during the first 5
 			// seconds of play time. Skipped steps add no time and do not refresh progress.
-			if ((((UnityEngine.Application.isEditor && (G.m_autoCreateMode != null)) && G.m_autoCreateMode_Fast) && (UnityEngine.Time.time < 5f)))
+			if (UnityEngine.Application.isEditor && G.m_autoCreateMode != null && G.m_autoCreateMode_Fast && UnityEngine.Time.time < 5f)
 			{
 				continue;
 			}
 			
 			// Rain falls only in the first 15 times the mode's multiplier steps. A multiplier of 1
 			// rains for i from 0 to 14 and uses base water for the remaining 27 steps.
-			bool isRaining = (i < ((15f * SOutgame.Mode.GetGenerationWater_WaterPartMult())));
+			bool isRaining = i < 15f * SOutgame.Mode.GetGenerationWater_WaterPartMult();
 			double dt = SOutgame.Mode.GetGenerationWater_DtDuration();
 			// Simulation time advances by the mode's step, and world time is set equal to it so
 			// both clocks agree after generation.
 			GVars.m_simuTimeD += dt;
 			GVars.m_worldTimeD = GVars.m_simuTimeD;
-			SSingleton<SWorldDll>.Inst.ProcessWater(GVars.m_simuTimeD, dt, (isRaining ? WaterMapType.RainWater : WaterMapType.BaseWater), 100);
+			SSingleton<SWorldDll>.Inst.ProcessWater(GVars.m_simuTimeD, dt, isRaining ? WaterMapType.RainWater : WaterMapType.BaseWater, 100);
 			// Progress runs from 15 to 68: at i = 41, 15 + 41*55/42 is 68.69, which truncates to
 			// 68.
-			SSingletonScreen<SScreenLoading>.Inst.Refresh(((int)((15f + ((i * 55) / 42f)))), "GENERATION_WATER");
+			SSingletonScreen<SScreenLoading>.Inst.Refresh((int)(15f + i * 55 / 42f), "GENERATION_WATER");
 			yield return null;
 		}
 		
-		for (int i = 0; (i < 25); i++)
+		for (int i = 0; i < 25; i++)
 		{
-			if ((((UnityEngine.Application.isEditor && (G.m_autoCreateMode != null)) && G.m_autoCreateMode_Fast) && (UnityEngine.Time.time < 5f)))
+			if (UnityEngine.Application.isEditor && G.m_autoCreateMode != null && G.m_autoCreateMode_Fast && UnityEngine.Time.time < 5f)
 			{
 				continue;
 			}
@@ -402,8 +402,8 @@ public class SGameStartEnd : SSingleton<SGameStartEnd>
 			GVars.m_simuTimeD += dt;
 			GVars.m_worldTimeD = GVars.m_simuTimeD;
 			SSingleton<SWorldDll>.Inst.ProcessSimu(GVars.m_simuTimeD, dt, true);
-			SSingleton<SWorldDll>.Inst.ProcessLightingSquare(new int2(1, 1), new int2((SWorld.Gs.x - 1), (SWorld.Gs.y - 1)), default(RectInt));
-			SSingletonScreen<SScreenLoading>.Inst.Refresh((71 + i), "GENERATION_PLANTS");
+			SSingleton<SWorldDll>.Inst.ProcessLightingSquare(new int2(1, 1), new int2(SWorld.Gs.x - 1, SWorld.Gs.y - 1), default(RectInt));
+			SSingletonScreen<SScreenLoading>.Inst.Refresh(71 + i, "GENERATION_PLANTS");
 			yield return null;
 		}
 		
