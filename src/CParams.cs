@@ -82,10 +82,6 @@ public class CParams : CDesc
 	public bool m_devMode = false;
 	public bool m_checkMinerals = false;
 
-	public CParams()
-	{
-	}
-
 	/// <summary>
 	/// "m_dayDurationTotal" gives "dayDurationTotal".
 	/// </summary>

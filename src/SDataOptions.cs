@@ -2,10 +2,6 @@ using UnityEngine;
 
 public class SDataOptions : SSingleton<SDataOptions>
 {
-    public SDataOptions()
-    {
-    }
-
     /// <summary>
     /// Wraps one PlayerPrefs key holding a bool. The value is always read and written through
     /// PlayerPrefs, so nothing is cached and a change shows up on the next read.

@@ -15,10 +15,6 @@ public class SDataSave : SSingleton<SDataSave>
     private System.Comparison<System.IO.FileInfo> fileComparer = new System.Comparison<System.IO.FileInfo>((x, y) => System.DateTime.Compare(x.LastWriteTime, y.LastWriteTime));
     private int m_lastSaveFrame = -1;
 
-    public SDataSave()
-    {
-    }
-
     public enum SaveType
     {
         Named = 0,
