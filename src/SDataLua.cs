@@ -241,8 +241,8 @@ public class SDataLua : SSingleton<SDataLua>
 	{
 		foreach(Type type in m_descMainTypes)
 		{
-			var methodType = typeof(CDesc_ListOf1Type<>).MakeGenericType(type);
-			methodType.GetMethod("Clear").Invoke(null , null);			
+			var listType = typeof(CDesc_ListOf1Type<>).MakeGenericType(type);
+			listType.GetMethod("Clear").Invoke(null , null);			
 		}
 	}
 
@@ -255,8 +255,8 @@ public class SDataLua : SSingleton<SDataLua>
 			type = type.BaseType;
 		SMisc.Assert(type.BaseType == typeof(CDesc));
 
-		var methodType = typeof(CDesc_ListOf1Type<>).MakeGenericType(type);
-		methodType.GetMethod("Add").Invoke(null, new object[] { desc });
+		var listType = typeof(CDesc_ListOf1Type<>).MakeGenericType(type);
+		listType.GetMethod("Add").Invoke(null, new object[] { desc });
 	}
 
 	//--------------------------------
