@@ -33,7 +33,7 @@ public class CBackground : CDesc
     /// </summary>
     public static void DrawBackgrounds(int2 gMin, int2 gMax)
     {
-        float skyColor = G.m_sunLight / 1f;
+        float skyColor = G.m_sunLight;
         DrawBackgroundStatic(gMin, gMax, Type.Static, UnityEngine.Color.white);
         // The night layer fades in as sunlight drops, reaching full opacity at zero sunlight. It
         // is skipped when the day sky is already fully lit.
@@ -44,9 +44,9 @@ public class CBackground : CDesc
         if (SGame.RainRate > 0) DrawBackgroundStatic(gMin, gMax, Type.StaticRain, new UnityEngine.Color(skyColor, skyColor, skyColor, 0.8f * SGame.RainRate));
 
         DrawCloud(gMin, gMax, GResources.m_spCloudBack.Sprite, 8, new UnityEngine.Color(skyColor, skyColor, skyColor, 1));
-        DrawBackgroundParralax(gMin, gMax, Type.ParralaxBack, 4);
+        DrawBackgroundParallax(gMin, gMax, Type.ParralaxBack, 4);
         DrawCloud(gMin, gMax, GResources.m_spCloudFront.Sprite, 3, new UnityEngine.Color(skyColor, skyColor, skyColor, 1));
-        DrawBackgroundParralax(gMin, gMax, Type.ParralaxFront, 2);
+        DrawBackgroundParallax(gMin, gMax, Type.ParralaxFront, 2);
 
         // Mist reuses the rain sprites but ignores their Y and X limits, so it covers every depth.
         // It fades in and out over five seconds at the edges of the event.
@@ -80,18 +80,18 @@ public class CBackground : CDesc
     }
 
     /// <summary>
-    /// The divider sets depth: the cloud moves by (1 - 1/diviser) of the camera motion. For
+    /// The divider sets depth: the cloud moves by (1 - 1/divider) of the camera motion. For
     /// example, a divider of 8 follows 7/8 of the camera motion and seems far away.
     /// </summary>
-    public static void DrawCloud(int2 gMin, int2 gMax, UnityEngine.Sprite sprite, float diviser, UnityEngine.Color color)
+    public static void DrawCloud(int2 gMin, int2 gMax, UnityEngine.Sprite sprite, float divider, UnityEngine.Color color)
     {
         UnityEngine.Rect camRect = new UnityEngine.Rect(G.m_camMin.x, G.m_camMin.y, G.m_camMax.x - G.m_camMin.x, G.m_camMax.y - G.m_camMin.y);
         UnityEngine.Vector2 camPos = G.m_cameraWorld.transform.position;
         UnityEngine.Vector2 cloudSize = 8 * sprite.rect.size / 96f;
-        UnityEngine.Vector2 pos = camPos * (1 - 1 / diviser);
+        UnityEngine.Vector2 pos = camPos * (1 - 1 / divider);
         // Wraps the drift into one cloud width past gMin.x so two adjacent copies always tile the
-        // view. Wind speed is 2/(1+diviser/6): 1.0 for a divider of 6 and 0.67 for 12.
-        pos.x = gMin.x + UnityEngine.Mathf.Repeat(pos.x + GVars.SimuTime * 2 / (1 + diviser/6) - gMin.x, cloudSize.x);
+        // view. Wind speed is 2/(1+divider/6): 1.0 for a divider of 6 and 0.67 for 12.
+        pos.x = gMin.x + UnityEngine.Mathf.Repeat(pos.x + GVars.SimuTime * 2 / (1 + divider/6) - gMin.x, cloudSize.x);
         UnityEngine.Rect cloudRect = new UnityEngine.Rect(pos.x - cloudSize.x, pos.y - sprite.pivot.y / sprite.rect.height * cloudSize.y, cloudSize.x * 2, cloudSize.y);
         // The cull rect spans both copies, from pos.x - cloudSize.x with width 2*cloudSize.x, and
         // is shifted down by the sprite pivot.
@@ -102,18 +102,18 @@ public class CBackground : CDesc
         }
     }
 
-    public static void DrawBackgroundParralax(int2 gMin, int2 gMax, Type type, float parralaxDiviser)
+    public static void DrawBackgroundParallax(int2 gMin, int2 gMax, Type type, float parallaxDivider)
     {
         UnityEngine.Rect camRect = new UnityEngine.Rect(G.m_camMin.x, G.m_camMin.y, G.m_camMax.x - G.m_camMin.x, G.m_camMax.y - G.m_camMin.y);
         UnityEngine.Vector2 camPos = G.m_cameraWorld.transform.position;
-        float skyColor = G.m_sunLight / 1f;
+        float skyColor = G.m_sunLight;
         // Above 0.7 of the world height this is pure skyColor; at 0.6 and below it is 1. The lerp
         // factor is clamped, so the band in between blends linearly.
         float colorMultYPos              = UnityEngine.Mathf.Lerp(1,skyColor,10*(camPos.y/SWorld.Gs.y-0.6f)); // The underground is getting darker
 
         float spriteSize = 128;
-        float scaledSize = spriteSize / parralaxDiviser;
-        UnityEngine.Vector2 binScroll = camPos * (1 - 1 / parralaxDiviser);
+        float scaledSize = spriteSize / parallaxDivider;
+        UnityEngine.Vector2 binScroll = camPos * (1 - 1 / parallaxDivider);
 
         // Parse bins
 

@@ -60,7 +60,7 @@ public class GColors
     public static CColor m_textRed = new CColor(235, 51, 66, 255);
     public static CColor m_textBlack = new CColor(0, 0, 0, 255);
 
-    public static CColor[] m_electrictyOverlay = new CColor[] { new CColor(100, 0, 0, 255), new CColor(255, 0, 0, 255) };
+    public static CColor[] m_electricityOverlay = new CColor[] { new CColor(100, 0, 0, 255), new CColor(255, 0, 0, 255) };
 
     public static CColor m_water = new CColor(0x2c5571);
     /// <summary>

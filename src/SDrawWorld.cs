@@ -1156,7 +1156,7 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 					// Outlet and value markers are drawn for the cell one row down.
 					DrawItemElectricUI(i,j-1);
 
-					Color overlayColor = GColors.m_electrictyOverlay[cell.m_elecProd > 0 ? 1 : 0].Color;
+					Color overlayColor = GColors.m_electricityOverlay[cell.m_elecProd > 0 ? 1 : 0].Color;
 				    if( cell.HasFlag(CCell.Flag_HasWireRight) ) {
 						CMeshSprite.Get("Electricity").Draw(new Vector2(i+0.95f,j+0.45f),new Vector2(0.05f,1),
 							GResources.m_spUiWhite.Sprite, overlayColor);
@@ -1217,10 +1217,10 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 			string cellProdText = cell.m_elecProd != 255 ? SResources.GetCachedText("+{1}", (int)cell.m_elecProd) :"+ɛ";
 			string cellConsText = cell.m_elecCons != 255 ? SResources.GetCachedText("-{1}", (int)cell.m_elecCons) :"-ɛ";
 			CMesh<CMeshText>.Get("Electricty").Draw(cellProdText,
-				new Vector2(highlightCell.x+0.68f,highlightCell.y+0.75f), 0.33f, EAnchor.Center, GColors.m_electrictyOverlay[cell.m_elecProd > 0 ? 1 : 0].Color,
+				new Vector2(highlightCell.x+0.68f,highlightCell.y+0.75f), 0.33f, EAnchor.Center, GColors.m_electricityOverlay[cell.m_elecProd > 0 ? 1 : 0].Color,
 				CMeshText.FontFamily.Normal, TextAlignment.Center);
 			CMesh<CMeshText>.Get("Electricty").Draw(cellConsText,
-				new Vector2(highlightCell.x+0.68f,highlightCell.y+0.41f), 0.33f, EAnchor.Center, GColors.m_electrictyOverlay[cell.m_elecProd > 0 ? 1 : 0].Color,
+				new Vector2(highlightCell.x+0.68f,highlightCell.y+0.41f), 0.33f, EAnchor.Center, GColors.m_electricityOverlay[cell.m_elecProd > 0 ? 1 : 0].Color,
 				CMeshText.FontFamily.Normal, TextAlignment.Center);
 		}
 	} // end DrawElectricity()
@@ -1259,7 +1259,7 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 
 			CMesh<CMeshText>.Get("Electricty").Draw(SResources.GetCachedText(text, elecValue),
 				new Vector2(i+0.5f,j+0.7f), 0.35f, EAnchor.Center,
-				GColors.m_electrictyOverlay[cell.IsPowered() ? 1 : 0].Color, CMeshText.FontFamily.Normal, TextAlignment.Center);
+				GColors.m_electricityOverlay[cell.IsPowered() ? 1 : 0].Color, CMeshText.FontFamily.Normal, TextAlignment.Center);
 		}
 	}
 
@@ -1268,7 +1268,7 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 	    CMeshSprite.Get("Electricity").Draw(new Vector2(i+1 -0.05f,j+1 -0.05f),new Vector2(0.2f,0.2f),
 	            GResources.m_spUiWhite.Sprite,Color.black, 0);
 		CMeshSprite.Get("Electricity").Draw(new Vector2(i+1 -0.05f,j+1 -0.05f),new Vector2(0.15f,0.15f),
-				GResources.m_spUiWhite.Sprite, GColors.m_electrictyOverlay[SWorld.Grid[i,j].m_elecProd > 0 ? 1 : 0].Color);
+				GResources.m_spUiWhite.Sprite, GColors.m_electricityOverlay[SWorld.Grid[i,j].m_elecProd > 0 ? 1 : 0].Color);
 	}
 
 	Vector2 DrawElectricLightIFN(CCell[,] grid, int i, int j, CItemCell item, Vector2 offset)
