@@ -30,26 +30,26 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 		float playerAlpha = player.IsStealth() ? 0.5f : player.IsInvisible() ? 0.1f : 1;
 		CUnitPlayer.CDesc desc = player.UDesc;
 
-		CPlayer player2 = SNetwork.GetPlayer(player);
-		CInventory inv 			= player2.m_inventory;
-		bool isFemale 			= player2.m_skinIsFemale;
+		CPlayer owner = SNetwork.GetPlayer(player);
+		CInventory inv 			= owner.m_inventory;
+		bool isFemale 			= owner.m_skinIsFemale;
 		bool facingRight		= player.IsFacingRight();
 
-		Color hairColor 		= player2.m_skinColorHair; hairColor.a = playerAlpha;
+		Color hairColor 		= owner.m_skinColorHair; hairColor.a = playerAlpha;
 		// Hair style is stored 1-based; a value of 0 becomes -1 here and means no hair layer is
 		// drawn.
-		int hairStyle			= player2.m_skinHairStyle-1;
-		Color eyesColor			= player2.m_skinColorEyes; eyesColor.a = playerAlpha;
+		int hairStyle			= owner.m_skinHairStyle-1;
+		Color eyesColor			= owner.m_skinColorEyes; eyesColor.a = playerAlpha;
 		// Skin value maps to a grey brightness in [0.3, 1] used to tint skin-coloured layers
 		// (arms, head); e.g. 0.5 gives 0.65.
-		float brightness 		= 0.3f + 0.7f * player2.m_skinColorSkin;
+		float brightness 		= 0.3f + 0.7f * owner.m_skinColorSkin;
 		Color clothColor		= new Color(brightness, brightness, brightness, playerAlpha);
 
 		// Dead players are drawn lying down: the run pose rotated 1.1 × 90° toward the facing
 		// side, without held items, armor or jetpack.
 		if (!player.IsAlive()) {
 
-			float angle = 1.1f * (facingRight ? 1.5707964f : -1.5707964f);
+			float angle = 1.1f * (facingRight ? Mathf.PI / 2 : -Mathf.PI / 2);
 
 			GetPlayerSprite(isForUI).DrawTile(desc.GetAnimArm(desc.m_anims.m_run, true, isFemale), 4, pos + new Vector2(facingRight ? -0.2f : 0.2f, -0.3f) ,
 							!facingRight, angle, 1, clothColor, !isForUI);
@@ -101,7 +101,7 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 			playerHeadJiggle += Vector2.right * 0.05f * (facingObject ? 1 : -1);
 			
 		// Net constant offset is 0.01 down, applied after all other jiggle terms.
-		playerHeadJiggle -= Vector2.up*0.01f*1f;
+		playerHeadJiggle -= Vector2.up*0.01f;
 
 		Vector2 playerHoldingJiggle = itemHold != null ? 0.8f * playerHeadJiggle : Vector2.zero;
 
@@ -123,7 +123,7 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 		GetPlayerSprite(isForUI).DrawTile(desc.GetAnim(anim, isFemale), frame, pos, !facingRight, rotation, 1, playerAlpha, !isForUI);
 		CItem_Device equArmor = inv.GetBestActiveOfGroup("Armor", true);
 		if (equArmor != null) {
-			CTile armorTile = desc.GetAnimArmor(anim, ((CItem_Device)equArmor).m_armorTileId, isFemale);
+			CTile armorTile = desc.GetAnimArmor(anim, equArmor.m_armorTileId, isFemale);
 			GetPlayerSprite(isForUI).DrawTile(armorTile, frame, pos, !facingRight, rotation, 1, playerAlpha, !isForUI);
 		}
 
@@ -131,7 +131,7 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 			GetPlayerSprite(isForUI).DrawTile(desc.GetAnim(desc.m_tileJetpack, isFemale),
 				frame, pos+playerHeadJiggle/2.0f, !facingRight, 0, 1, playerAlpha, !isForUI);
 
-			if (player.IsJetpackOn() && ((CItem_Device)itemJetpack).IsJetpackWorking(player)) {
+			if (player.IsJetpackOn() && itemJetpack.IsJetpackWorking(player)) {
 				SParticles.item_Jetpack.EmitAuto(pos + new Vector2(facingRight ? -0.3f : 0.3f,-0.3f),
 					-player.GetSpeed().x*2);
 			}
@@ -600,9 +600,9 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 				// When all four corners share one surface, one repeated quad replaces the
 				// part-by-part drawing.
 				if (surfCenter != null && surfTop == surfCenter && surfTopR == surfCenter && surfRCenter == surfCenter) {
-					bool odd = (i + j)%2 == 0;
+					bool even = (i + j)%2 == 0;
 					CMeshPoly.GetMeshPoly(surfCenter.m_surfaceMat.Material, SDisplay.m_sortingOrder + surfCenter.m_sortingOrder)
-					.DrawTextureRepeated(new Vector2(i+0.5f, j+0.5f), int2.one , odd);
+					.DrawTextureRepeated(new Vector2(i+0.5f, j+0.5f), int2.one , even);
 					continue;
 				}
 
@@ -824,17 +824,17 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 						if (item.m_tile != null) {
 
 							CItem_Mineral itemMin = item as CItem_Mineral;
-							float angleDeg = itemMin == null || itemMin.m_isDisplayInSameDirection ? 0 : 2 * Mathf.PI * G.m_randomList[(i + 210*j) % 1024];
+							float angleRad = itemMin == null || itemMin.m_isDisplayInSameDirection ? 0 : 2 * Mathf.PI * G.m_randomList[(i + 210*j) % 1024];
 							bool reversed = grid[i,j].HasFlag(CCell.Flag_IsXReversed) || (item is CItem_Mineral && SMisc.GetRandomBool(i,j));
 
-							CMeshQuadLit.Get("Items").DrawTile(item.m_tile, 0, pos+jiggle, Color.white, reversed, angleDeg);
+							CMeshQuadLit.Get("Items").DrawTile(item.m_tile, 0, pos+jiggle, Color.white, reversed, angleRad);
 						}
 
 						DrawElectricLightIFN(grid, i, j, item, jiggle);
 
 						CItem_Wall itWall = item as CItem_Wall;
 						if (itWall != null && itWall.m_isDoor && !grid[i,j].HasFlag(CCell.Flag_CustomData0)) {
-							CMeshSprite.Get("Items").DrawTile((item as CItem_Wall).m_tileDoorClosed, 0,
+							CMeshSprite.Get("Items").DrawTile(itWall.m_tileDoorClosed, 0,
 								pos+jiggle, false, 0);
 						}
 
@@ -1048,8 +1048,8 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 					}
 				}
 				else {
-					CCell cellDiagR = SWorld.Grid[i-1,j+1];
-					CCell cellDiagL = SWorld.Grid[i+1,j+1];
+					CCell cellDiagL = SWorld.Grid[i-1,j+1];
+					CCell cellDiagR = SWorld.Grid[i+1,j+1];
 
 					// A nearly full cell under standing water is drawn full, so stacked water
 					// shows no seams.
@@ -1060,10 +1060,10 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 					float waterHL = h;
 					float waterHR = h;
 					if (cellL.IsPassable()) {
-						waterHL = h_left > 0.8f && cellDiagR.IsWaterS() ? 1 : h_left;
+						waterHL = h_left > 0.8f && cellDiagL.IsWaterS() ? 1 : h_left;
 					}
 					if (cellR.IsPassable()) {
-						waterHR = h_right > 0.8f && cellDiagL.IsWaterS() ? 1 : h_right;
+						waterHR = h_right > 0.8f && cellDiagR.IsWaterS() ? 1 : h_right;
 					}
 
 					// Surface edges drop to 0 (or 0.15 above a floor) next to open dry cells, so
@@ -1303,9 +1303,9 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 		if (item == GItems.elecProximitySensor || item == GItems.elecDistanceSensor)
 		{
 			// Custom data 0 shows red, 1 green, any other value blue.
-			int red = SWorld.Grid[i,j].GetCustomData();
+			int customData = SWorld.Grid[i,j].GetCustomData();
 			CMeshSprite.Get("Items").Draw(new Vector2(i + 0.5f, j+0.3f) , new Vector2(0.2f,0.08f), GResources.m_spUiWhite.Sprite,
-				red == 0 ? Color.red : (red == 1 ? new Color(0,0.7f,0) : new Color(0.3f,0.3f,1)));
+				customData == 0 ? Color.red : (customData == 1 ? new Color(0,0.7f,0) : new Color(0.3f,0.3f,1)));
 		}
 
 		return offset;
