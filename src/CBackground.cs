@@ -87,7 +87,7 @@ public class CBackground : CDesc
     {
         UnityEngine.Rect camRect = new UnityEngine.Rect(G.m_camMin.x, G.m_camMin.y, G.m_camMax.x - G.m_camMin.x, G.m_camMax.y - G.m_camMin.y);
         UnityEngine.Vector2 camPos = G.m_cameraWorld.transform.position;
-        UnityEngine.Vector2 cloudSize = 8 * sprite.rect.size / 96f;
+        UnityEngine.Vector2 cloudSize = 8 * sprite.rect.size / G.m_textureResolution;
         UnityEngine.Vector2 pos = camPos * (1 - 1 / divider);
         // Wraps the drift into one cloud width past gMin.x so two adjacent copies always tile the
         // view. Wind speed is 2/(1+divider/6): 1.0 for a divider of 6 and 0.67 for 12.

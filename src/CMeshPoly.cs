@@ -182,8 +182,8 @@ public class CMeshPoly : CMesh<CMeshPoly>
             m_vertices[m_iVertex + v].y = pos.y + (rot % 2 == 0 ? p.y : p.x) * (rot > 1 ? -1 : 1);
             // 96 pixels per world unit, so the texture keeps its pixel size whatever the cell's
             // position.
-            m_uvs[m_iVertex + v].x = m_vertices[m_iVertex + v].x * 96.0f / m_textureSize.x;
-            m_uvs[m_iVertex + v].y = m_vertices[m_iVertex + v].y * 96.0f / m_textureSize.y;
+            m_uvs[m_iVertex + v].x = m_vertices[m_iVertex + v].x * G.m_textureResolution / m_textureSize.x;
+            m_uvs[m_iVertex + v].y = m_vertices[m_iVertex + v].y * G.m_textureResolution / m_textureSize.y;
             if (v < 6 || v > 13)
             {
                 m_colors[m_iVertex + v] = SWorld.Inst.GetLightColor32(m_vertices[m_iVertex + v]);
@@ -252,8 +252,8 @@ public class CMeshPoly : CMesh<CMeshPoly>
         {
             m_vertices[m_iVertex + v].x = worldPos.x + m_vertCoords2[v].x * worldSize.x;
             m_vertices[m_iVertex + v].y = worldPos.y + m_vertCoords2[v].y * worldSize.y;
-            m_uvs[m_iVertex + v].x = (worldPos.x + m_vertCoords2[v].x * worldSize.x) * 96.0f / m_textureSize.x;
-            m_uvs[m_iVertex + v].y = (worldPos.y + m_vertCoords2[v].y * worldSize.y) * 96.0f / m_textureSize.y;
+            m_uvs[m_iVertex + v].x = (worldPos.x + m_vertCoords2[v].x * worldSize.x) * G.m_textureResolution / m_textureSize.x;
+            m_uvs[m_iVertex + v].y = (worldPos.y + m_vertCoords2[v].y * worldSize.y) * G.m_textureResolution / m_textureSize.y;
             m_colors[m_iVertex + v] = SWorld.Inst.GetLightColor32(m_vertices[m_iVertex + v]);
         }
 

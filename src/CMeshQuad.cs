@@ -84,7 +84,7 @@ public class CMeshQuad : CMesh<CMeshQuad>
         m_go.transform.localScale = Vector2.one;
         // A negative X scale mirrors the sprite; 100/96 turns units of 100 pixels into units of
         // 96.
-        m_go.transform.localScale = new Vector3(scale * (inverseX ? -1 : 1) * 100.0f / 96, scale * 100.0f / 96, 1);
+        m_go.transform.localScale = new Vector3(scale * (inverseX ? -1 : 1) * 100.0f / G.m_textureResolution, scale * 100.0f / G.m_textureResolution, 1);
         m_go.transform.localRotation = angleDeg == 0 ? Quaternion.identity : Quaternion.Euler(0, 0, angleDeg);
         return this;
     }

@@ -60,7 +60,7 @@ public class CMeshQuadLit : CMesh<CMeshQuadLit>
         // Assigning renderer.material makes a per-renderer copy of mat2, not the shared asset.
         m_meshRenderer.material = mat2;
         m_tr.position = posCenter;
-        m_tr.localScale = new Vector3(scale * tile.m_tileSize.x / 96, scale * tile.m_tileSize.y / 96, 1);
+        m_tr.localScale = new Vector3(scale * tile.m_tileSize.x / G.m_textureResolution, scale * tile.m_tileSize.y / G.m_textureResolution, 1);
         m_tr.localRotation = angleRad == 0 ? Quaternion.identity : Quaternion.Euler(0, 0, angleRad * Mathf.Rad2Deg);
         bool lit = true;
         for (int i = 0; i < 4; i++)
@@ -97,8 +97,8 @@ public class CMeshQuadLit : CMesh<CMeshQuadLit>
         m_meshRenderer.material = mat;
         // The position is moved by the sprite's bounds centre, so pivots that aren't centred still
         // land correctly.
-        m_go.transform.position = posCenter + new Vector3(sp.bounds.center.x, sp.bounds.center.y) * 100.0f / 96;
-        m_go.transform.localScale = new Vector3(scale * (inverseX ? -1 : 1) * sp.textureRect.width / 96, scale * sp.textureRect.height / 96, 1);
+        m_go.transform.position = posCenter + new Vector3(sp.bounds.center.x, sp.bounds.center.y) * 100.0f / G.m_textureResolution;
+        m_go.transform.localScale = new Vector3(scale * (inverseX ? -1 : 1) * sp.textureRect.width / G.m_textureResolution, scale * sp.textureRect.height / G.m_textureResolution, 1);
         m_go.transform.localRotation = angleDeg == 0 ? Quaternion.identity : Quaternion.Euler(0, 0, angleDeg);
 
         for (int i = 0; i < 4; i++)

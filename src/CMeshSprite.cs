@@ -77,7 +77,7 @@ public class CMeshSprite : CMesh<CMeshSprite>
         m_spriteRenderer.color = new Color(lightColor.r * color.r, lightColor.g * color.g, lightColor.b * color.b, color.a);
         m_go.transform.position = posCenter;
         // Scale 1 maps to 100/96, about 1.04, and a negative X flips the sprite horizontally.
-        m_go.transform.localScale = new Vector3(scale * (inverseX ? -1 : 1) * 100 / 96, scale * 100 / 96, 1);
+        m_go.transform.localScale = new Vector3(scale * (inverseX ? -1 : 1) * 100 / G.m_textureResolution, scale * 100 / G.m_textureResolution, 1);
         m_go.transform.localRotation = (0 == angleDeg) ? Quaternion.identity : Quaternion.Euler(0, 0, angleDeg);
         return this;
     }

@@ -90,7 +90,7 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 			playerHeadJiggle = Vector2.up *
 				Mathf.Lerp(G.m_tilePlayerHeadYOffsetRun[(int) (frame-0.5f) % anim.m_nbImages],
 				G.m_tilePlayerHeadYOffsetRun[(int)(frame +0.5f) % anim.m_nbImages],
-					 (frame -0.5f) % 1) / 96f;
+					 (frame -0.5f) % 1) / G.m_textureResolution;
 			if (facingObject != facingRight)
 				playerHeadJiggle += Vector2.right * 0.1f * (facingObject ? 1 : -1);
 		}
