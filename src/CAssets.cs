@@ -54,7 +54,7 @@ public class CAsset<T> : CAsset where T : UnityEngine.Object
 	internal override void OnUpdate()
 	{
 		// after 30 seconds of non-use, the asset is freed
-		if (SMain.TimeFrame > (m_lastUseTime + 30f))
+		if (SMain.TimeFrame > (m_lastUseTime + SResources.AutoUnloadTime))
 		{
 			// Clearing the reference makes the next getter call load the asset from Resources
 			// again.

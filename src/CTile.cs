@@ -14,7 +14,7 @@ public class CTile
 	public CAssetSprite[] m_sprites;
 	public CAssetMaterial m_mat;
 	public int2 m_tileSize = new int2(128, 128);
-	public int m_textureSize = 1024;
+	public int m_textureSize = G.m_atlasSize;
 
 	public CTile(int indexI, int indexJ, int nbImages = 1, int tileSizeX = 128, int tileSizeY = 128)
 	{

@@ -18,7 +18,7 @@ public class CTilesList
 	public CTile m_fightWall;
 	public CTile m_hurtWall;
 	public string m_texture;
-	public int m_textureSize = 1024;
+	public int m_textureSize = G.m_atlasSize;
 
 	public CTilesList(int startI = 0, int startJ = 0, int textureSize = 2048, int tileSize = 128, string texture = "",
 										int nbStand = 1, int nbRun = 2, int nbJump = 1, int nbFight = 1, int nbHurt = 0, int nbDead = 1,
