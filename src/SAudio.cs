@@ -73,13 +73,13 @@ public class SAudio : SSingletonMono<SAudio>
 	{
 		// Searches every audio source in the scene, but destroys only objects named "One shot
 		// audio".
-		var AllSounds = FindObjectsOfType<AudioSource>();
+		var allSounds = FindObjectsOfType<AudioSource>();
 
-		for(int i = 0; i < AllSounds.Length; i++)
+		for(int i = 0; i < allSounds.Length; i++)
 		{
-			if (AllSounds[i].name == "One shot audio")
+			if (allSounds[i].name == "One shot audio")
 			{
-				Destroy(AllSounds[i].gameObject);
+				Destroy(allSounds[i].gameObject);
 				continue;
 			}
 
@@ -288,21 +288,21 @@ public class SAudio : SSingletonMono<SAudio>
 			return float.MinValue;
 
 		// Only the first monster entry's tier is used.
-		float currentSpeciesTti2 = terrainTier2 = monstersList[0].m_tier;
+		float speciesTier = terrainTier2 = monstersList[0].m_tier;
 		// A negative used level means none is selected, so the built level is used instead.
-		float playerTti2 = playerTier2 = (GVars.m_autoBuilderLevelUsed < 0 ? GVars.m_autoBuilderLevelBuilt : GVars.m_autoBuilderLevelUsed);
-		bool is_on_lava = SWorld.Grid[G.m_player.PosCell.x, G.m_player.PosCell.y].GetBgSurface() == GSurfaces.bgLava;
+		float playerTier = playerTier2 = (GVars.m_autoBuilderLevelUsed < 0 ? GVars.m_autoBuilderLevelBuilt : GVars.m_autoBuilderLevelUsed);
+		bool isOnLava = SWorld.Grid[G.m_player.PosCell.x, G.m_player.PosCell.y].GetBgSurface() == GSurfaces.bgLava;
 
 
-		bool shadowViewVisible = false;
+		bool skyVisible = false;
 		// Any cell above the sunlight limit without background surface in camera view counts as
 		// open sky.
 		for (int x = (int)G.m_camMin.x; x < G.m_camMax.x; x++)
 			for (int y = SOutgame.Params.m_sunLightYMax; y < G.m_camMax.y; y++)
-				shadowViewVisible |= SWorld.Grid[x, y].GetBgSurface() == null; // sky visible
+				skyVisible |= SWorld.Grid[x, y].GetBgSurface() == null; // sky visible
 
 		// Example: monster tier 3, player tier 2, not on lava, sky visible gives (6-2+0-1+5)*5/12
 		// = 3.33.
-		return (currentSpeciesTti2 * 2 - playerTti2 + (is_on_lava ? 1 : 0) + (shadowViewVisible ? -1 : 0) + 5) * 5 / 12;
+		return (speciesTier * 2 - playerTier + (isOnLava ? 1 : 0) + (skyVisible ? -1 : 0) + 5) * 5 / 12;
 	}
 }

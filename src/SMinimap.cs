@@ -56,8 +56,8 @@ public class SMinimap : SSingleton<SMinimap>
 		/// </summary>
 		public void OnCellViewed(int i, int j)
         {
-            bool ob = SWorld.Grid[i, j].HasFlag(CCell.Flag_IsMapped);
-            if (!ob)
+            bool isMapped = SWorld.Grid[i, j].HasFlag(CCell.Flag_IsMapped);
+            if (!isMapped)
             {
                  SWorld.Grid[i, j].SetFlag(CCell.Flag_IsMapped, true);
             }
@@ -66,8 +66,8 @@ public class SMinimap : SSingleton<SMinimap>
         protected Vector2 GetMinimapView_WorldSize()
         {
             // The width follows the GUI aspect in integer maths, 100*400/250 = 160, and the height
-            // is the literal 100. Zoom doubles both, giving 320x200.
-            return new Vector2(MinimapView_WorldHeight * MinimapView_GuiSize.x / MinimapView_GuiSize.y,100) * (SDataOptions.MinimapZoomed.Value ? 2 : 1);
+            // is MinimapView_WorldHeight. Zoom doubles both, giving 320x200.
+            return new Vector2(MinimapView_WorldHeight * MinimapView_GuiSize.x / MinimapView_GuiSize.y,MinimapView_WorldHeight) * (SDataOptions.MinimapZoomed.Value ? 2 : 1);
         }
 
         /// <summary>
@@ -75,14 +75,14 @@ public class SMinimap : SSingleton<SMinimap>
         /// </summary>
         internal Color32 GetColor(int i,int j, bool checkForFlagIsMapped = true)
         {
-            bool ob = SWorld.Grid[i, j].HasFlag(CCell.Flag_IsMapped);
-            if (!ob && checkForFlagIsMapped)
+            bool isMapped = SWorld.Grid[i, j].HasFlag(CCell.Flag_IsMapped);
+            if (!isMapped && checkForFlagIsMapped)
             {
                 return Color.black;
             }
-            CItemCell cc = SWorld.Grid[i, j].GetContent();
+            CItemCell content = SWorld.Grid[i, j].GetContent();
             Color32 color = ColorNothing;
-            if (cc != null)
+            if (content != null)
             {
                 // Grass wins over the content's own colour.
                 if (SWorld.Grid[i, j].HasGrass())
@@ -91,7 +91,7 @@ public class SMinimap : SSingleton<SMinimap>
                 }
                 else
                 {
-                    color =  cc.m_mainColor;
+                    color =  content.m_mainColor;
                 }
                    
             }
