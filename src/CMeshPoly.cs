@@ -193,9 +193,9 @@ public class CMeshPoly : CMesh<CMeshPoly>
                 // Border vertices 6 to 13 copy the light of their outline vertex, (v-5)/2+1,
                 // darkened to 65% on background or 75% on foreground; that vertex was lit earlier
                 // in this loop.
-                Color32 i = m_colors[m_iVertex + (v - 5) / 2 + 1];
-                float delta = isBg ? 0.65f : 0.75f;
-                m_colors[m_iVertex + v] = new Color32((byte)(i.r * delta), (byte)(i.g * delta), (byte)(i.b * delta), i.a);
+                Color32 outlineLight = m_colors[m_iVertex + (v - 5) / 2 + 1];
+                float shade = isBg ? 0.65f : 0.75f;
+                m_colors[m_iVertex + v] = new Color32((byte)(outlineLight.r * shade), (byte)(outlineLight.g * shade), (byte)(outlineLight.b * shade), outlineLight.a);
             }
         }
 

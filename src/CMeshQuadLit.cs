@@ -55,14 +55,11 @@ public class CMeshQuadLit : CMesh<CMeshQuadLit>
         int frameID = (int)frame % tile.m_nbImages;
         Sprite spr = tile.m_sprites[frameID].Sprite;
         m_meshRenderer.sortingOrder = SDisplay.m_sortingOrder++;
-        CAssetMaterial mat = tile.m_mat;
-        Material mat2 = mat.Material;
-        // Assigning renderer.material makes a per-renderer copy of mat2, not the shared asset.
-        m_meshRenderer.material = mat2;
+        // Assigning renderer.material makes a per-renderer copy, not the shared asset.
+        m_meshRenderer.material = tile.m_mat.Material;
         m_tr.position = posCenter;
         m_tr.localScale = new Vector3(scale * tile.m_tileSize.x / G.m_textureResolution, scale * tile.m_tileSize.y / G.m_textureResolution, 1);
         m_tr.localRotation = angleRad == 0 ? Quaternion.identity : Quaternion.Euler(0, 0, angleRad * Mathf.Rad2Deg);
-        bool lit = true;
         for (int i = 0; i < 4; i++)
         {
             // UVs cut the sprite's rectangle out of its atlas; when mirrored, U is flipped instead
@@ -80,7 +77,7 @@ public class CMeshQuadLit : CMesh<CMeshQuadLit>
                 v = new Vector2(v.x * cosA - v.y * sinA, v.x * sinA + v.y * cosA);
             }
 
-            Color light = lit ? SWorld.Inst.GetLightColor((Vector2)posCenter + v) : new Color(0.5f, 0.5f, 0.5f);
+            Color light = SWorld.Inst.GetLightColor((Vector2)posCenter + v);
             m_colors[i] = new Color(
                 color.r * light.r,
                 color.g * light.g,

@@ -124,8 +124,8 @@ public class CMeshText : CMesh<CMeshText>
                 int separatorID = i;
                 while (++separatorID < text.Length)
                 {
-                    char charCodeAtAutoSpace = text[separatorID];
-                    if (charCodeAtAutoSpace == ' ' || charCodeAtAutoSpace > 10000 || wordWrapCut)
+                    char c = text[separatorID];
+                    if (c == ' ' || c > 10000 || wordWrapCut)
                     {
                         break;
                     }

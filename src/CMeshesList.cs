@@ -69,7 +69,7 @@ public class CMeshesList<T> where T : CMeshBase, new()
         int nbMeshes = m_meshes.Count;
         for (int i = 0; i < nbMeshes; ++i)
         {
-            var mesh = m_meshes[i] as CMeshBase;
+            var mesh = m_meshes[i];
             // Activity is decided by the frame stamp, so a mesh drawn last frame but not this one
             // is hidden.
             var active = mesh.m_lastFrameDisplayed == Time.frameCount;

@@ -89,7 +89,7 @@ public class CParticleGroup
 		for (int i = 0; i < m_particlesSystems.Length; i++)
 			for (int j = 0; j < nb; j++)
 			{
-				ParticleSystem.EmitParams emitParams;		emitParams = new ParticleSystem.EmitParams();
+				ParticleSystem.EmitParams emitParams = new ParticleSystem.EmitParams();
 				emitParams.position = pos;
 				emitParams.startSize = m_particlesSystems[i].startSize;
 				emitParams.rotation = UnityEngine.Random.Range(angleMin, angleMax);
@@ -193,16 +193,16 @@ public class CParticleGroup
 		{
 			// The group stays active with emission off while older particles are still alive, and
 			// it deactivates only when the total count reaches 0.
-			int nbp = 0;
+			int nbParticles = 0;
 
 			for (int i = 0; i < m_particlesSystems.Length; i++)
 			{
 				var emission = m_particlesSystems[i].emission;
 				emission.enabled = false;
-				nbp += m_particlesSystems[i].particleCount;
+				nbParticles += m_particlesSystems[i].particleCount;
 			}
 
-			if (nbp == 0)
+			if (nbParticles == 0)
 				m_transform.gameObject.SetActive(false);
 		}
 	}

@@ -66,8 +66,8 @@ public class CSound : CDesc
         {
             // Fades out between 3 and 28 units. Outside that range the call returns without
             // refreshing the timer, so Update fades the loop out.
-            float dist = reduceOnDistance ? (1 - Mathf.Clamp01(((pos - G.m_player.Pos).magnitude - 3f) / 25)) : 1;
-            if (dist == 0) return;
+            float distVolume = reduceOnDistance ? (1 - Mathf.Clamp01(((pos - G.m_player.Pos).magnitude - 3f) / 25)) : 1;
+            if (distVolume == 0) return;
 
             if (m_loopAudioSource == null)
             {
@@ -82,7 +82,7 @@ public class CSound : CDesc
             }
 
             m_loopAudioSource.transform.position = pos;
-            m_loopVolumeTarget = dist*volume*m_volumeMult * SDataOptions.SoundVolume.Value;
+            m_loopVolumeTarget = distVolume*volume*m_volumeMult * SDataOptions.SoundVolume.Value;
             // Important, to avoid volume oscillations
             m_loopVolumeTarget = Mathf.Max(m_loopVolumeTarget, m_loopAudioSource.volume * 0.9f);
             m_lastTimePlayed = SMain.TimeFrame;

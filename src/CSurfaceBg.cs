@@ -16,8 +16,8 @@ public class CSurfaceBg : CSurface
 	{
 		if (GSurfaces.BgSurfacesList == null)
 		{
-			List<CSurfaceBg> BgSurfacesList = new List<CSurfaceBg>();		BgSurfacesList.Add(null);
-			GSurfaces.BgSurfacesList = BgSurfacesList;
+			List<CSurfaceBg> bgSurfaces = new List<CSurfaceBg>();		bgSurfaces.Add(null);
+			GSurfaces.BgSurfacesList = bgSurfaces;
 		}
 
 		m_id = GSurfaces.BgSurfacesList.Count;
