@@ -8,16 +8,16 @@ using System.Collections.Generic;
 public class GSurfaces
 {
     //surfaces background
-    public static CSurfaceBg bgDirt = new CSurfaceBg("surface_bgDirt", 0, SMisc.GetColor(5983035u));
-    public static CSurfaceBg bgRock = new CSurfaceBg("surface_bgRock", 1, SMisc.GetColor(3685190u));
-    public static CSurfaceBg bgGranit = new CSurfaceBg("surface_bgGranit", 2, SMisc.GetColor(2763312u));
-    public static CSurfaceBg bgCrystal = new CSurfaceBg("surface_bgCrystal", 3, SMisc.GetColor(5472399u));
+    public static CSurfaceBg bgDirt = new CSurfaceBg("surface_bgDirt", 0, SMisc.GetColor(0x5b4b3bu));
+    public static CSurfaceBg bgRock = new CSurfaceBg("surface_bgRock", 1, SMisc.GetColor(0x383b46u));
+    public static CSurfaceBg bgGranit = new CSurfaceBg("surface_bgGranit", 2, SMisc.GetColor(0x2a2a30u));
+    public static CSurfaceBg bgCrystal = new CSurfaceBg("surface_bgCrystal", 3, SMisc.GetColor(0x53808fu));
     /// <summary>
     /// The object initializer sets m_preventJetpack after the constructor runs; no other background
     /// surface sets it.
     /// </summary>
-    public static CSurfaceBg bgLava = new CSurfaceBg("surface_bgLava", 4, SMisc.GetColor(3750201u)) { m_preventJetpack = true };
-    public static CSurfaceBg bgOrganic = new CSurfaceBg("surface_bgOrganic", 5, SMisc.GetColor(3346190u));
+    public static CSurfaceBg bgLava = new CSurfaceBg("surface_bgLava", 4, SMisc.GetColor(0x393939u)) { m_preventJetpack = true };
+    public static CSurfaceBg bgOrganic = new CSurfaceBg("surface_bgOrganic", 5, SMisc.GetColor(0x330f0eu));
 
     //ground
     public static CSurface grass = new CSurface(null, 34, 0, 0, true, null, null, false);
