@@ -606,7 +606,7 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 					continue;
 				}
 
-				int nb = SDisplay.m_sortingOrder;
+				int sortingOrder = SDisplay.m_sortingOrder;
 				// The twelve cases below are exclusive per surface: first order is a lone corner,
 				// second two adjacent corners, third three corners of the same surface.
 				if (surfCenter != null && surfTop != surfCenter && surfRCenter != surfCenter) {
@@ -614,7 +614,7 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 					// 1--- 1st order stack
 					// 000
 
-					CMeshPoly.GetMeshPoly(surfCenter.m_surfaceMat.Material, nb + surfCenter.m_sortingOrder)
+					CMeshPoly.GetMeshPoly(surfCenter.m_surfaceMat.Material, sortingOrder + surfCenter.m_sortingOrder)
 						.DrawSurfaceParts(poscenter, 0, 0, isBg, surfTop == null, false);
 				}
 
@@ -623,7 +623,7 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 					// 001- 1st order stack
 					// 000-
 
-					CMeshPoly.GetMeshPoly(surfRCenter.m_surfaceMat.Material, nb + surfRCenter.m_sortingOrder)
+					CMeshPoly.GetMeshPoly(surfRCenter.m_surfaceMat.Material, sortingOrder + surfRCenter.m_sortingOrder)
 						.DrawSurfaceParts(poscenter, 0, 1, isBg, false, surfTopR == null);
 				}
 
@@ -632,7 +632,7 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 					// -1 1st order stack
 					// --
 
-					CMeshPoly.GetMeshPoly(surfTopR.m_surfaceMat.Material, nb + surfTopR.m_sortingOrder)
+					CMeshPoly.GetMeshPoly(surfTopR.m_surfaceMat.Material, sortingOrder + surfTopR.m_sortingOrder)
 						.DrawSurfaceParts(poscenter, 0, 2, isBg, false, false);
 				}
 
@@ -641,7 +641,7 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 					// -1- 1st order stack
 					// ---
 
-					CMeshPoly.GetMeshPoly(surfTop.m_surfaceMat.Material, nb + surfTop.m_sortingOrder)
+					CMeshPoly.GetMeshPoly(surfTop.m_surfaceMat.Material, sortingOrder + surfTop.m_sortingOrder)
 						.DrawSurfaceParts(poscenter, 0, 3, isBg, false, false);
 				}
 
@@ -650,7 +650,7 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 					// 1-1- 2nd order stack
 					// 000-
 
-					CMeshPoly.GetMeshPoly(surfCenter.m_surfaceMat.Material, nb + surfCenter.m_sortingOrder)
+					CMeshPoly.GetMeshPoly(surfCenter.m_surfaceMat.Material, sortingOrder + surfCenter.m_sortingOrder)
 						.DrawSurfaceParts(poscenter, 1, 0, isBg, surfTop == null, surfTopR == null);
 				}
 
@@ -659,7 +659,7 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 					// 1--1 2nd order stack
 					// 000-
 
-					CMeshPoly.GetMeshPoly(surfRCenter.m_surfaceMat.Material, nb + surfRCenter.m_sortingOrder)
+					CMeshPoly.GetMeshPoly(surfRCenter.m_surfaceMat.Material, sortingOrder + surfRCenter.m_sortingOrder)
 						.DrawSurfaceParts(poscenter, 1, 1, isBg, false, false);
 				}
 
@@ -668,7 +668,7 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 					// 1--1 2nd order stack
 					// -1--
 
-					CMeshPoly.GetMeshPoly(surfTop.m_surfaceMat.Material, nb + surfTop.m_sortingOrder)
+					CMeshPoly.GetMeshPoly(surfTop.m_surfaceMat.Material, sortingOrder + surfTop.m_sortingOrder)
 						.DrawSurfaceParts(poscenter, 1, 2, isBg, false, false);
 				}
 
@@ -677,7 +677,7 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 					// 1--1 2nd order stack
 					// 11--
 
-					CMeshPoly.GetMeshPoly(surfCenter.m_surfaceMat.Material, nb + surfCenter.m_sortingOrder)
+					CMeshPoly.GetMeshPoly(surfCenter.m_surfaceMat.Material, sortingOrder + surfCenter.m_sortingOrder)
 						.DrawSurfaceParts(poscenter, 1, 3, isBg, false, false);
 				}
 
@@ -686,7 +686,7 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 					// 1-1- 3rd order stack
 					// 00--
 
-					CMeshPoly.GetMeshPoly(surfCenter.m_surfaceMat.Material, nb + surfCenter.m_sortingOrder)
+					CMeshPoly.GetMeshPoly(surfCenter.m_surfaceMat.Material, sortingOrder + surfCenter.m_sortingOrder)
 						.DrawSurfaceParts(poscenter, 2, 0, isBg, surfTopR == null, false);
 				}
 
@@ -695,7 +695,7 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 					// 1--1 3rd order stack
 					// 000-
 
-					CMeshPoly.GetMeshPoly(surfRCenter.m_surfaceMat.Material, nb + surfRCenter.m_sortingOrder)
+					CMeshPoly.GetMeshPoly(surfRCenter.m_surfaceMat.Material, sortingOrder + surfRCenter.m_sortingOrder)
 						.DrawSurfaceParts(poscenter, 2, 1, isBg, false, surfTop == null);
 				}
 
@@ -704,7 +704,7 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 					// 1--1 3rd order stack
 					// -1--
 
-					CMeshPoly.GetMeshPoly(surfTopR.m_surfaceMat.Material, nb + surfTopR.m_sortingOrder)
+					CMeshPoly.GetMeshPoly(surfTopR.m_surfaceMat.Material, sortingOrder + surfTopR.m_sortingOrder)
 						.DrawSurfaceParts(poscenter, 2, 2, isBg, false, false);
 				}
 
@@ -713,7 +713,7 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 					// 1--1 3rd order stack
 					// 11--
 
-					CMeshPoly.GetMeshPoly(surfTop.m_surfaceMat.Material, nb + surfTop.m_sortingOrder)
+					CMeshPoly.GetMeshPoly(surfTop.m_surfaceMat.Material, sortingOrder + surfTop.m_sortingOrder)
 						.DrawSurfaceParts(poscenter, 2, 3, isBg, false, false);
 				}
 			}
@@ -722,7 +722,7 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 		// Each call reserves a 1000-step sorting band; grass is placed 500 above the start of the
 		// next band so it covers the tiles.
 		SDisplay.m_sortingOrder += 1000;
-		int nbForeground = SDisplay.m_sortingOrder + 500;
+		int foregroundOrder = SDisplay.m_sortingOrder + 500;
 
 		//
 		// Surface grass
@@ -760,7 +760,7 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 						}
 
 						CSurface surfTopWet = surf.m_surfaceGrassWet;
-						int stackOrder = nbForeground + surfTop.m_sortingOrder;
+						int stackOrder = foregroundOrder + surfTop.m_sortingOrder;
 						// Wet grass opacity scales with water above the cell, reaching 0.8 at 0.15
 						// or more.
 						float waterRatio = 0.8f * Mathf.Min(SWorld.GetCellLocal(i,j+1).m_waterSlowed, 0.15f)/0.15f;
@@ -943,7 +943,6 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 
 		float nbFall = 0;
 		float nbRain = 0;
-		Vector3 vecRain = Vector3.zero;
 		Vector2 vecFall = Vector2.zero;
 		float nbLava = 0;
 		Vector2 vecLava = Vector2.zero;
