@@ -65,22 +65,22 @@ public class CSurface
 		Texture texture = (SResources.GetTexture("surfaces/_surface_tops").Texture as Texture2D);
 
 		// Wet grass uses the same layout shifted 512 pixels lower on the sheet.
-		int decY = m_isGrassWet ? 512 : 0;
+		int wetOffsetY = m_isGrassWet ? 512 : 0;
 
 		// Sprite rects count up from the texture's bottom, so row j starts at height-(j+1)*64.
 		// Example: a 1024-high sheet and tile (2, 1), not wet, gives x = 272 and y = 896 for the
 		// 96-wide middle strip, pivoted at its bottom centre.
-		m_spTop = UnityEngine.Sprite.Create(texture as Texture2D, new Rect(m_topTileCoords.x*128+16, texture.height - (m_topTileCoords.y+1)*64 - decY,
+		m_spTop = UnityEngine.Sprite.Create(texture as Texture2D, new Rect(m_topTileCoords.x*128+16, texture.height - (m_topTileCoords.y+1)*64 - wetOffsetY,
 																																		96, 64), new Vector2(0.5f, 0));
 
 		if (m_hasAltTop)
-			m_spTopAlt = UnityEngine.Sprite.Create(texture as Texture2D, new Rect(m_topTileCoords.x*128+16, texture.height - (m_topTileCoords.y+1)*64 - 64 - decY,
+			m_spTopAlt = UnityEngine.Sprite.Create(texture as Texture2D, new Rect(m_topTileCoords.x*128+16, texture.height - (m_topTileCoords.y+1)*64 - 64 - wetOffsetY,
 																																96, 64), new Vector2(0.5f, 0));
 
 		// The 16-pixel left and right edges come from either side of the middle strip. Their
 		// pivots sit on the inner side (right edge and left edge respectively), so they attach
 		// just outside the middle sprite.
-		m_spTopL = UnityEngine.Sprite.Create(texture as Texture2D, new Rect(m_topTileCoords.x*128, texture.height - (m_topTileCoords.y+1)*64 - decY, 16, 64), new Vector2(1, 0));
-		m_spTopR = UnityEngine.Sprite.Create(texture as Texture2D, new Rect(m_topTileCoords.x*128+112, texture.height - (m_topTileCoords.y+1)*64 - decY, 16, 64), new Vector2(0, 0));
+		m_spTopL = UnityEngine.Sprite.Create(texture as Texture2D, new Rect(m_topTileCoords.x*128, texture.height - (m_topTileCoords.y+1)*64 - wetOffsetY, 16, 64), new Vector2(1, 0));
+		m_spTopR = UnityEngine.Sprite.Create(texture as Texture2D, new Rect(m_topTileCoords.x*128+112, texture.height - (m_topTileCoords.y+1)*64 - wetOffsetY, 16, 64), new Vector2(0, 0));
 	}
 }
