@@ -400,7 +400,7 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 			float dt = Mathf.Clamp01(1 - 10 * (GVars.SimuTime - def.GetLastFireTime()));
 			bool xReversed = SWorld.Grid[def.PosCell.x, def.PosCell.y].HasFlag(CCell.Flag_IsXReversed);
 			CMeshSprite.Get("Units").DrawTile(itemDef.m_tileUnit, 0,
-				pos - (Vector2)SMisc.GetVector(def.GetAngleRad(), 0.1f * dt), xReversed,
+				pos - SMisc.GetVector(def.GetAngleRad(), 0.1f * dt), xReversed,
 				def.GetAngleRad() + (xReversed ? Mathf.PI : 0));
 		}
 	}
@@ -915,7 +915,7 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 
 				distDoneRatio += 0.05f;
 				SParticles.particlesFlamethrower.DrawCustomPart(
-					bullet.m_pos - (Vector2)SMisc.GetVector(bullet.m_angleRad + 0.2f,
+					bullet.m_pos - SMisc.GetVector(bullet.m_angleRad + 0.2f,
 					 0.2f*(2+10*distDoneRatio)), 1.5f*(3+10*distDoneRatio), new Color(1,1,1,
 					 1 - Mathf.Clamp01(2 * Mathf.Abs(0.5f - distDoneRatio))),
 					-bullet.m_angleRad * Mathf.Rad2Deg - 90, distDoneRatio, false);
@@ -1213,8 +1213,8 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 				GResources.m_spUiWhite.Sprite,new Color(1,1,1,0.5f), 0, true);
 
 			// 255 is the marker for an unbounded value, shown as ε instead of a number.
-			string cellProdText = cell.m_elecProd != 255 ? SResources.GetCachedText("+{1}", (int)cell.m_elecProd) :"+ɛ";
-			string cellConsText = cell.m_elecCons != 255 ? SResources.GetCachedText("-{1}", (int)cell.m_elecCons) :"-ɛ";
+			string cellProdText = cell.m_elecProd != 255 ? SResources.GetCachedText("+{1}", cell.m_elecProd) :"+ɛ";
+			string cellConsText = cell.m_elecCons != 255 ? SResources.GetCachedText("-{1}", cell.m_elecCons) :"-ɛ";
 			CMesh<CMeshText>.Get("Electricty").Draw(cellProdText,
 				new Vector2(highlightCell.x+0.68f,highlightCell.y+0.75f), 0.33f, EAnchor.Center, GColors.m_electricityOverlay[cell.m_elecProd > 0 ? 1 : 0].Color,
 				CMeshText.FontFamily.Normal, TextAlignment.Center);
