@@ -83,7 +83,7 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 		if (isForUI)
 			SSingletonScreen<SScreenCharacter>.Inst.GetAngles(ref facingRight, ref facingObject, ref armAngleRelative, ref itemAngleRelative);
 
-		Vector2 playerHeadJiggle = Vector3.zero;
+		Vector2 playerHeadJiggle = Vector2.zero;
 		playerHeadJiggle += Vector2.right * 0.05f * (facingObject ? -1 : 1);
 
 		if (anim == desc.m_anims.m_run) {
