@@ -844,18 +844,18 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 							// Crack overlays are drawn 200 sort steps higher, and the value is
 							// restored after each draw.
 							SDisplay.m_sortingOrder += 200;
-							float angleDeg = G.m_randomList[(i + 313*j) % 1024];
+							float angleTurns = G.m_randomList[(i + 313*j) % 1024];
 							CMeshSprite.Get("World").Draw(pos+jiggle, 1, GResources.m_spCrackDamage.Sprite,
-							        new Color(1,1,1, Mathf.Max(blockDamageDt, forceRatio)), angleDeg * 360, true);
+							        new Color(1,1,1, Mathf.Max(blockDamageDt, forceRatio)), angleTurns * 360, true);
 							SDisplay.m_sortingOrder -= 200;
 						}
 
 						if (grid[i,j].IsContentBlock() && forceRatio > 0) 
 						{
 							SDisplay.m_sortingOrder += 200;
-							float angleDeg = G.m_randomList[(i + 313*j) % 1024];
+							float angleTurns = G.m_randomList[(i + 313*j) % 1024];
 							CMeshSprite.Get("World").Draw(pos+jiggle, 1, GResources.m_spCrack.Sprite,
-							    new Color(1,1,1, Mathf.Max(blockDamageDt, forceRatio)), angleDeg * 360, true);
+							    new Color(1,1,1, Mathf.Max(blockDamageDt, forceRatio)), angleTurns * 360, true);
 							SDisplay.m_sortingOrder -= 200;
 						}
 					}
