@@ -93,7 +93,7 @@ public class CItemCell : CItem
 		SWorldNetwork.OnSetContent(pos.x, pos.y);
 	}
 
-	public virtual int GetElectriciyProducedByItem(int i, int j)
+	public virtual int GetElectricityProducedByItem(int i, int j)
 	{
 		return m_electricValue;
 	}
@@ -102,7 +102,7 @@ public class CItemCell : CItem
 	/// Whether the neighbours, background or backwall of p can hold the item, by its anchor; with
 	/// inWorldOnly the cell must also be away from the grid border.
 	/// </summary>
-	public bool CanItemBeAncheredAt(int2 p, bool inWorldOnly)
+	public bool CanItemBeAnchoredAt(int2 p, bool inWorldOnly)
 	{
 		if (inWorldOnly && !SWorld.GridRectM2.Contains(p))
 			return false;

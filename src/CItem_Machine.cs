@@ -25,7 +25,7 @@ public class CItem_Machine : CItemCell
 	}
 
 	// 0 to 255
-	public override int GetElectriciyProducedByItem(int i, int j)
+	public override int GetElectricityProducedByItem(int i, int j)
 	{
 		var cellPos = new Vector2(i + 0.5f, j + 0.5f);
 		int electricity = m_electricValue;

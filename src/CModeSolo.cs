@@ -25,7 +25,7 @@ public class CModeSolo : CMode {
 
 	private const int m_seeFloorBoss = 418;
 
-	private const int m_seeFlorTop = 390;
+	private const int m_seeFloorTop = 390;
 
 	private const int m_seeFloorBottom = 370;
 

@@ -255,7 +255,7 @@ public class SDrawWorld : SSingleton<SDrawWorld>
 		DrawProjectiles(gMin, gMax);
 		DrawWater(gMin, gMax);
 
-		List<SItems.LigthningStrike> lightningStrikes = SItems.Inst.LightningStrikes;
+		List<SItems.LightningStrike> lightningStrikes = SItems.Inst.LightningStrikes;
 		for (int i=0;i<lightningStrikes.Count;i++) 
 		{
 			Sprite sprLight = SResources.GetSprite("particles/particles", "lightning1").Sprite;						

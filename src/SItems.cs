@@ -20,7 +20,7 @@ public class SItems : SSingleton<SItems>
     /// when its code name no longer matches any registered item.
     /// </summary>
     List<ushort> m_itemsIdInSave;
-    List<LigthningStrike> m_lightningStrikes = new List<LigthningStrike>();
+    List<LightningStrike> m_lightningStrikes = new List<LightningStrike>();
 
     CItemCell m_activableItem;
     Vector2 m_activableItemPos = Vector2.zero;
@@ -46,7 +46,7 @@ public class SItems : SSingleton<SItems>
 
     public static CItemCell ActivableItem => Inst.m_activableItem;
     public static Vector2 ActivableItemPos => Inst.m_activableItemPos;
-    public static void AddLightningStrike(Vector2 posStart, Vector2 posEnd, LightningStrikeMode mode) => Inst.m_lightningStrikes.Add(new LigthningStrike() { m_startPos = posStart, m_endPos = posEnd, m_simuTime = GVars.SimuTime, m_mode = mode });
+    public static void AddLightningStrike(Vector2 posStart, Vector2 posEnd, LightningStrikeMode mode) => Inst.m_lightningStrikes.Add(new LightningStrike() { m_startPos = posStart, m_endPos = posEnd, m_simuTime = GVars.SimuTime, m_mode = mode });
 
     /// <summary>
     /// A null item maps to id 0, which is the null slot at index 0 of GItems.Items.
@@ -59,7 +59,7 @@ public class SItems : SSingleton<SItems>
     /// </summary>
     public static bool IsBlockJustDug(int2 cellPos) => cellPos == Inst.m_lastBlockDugPos && GVars.SimuTime < Inst.m_lastBlockDugTime + 2;
 
-    internal List<LigthningStrike> LightningStrikes => m_lightningStrikes;
+    internal List<LightningStrike> LightningStrikes => m_lightningStrikes;
     internal List<ushort> SaveItemsId => m_itemsIdInSave;
     internal int NbPickupsLoaded { get; private set; }
 
@@ -265,7 +265,7 @@ public class SItems : SSingleton<SItems>
                     m_activableItem = null;
                     m_activableItemPos = Vector2.zero;
                     maxDistance = float.MaxValue;
-                    int2 refTelporterPos = CItem_MachineTeleport.TeleportersPos[0];
+                    int2 refTeleporterPos = CItem_MachineTeleport.TeleportersPos[0];
                     for (int y = 1; y < CItem_MachineTeleport.TeleportersPos.Count; y++)
                     {
                         Vector2 posTelep = CItem_MachineTeleport.GetTeleportersArrowPos(y);
@@ -280,7 +280,7 @@ public class SItems : SSingleton<SItems>
                     }
                     // The list is closed once the player is more than 3.5 away from the reference
                     // teleporter, or once that teleporter is gone.
-                    if ((G.m_player.Pos - (Vector2)refTelporterPos).magnitude > 3.5f || !(SWorld.Inst.GetCellContent(refTelporterPos) is CItem_MachineTeleport))
+                    if ((G.m_player.Pos - (Vector2)refTeleporterPos).magnitude > 3.5f || !(SWorld.Inst.GetCellContent(refTeleporterPos) is CItem_MachineTeleport))
                         CItem_MachineTeleport.TeleportersPos.Clear();
                 }
             }
@@ -352,7 +352,7 @@ public class SItems : SSingleton<SItems>
                             // The block state is compared before and after the damage, so the cell
                             // is only marked as just dug on the frame it stopped being a block.
                             if (wasBlock && !SWorld.Grid[mousePos.x, mousePos.y].IsContentBlock())
-                                OnBlockJustDigged(mousePos);
+                                OnBlockJustDug(mousePos);
                             SMessageSingleton<SMessageRequestDig>.Inst.Send(mousePos, (short)amount);
                             SWorldNetwork.OnSetContent(mousePos.x, mousePos.y, true, currentContent);
                         }
@@ -422,7 +422,7 @@ public class SItems : SSingleton<SItems>
             CheckForAutobuilder(inv);
         }
 
-        // A strike expires 0.5 s after it was created, which matches LigthningStrike.Duration.
+        // A strike expires 0.5 s after it was created, which matches LightningStrike.Duration.
         for (int i = 0; i < m_lightningStrikes.Count; i++)
             m_lightningStrikes[i] = GVars.m_simuTimeD > m_lightningStrikes[i].m_simuTime + 0.5f ? null : m_lightningStrikes[i];
         m_lightningStrikes.RemoveAll(x => x == null);
@@ -484,13 +484,13 @@ public class SItems : SSingleton<SItems>
         }
     }
 
-    void OnBlockJustDigged(int2 cellPos)
+    void OnBlockJustDug(int2 cellPos)
     {
         m_lastBlockDugPos = cellPos;
         m_lastBlockDugTime = GVars.SimuTime;
     }
 
-    internal class LigthningStrike
+    internal class LightningStrike
     {
         public const float Duration = 0.5f;
         public float m_simuTime;

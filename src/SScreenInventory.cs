@@ -585,7 +585,7 @@ public class SScreenInventory : SSingletonScreen<SScreenInventory>
             m_guiDrag.SetVisible();
             m_guiDrag.SetGuiPos(SOutgame.MouseGuiPos);
         }
-        if (!itemCell.CanItemBeAncheredAt(p, true))
+        if (!itemCell.CanItemBeAnchoredAt(p, true))
         {
             ThrowItem_IfBtUp(item, p, fromDragging);
             return;

@@ -74,7 +74,7 @@ public class SWorldDll : SSingleton<SWorldDll>
         CItemCell contentCell = SWorld.Grid[i, j].GetContent();
         // While an EMP environment is active, each query reports no production 80% of the time, so
         // the output flickers instead of stopping.
-        return contentCell == null || (SEnvironment.GetEnvironmentCurrent().m_emp && Random.value < 0.8f) ? 0 : contentCell.GetElectriciyProducedByItem(i, j) ;
+        return contentCell == null || (SEnvironment.GetEnvironmentCurrent().m_emp && Random.value < 0.8f) ? 0 : contentCell.GetElectricityProducedByItem(i, j) ;
     }
 
     internal void ResetDll(int2 gs)
