@@ -116,7 +116,7 @@ public class CModeSkyWorld : CModeMulti
 
 	private List<Zone> m_zones = new List<Zone>();
 
-	private CUnitMonster.CDesc[] monsters_base = new CUnitMonster.CDesc[2] { GUnits.hound, GUnits.firefly };
+	private CUnitMonster.CDesc[] m_monstersBase = new CUnitMonster.CDesc[2] { GUnits.hound, GUnits.firefly };
 
 	public override void OnNewGame()
 	{
@@ -173,7 +173,7 @@ public class CModeSkyWorld : CModeMulti
 				return m_zones[i].m_monsters;
 			}
 		}
-		return monsters_base;
+		return m_monstersBase;
 	}
 
 	/// <summary>
@@ -275,7 +275,7 @@ public class CModeSkyWorld : CModeMulti
 			{
 				continue;
 			}
-			int[] array = GenerateHeightLine(0, 5, 0.3f, 0.5f, y_specified: false);
+			int[] noise = GenerateHeightLine(0, 5, 0.3f, 0.5f, y_specified: false);
 			Vector2 center = cellsCoords.center;
 			int2 size = cellsCoords.size;
 			for (int j = cellsCoords.x; j < cellsCoords.xMax; j++)
@@ -284,7 +284,7 @@ public class CModeSkyWorld : CModeMulti
 				{
 					// Ellipse test stretched vertically by 2*width/height, using integer division,
 					// with each row and column offset by the height-line noise.
-					if (Mathf.Pow(Mathf.Abs((float)j - center.x) + (float)array[j], 2f) + Mathf.Pow((Mathf.Abs((float)k - center.y) + (float)array[k]) * (float)(2 * size.x / size.y), 2f) < 0.25f * (float)size.x * (float)size.x)
+					if (Mathf.Pow(Mathf.Abs((float)j - center.x) + (float)noise[j], 2f) + Mathf.Pow((Mathf.Abs((float)k - center.y) + (float)noise[k]) * (float)(2 * size.x / size.y), 2f) < 0.25f * (float)size.x * (float)size.x)
 					{
 						// Every 8th cell on both axes becomes a defence node.
 						SWorld.Grid[j, k].m_contentId = ((j % 8 == 0 && k % 8 == 0) ? GItems.organicRockDefenseLead.m_id : GItems.organicRock.m_id);
@@ -302,14 +302,14 @@ public class CModeSkyWorld : CModeMulti
 		}
 		for (int l = 0; l < m_zones.Count; l++)
 		{
-			Zone zone2 = m_zones[l];
-			RectInt cellsCoords2 = zone2.GetCellsCoords();
-			if (zone2.m_layout == Layout.WaterBassin)
+			Zone zone = m_zones[l];
+			RectInt cellsCoords = zone.GetCellsCoords();
+			if (zone.m_layout == Layout.WaterBassin)
 			{
 				// Run after every zone is filled so neighbouring zones' terrain is already in
 				// place. The second call turns remaining empty bottom cells into rock.
-				ReplaceBottomLine(cellsCoords2, zone2.m_minerals.m_dirt, zone2.m_minerals.m_rock);
-				ReplaceBottomLine(cellsCoords2, null, zone2.m_minerals.m_rock);
+				ReplaceBottomLine(cellsCoords, zone.m_minerals.m_dirt, zone.m_minerals.m_rock);
+				ReplaceBottomLine(cellsCoords, null, zone.m_minerals.m_rock);
 			}
 		}
 		AddDiamonds();
@@ -317,30 +317,30 @@ public class CModeSkyWorld : CModeMulti
 
 	private void AddDiamonds()
 	{
-		int num = 0;
-		int num2 = 0;
+		int nbPlaced = 0;
+		int nbTries = 0;
 		while (true)
 		{
 			// Candidates keep 10 cells from the left and bottom and 20 from the right and top
 			// edges.
-			int num3 = UnityEngine.Random.Range(10, SWorld.Gs.x - 20);
+			int x = UnityEngine.Random.Range(10, SWorld.Gs.x - 20);
 			// The height range starts at 100 cells and widens by one row every 30 attempts, capped
 			// by the world height.
-			int num4 = UnityEngine.Random.Range(10, Mathf.Min(100 + num2 / 30, SWorld.Gs.y - 20));
+			int y = UnityEngine.Random.Range(10, Mathf.Min(100 + nbTries / 30, SWorld.Gs.y - 20));
 			// A diamond goes into old lava with open air two cells away on at least one side.
 			// After a million attempts any non-empty cell qualifies, so the loop can end on maps
 			// without lava.
-			if ((GetContent(num3, num4) == GItems.lavaOld || (num2 > 1000000 && GetContent(num3, num4) != null)) && (GetContent(num3 + 2, num4) == null || GetContent(num3 - 2, num4) == null || GetContent(num3, num4 + 2) == null || GetContent(num3, num4 - 2) == null))
+			if ((GetContent(x, y) == GItems.lavaOld || (nbTries > 1000000 && GetContent(x, y) != null)) && (GetContent(x + 2, y) == null || GetContent(x - 2, y) == null || GetContent(x, y + 2) == null || GetContent(x, y - 2) == null))
 			{
-				SWorld.Grid[num3, num4].m_contentId = GItems.diamonds.m_id;
+				SWorld.Grid[x, y].m_contentId = GItems.diamonds.m_id;
 				// Post-increment: the loop breaks once the counter was already 21, so 22 diamonds
 				// are placed.
-				if (num++ > 20)
+				if (nbPlaced++ > 20)
 				{
 					break;
 				}
 			}
-			num2++;
+			nbTries++;
 		}
 	}
 
@@ -355,13 +355,13 @@ public class CModeSkyWorld : CModeMulti
 		{
 			for (int j = -300; j < 300; j++)
 			{
-				int2 @int = p0 + new int2((int)((float)j / 3f), i + Mathf.Abs(j));
+				int2 p = p0 + new int2((int)((float)j / 3f), i + Mathf.Abs(j));
 				// Player spot: solid floor with two passable cells above. Ship spot: background
 				// under the cell and under both diagonal neighbours, and no background in the two
 				// cells above.
-				if (@int.y <= p0.y && ((!isCheckForShip && !SWorld.Grid[@int.x, @int.y - 1].IsPassable() && SWorld.Grid[@int.x, @int.y].IsPassable() && SWorld.Grid[@int.x, @int.y + 1].IsPassable()) || (isCheckForShip && SWorld.Grid[@int.x, @int.y - 1].HasBgSurface() && !SWorld.Grid[@int.x, @int.y].HasBgSurface() && !SWorld.Grid[@int.x, @int.y + 1].HasBgSurface() && SWorld.Grid[@int.x - 1, @int.y - 1].HasBgSurface() && SWorld.Grid[@int.x + 1, @int.y - 1].HasBgSurface())))
+				if (p.y <= p0.y && ((!isCheckForShip && !SWorld.Grid[p.x, p.y - 1].IsPassable() && SWorld.Grid[p.x, p.y].IsPassable() && SWorld.Grid[p.x, p.y + 1].IsPassable()) || (isCheckForShip && SWorld.Grid[p.x, p.y - 1].HasBgSurface() && !SWorld.Grid[p.x, p.y].HasBgSurface() && !SWorld.Grid[p.x, p.y + 1].HasBgSurface() && SWorld.Grid[p.x - 1, p.y - 1].HasBgSurface() && SWorld.Grid[p.x + 1, p.y - 1].HasBgSurface())))
 				{
-					return @int;
+					return p;
 				}
 			}
 		}
@@ -379,10 +379,10 @@ public class CModeSkyWorld : CModeMulti
 				// empty.
 				if (!(Mathf.Abs(Mathf.Pow(((float)j + (float)periodIsland.x / 2f - (float)rZone.center.x + 1f) / ((float)rZone.width / 2f), 3f)) + Mathf.Abs(Mathf.Pow(((float)i + (float)periodIsland.y / 2f - (float)rZone.center.y + 1f) / ((float)rZone.height / 2f), 3f)) > 1f))
 				{
-					int2 @int = new int2(UnityEngine.Random.Range(sizeIslandMinMax.x, sizeIslandMinMax.xMax), UnityEngine.Random.Range(sizeIslandMinMax.y, sizeIslandMinMax.yMax));
+					int2 size = new int2(UnityEngine.Random.Range(sizeIslandMinMax.x, sizeIslandMinMax.xMax), UnityEngine.Random.Range(sizeIslandMinMax.y, sizeIslandMinMax.yMax));
 					// The island may be jittered by spacingVariation past its period cell, so
 					// neighbouring islands can touch or overlap.
-					CreateZoneIsland(new RectInt(j + UnityEngine.Random.Range(-spacingVariation, periodIsland.x - @int.x + spacingVariation), i + UnityEngine.Random.Range(-spacingVariation, periodIsland.y - @int.y + spacingVariation), @int.x, @int.y), bgSurface, bottomMineral, topMineral);
+					CreateZoneIsland(new RectInt(j + UnityEngine.Random.Range(-spacingVariation, periodIsland.x - size.x + spacingVariation), i + UnityEngine.Random.Range(-spacingVariation, periodIsland.y - size.y + spacingVariation), size.x, size.y), bgSurface, bottomMineral, topMineral);
 				}
 			}
 		}
@@ -392,30 +392,30 @@ public class CModeSkyWorld : CModeMulti
 	{
 		// Left and right baseline heights are drawn separately. They sit at 70-95% of the rect
 		// height and are interpolated across x to tilt the island.
-		int num = r.y + (int)(UnityEngine.Random.Range(0.7f, 0.95f) * (float)r.height - 1f);
-		int num2 = r.y + (int)(UnityEngine.Random.Range(0.7f, 0.95f) * (float)r.height - 1f);
+		int yLeft = r.y + (int)(UnityEngine.Random.Range(0.7f, 0.95f) * (float)r.height - 1f);
+		int yRight = r.y + (int)(UnityEngine.Random.Range(0.7f, 0.95f) * (float)r.height - 1f);
 		for (int i = r.x; i < r.xMax; i++)
 		{
-			float num3 = (float)(i - r.x) / (float)r.width;
-			int num4 = num + (int)((float)(num2 - num) * num3);
+			float relx = (float)(i - r.x) / (float)r.width;
+			int baseY = yLeft + (int)((float)(yRight - yLeft) * relx);
 			// Taper factor sqrt(4t(1-t)). It is 0 at both edges and 1 at the middle, giving a lens
 			// shape. Example: t = 0.25 gives about 0.87.
-			float num5 = Mathf.Sqrt(4f * num3 * (1f - num3));
+			float factorBulb = Mathf.Sqrt(4f * relx * (1f - relx));
 			// Upward extent from the baseline; the cosine adds up to 20% ripple per column.
-			int num6 = (int)((float)(r.yMax - num4) * (0.8f + 0.2f * Mathf.Cos(5f * num3 + 7 * r.y)) * num5);
+			int up = (int)((float)(r.yMax - baseY) * (0.8f + 0.2f * Mathf.Cos(5f * relx + 7 * r.y)) * factorBulb);
 			// Negative offset below the baseline. Cells from the bottom up to here use
 			// bottomMineral, and cells above it use topMineral.
-			int num7 = (int)((float)(r.y - num4) * 0.3f * (1f + 0.2f * Mathf.Cos(5f * num3 + 7 * r.y)) * num5);
-			int num8 = (int)((float)(r.y - num4) * (0.8f + 0.2f * Mathf.Cos(10f * num3 + 3 * r.y)) * num5);
-			for (int j = num8; j <= num6; j++)
+			int split = (int)((float)(r.y - baseY) * 0.3f * (1f + 0.2f * Mathf.Cos(5f * relx + 7 * r.y)) * factorBulb);
+			int down = (int)((float)(r.y - baseY) * (0.8f + 0.2f * Mathf.Cos(10f * relx + 3 * r.y)) * factorBulb);
+			for (int j = down; j <= up; j++)
 			{
-				int2 @int = new int2(i, num4 + j);
+				int2 p = new int2(i, baseY + j);
 				// Cells outside the writable grid are skipped, so islands near the map border are
 				// clipped instead of throwing.
-				if (SWorld.GridRectM2.Contains(new Vector2(@int.x, @int.y)))
+				if (SWorld.GridRectM2.Contains(new Vector2(p.x, p.y)))
 				{
-					SWorld.Grid[@int.x, @int.y].m_contentId = ((j <= num7 || topMineral == null) ? bottomMineral.m_id : topMineral.m_id);
-					SWorld.Grid[@int.x, @int.y].SetBgSurface(bgSurface);
+					SWorld.Grid[p.x, p.y].m_contentId = ((j <= split || topMineral == null) ? bottomMineral.m_id : topMineral.m_id);
+					SWorld.Grid[p.x, p.y].SetBgSurface(bgSurface);
 				}
 			}
 		}
@@ -485,102 +485,102 @@ public class CModeSkyWorld : CModeMulti
 		m_zonesGS = new int2(SWorld.Gs.x / 32, SWorld.Gs.y / 32);
 		m_zones.Clear();
 		UnityEngine.Random.InitState((int)SOutgame.Params.m_seed);
-		RectInt rectInt = new RectInt
+		RectInt rectT1 = new RectInt
 		{
 			width = UnityEngine.Random.Range(3, 6),
 			height = UnityEngine.Random.Range(2, 4)
 		};
 		// The first tier zone sits between 20% and 80% of the width and 60% to 70% of the height.
-		rectInt.x = UnityEngine.Random.Range((int)(0.2f * (float)m_zonesGS.x), (int)(0.8f * (float)m_zonesGS.x) - rectInt.width);
-		rectInt.y = UnityEngine.Random.Range((int)(0.6f * (float)m_zonesGS.y), (int)(0.7f * (float)m_zonesGS.y) - rectInt.height);
-		Zone zone = CreateZoneForced(rectInt, 0, "T1");
-		Layout[] array = new Layout[3]
+		rectT1.x = UnityEngine.Random.Range((int)(0.2f * (float)m_zonesGS.x), (int)(0.8f * (float)m_zonesGS.x) - rectT1.width);
+		rectT1.y = UnityEngine.Random.Range((int)(0.6f * (float)m_zonesGS.y), (int)(0.7f * (float)m_zonesGS.y) - rectT1.height);
+		Zone zoneT1 = CreateZoneForced(rectT1, 0, "T1");
+		Layout[] layoutsStart = new Layout[3]
 		{
 			Layout.IslandsMedium,
 			Layout.IslandCheese,
 			Layout.IslandGiant
 		};
-		zone.m_layout = SMisc.GetRandomInList(array);
+		zoneT1.m_layout = SMisc.GetRandomInList(layoutsStart);
 		// The rain row is picked somewhere above the first zone and stored in cells, at the middle
 		// of that zone row.
-		SOutgame.Params.m_rainY = (int)(((float)UnityEngine.Random.Range(zone.m_r.yMax + 1, m_zonesGS.y) + 0.5f) * 32f);
+		SOutgame.Params.m_rainY = (int)(((float)UnityEngine.Random.Range(zoneT1.m_r.yMax + 1, m_zonesGS.y) + 0.5f) * 32f);
 		Debug.Log(SDebug.Tabs + "- Set Rain altitude at " + SOutgame.Params.m_rainY);
-		Zone zone2 = CreateZoneForced(new RectInt(0, SOutgame.Params.m_rainY / 32, m_zonesGS.x, 1), 3, "rain");
-		zone2.m_layout = Layout.Empty;
-		Vector2 center = rectInt.center;
+		Zone zoneRain = CreateZoneForced(new RectInt(0, SOutgame.Params.m_rainY / 32, m_zonesGS.x, 1), 3, "rain");
+		zoneRain.m_layout = Layout.Empty;
+		Vector2 center = rectT1.center;
 		// A 2-wide column joins the top of T1 to the rain row and reserves the spawn shaft from
 		// random zones.
-		Zone zone3 = CreateZoneForced(new RectInt((int)center.x, rectInt.yMax, 2, zone2.m_r.y - rectInt.yMax), 0, "aboveT1");
+		Zone zoneAboveT1 = CreateZoneForced(new RectInt((int)center.x, rectT1.yMax, 2, zoneRain.m_r.y - rectT1.yMax), 0, "aboveT1");
 		if (initSpawnPos)
 		{
-			SOutgame.Params.m_spawnPos = new int2((int)zone3.GetCellsCoords().center.x, zone3.GetCellsCoords().y);
+			SOutgame.Params.m_spawnPos = new int2((int)zoneAboveT1.GetCellsCoords().center.x, zoneAboveT1.GetCellsCoords().y);
 			SOutgame.Params.m_shipPos = int2.negative;
 		}
-		RectInt rectInt2 = new RectInt
+		RectInt rectT2 = new RectInt
 		{
 			width = UnityEngine.Random.Range(3, 6),
 			height = UnityEngine.Random.Range(1, 3)
 		};
-		rectInt2.x = Mathf.Clamp(UnityEngine.Random.Range(rectInt.x - rectInt2.width, rectInt.xMax + 1), 1, m_zonesGS.x - 1 - rectInt2.width);
+		rectT2.x = Mathf.Clamp(UnityEngine.Random.Range(rectT1.x - rectT2.width, rectT1.xMax + 1), 1, m_zonesGS.x - 1 - rectT2.width);
 		// T2, T3, T3b and Boss3 are stacked downward, each directly under the previous one. Each x
 		// is clamped so the zone stays one block inside the grid.
-		rectInt2.y = rectInt.y - rectInt2.height;
-		Zone zone4 = CreateZoneForced(rectInt2, 1, "T2");
-		zone4.m_layout = SMisc.GetRandomInList(array);
-		zone4.m_minerals = new CMineralGroup(1, GSurfaces.bgDirt, GItems.dirtRed, GItems.rock, GItems.iron, GItems.coal, GItems.copper);
-		RectInt rectInt3 = new RectInt
+		rectT2.y = rectT1.y - rectT2.height;
+		Zone zoneT2 = CreateZoneForced(rectT2, 1, "T2");
+		zoneT2.m_layout = SMisc.GetRandomInList(layoutsStart);
+		zoneT2.m_minerals = new CMineralGroup(1, GSurfaces.bgDirt, GItems.dirtRed, GItems.rock, GItems.iron, GItems.coal, GItems.copper);
+		RectInt rectT3 = new RectInt
 		{
 			width = UnityEngine.Random.Range(2, 4),
 			height = UnityEngine.Random.Range(1, 3)
 		};
-		rectInt3.x = Mathf.Clamp(UnityEngine.Random.Range(rectInt2.x - rectInt3.width, rectInt2.xMax + 1), 1, m_zonesGS.x - 1 - rectInt3.width);
-		rectInt3.y = rectInt2.y - rectInt3.height - UnityEngine.Random.Range(0, 2);
-		Zone zone5 = CreateZoneForced(rectInt3, 2, "T3");
-		zone5.m_layout = Layout.WaterBassin;
-		zone5.m_minerals = new CMineralGroup(2, GSurfaces.bgRock, GItems.dirtSky, GItems.rockFlying, GItems.rockGaz, GItems.rockGaz, GItems.rockGaz);
-		RectInt rectInt4 = new RectInt
+		rectT3.x = Mathf.Clamp(UnityEngine.Random.Range(rectT2.x - rectT3.width, rectT2.xMax + 1), 1, m_zonesGS.x - 1 - rectT3.width);
+		rectT3.y = rectT2.y - rectT3.height - UnityEngine.Random.Range(0, 2);
+		Zone zoneT3 = CreateZoneForced(rectT3, 2, "T3");
+		zoneT3.m_layout = Layout.WaterBassin;
+		zoneT3.m_minerals = new CMineralGroup(2, GSurfaces.bgRock, GItems.dirtSky, GItems.rockFlying, GItems.rockGaz, GItems.rockGaz, GItems.rockGaz);
+		RectInt rectT3b = new RectInt
 		{
 			width = UnityEngine.Random.Range(3, 5),
 			height = UnityEngine.Random.Range(2, 3)
 		};
-		rectInt4.x = Mathf.Clamp(UnityEngine.Random.Range(rectInt3.x - rectInt4.width, rectInt3.xMax + 1), 1, m_zonesGS.x - 1 - rectInt4.width);
-		rectInt4.y = rectInt3.y - rectInt4.height - UnityEngine.Random.Range(0, 1);
-		Zone zone6 = CreateZoneForced(rectInt4, 2, "T3b");
-		zone6.m_layout = Layout.IslandGiant;
-		zone6.m_minerals = new CMineralGroup(2, GSurfaces.bgRock, GItems.dirtBlack, GItems.dirtBlack, GItems.aluminium, GItems.copper, GItems.gold);
-		RectInt rectInt5 = new RectInt
+		rectT3b.x = Mathf.Clamp(UnityEngine.Random.Range(rectT3.x - rectT3b.width, rectT3.xMax + 1), 1, m_zonesGS.x - 1 - rectT3b.width);
+		rectT3b.y = rectT3.y - rectT3b.height - UnityEngine.Random.Range(0, 1);
+		Zone zoneT3b = CreateZoneForced(rectT3b, 2, "T3b");
+		zoneT3b.m_layout = Layout.IslandGiant;
+		zoneT3b.m_minerals = new CMineralGroup(2, GSurfaces.bgRock, GItems.dirtBlack, GItems.dirtBlack, GItems.aluminium, GItems.copper, GItems.gold);
+		RectInt rectBoss3 = new RectInt
 		{
 			width = UnityEngine.Random.Range(4, 6),
 			height = UnityEngine.Random.Range(3, 4)
 		};
-		rectInt5.x = Mathf.Clamp(UnityEngine.Random.Range(rectInt4.x - rectInt4.width, rectInt4.xMax + 1), 1, m_zonesGS.x - 1 - rectInt5.width);
-		rectInt5.y = rectInt4.y - rectInt5.height - UnityEngine.Random.Range(0, 2);
-		Zone zone7 = CreateZoneForced(rectInt5, 3, "Boss3");
-		Layout[] array2 = new Layout[2]
+		rectBoss3.x = Mathf.Clamp(UnityEngine.Random.Range(rectT3b.x - rectT3b.width, rectT3b.xMax + 1), 1, m_zonesGS.x - 1 - rectBoss3.width);
+		rectBoss3.y = rectT3b.y - rectBoss3.height - UnityEngine.Random.Range(0, 2);
+		Zone zoneBoss3 = CreateZoneForced(rectBoss3, 3, "Boss3");
+		Layout[] layoutsBoss3 = new Layout[2]
 		{
 			Layout.IslandsMediumSpaced,
 			Layout.IslandsTiny
 		};
-		zone7.m_layout = SMisc.GetRandomInList(array2);
-		ChangeBossZones(GUnits.bossFirefly, rectInt5.center, new Vector2(0.5f, 0.3f), new Vector2(1.5f, 1f), (Vector2)rectInt5.size);
+		zoneBoss3.m_layout = SMisc.GetRandomInList(layoutsBoss3);
+		ChangeBossZones(GUnits.bossFirefly, rectBoss3.center, new Vector2(0.5f, 0.3f), new Vector2(1.5f, 1f), (Vector2)rectBoss3.size);
 		// Reseeded so the random zones do not depend on the forced-zone draws.
 		UnityEngine.Random.InitState((int)SOutgame.Params.m_seed);
 		for (int i = 0; i < 200; i++)
 		{
-			Zone zone8 = CreateZone();
-			if (zone8 != null)
+			Zone zone = CreateZone();
+			if (zone != null)
 			{
-				zone8.m_tmpId = i.ToString();
+				zone.m_tmpId = i.ToString();
 				// Earlier zones get more growth attempts, 15 down to a floor of 5, so the first
 				// ones end up larger.
-				int num = Mathf.Max(15 - i, 5);
-				for (int j = 0; j < num && ExpandZone(zone8); j++)
+				int nbExpands = Mathf.Max(15 - i, 5);
+				for (int j = 0; j < nbExpands && ExpandZone(zone); j++)
 				{
 				}
 			}
 		}
 		// Must match the spawn position set above. Tiers grow with distance from this point.
-		SetZonesContent(new int2((int)zone3.GetCellsCoords().center.x, zone3.GetCellsCoords().y));
+		SetZonesContent(new int2((int)zoneAboveT1.GetCellsCoords().center.x, zoneAboveT1.GetCellsCoords().y));
 	}
 
 	private void SetZonesContent(int2 startPos)
@@ -601,27 +601,27 @@ public class CModeSkyWorld : CModeMulti
 			}
 		}
 		UnityEngine.Random.InitState((int)SOutgame.Params.m_seed);
-		List<KeyValuePair<float, Zone>> list = new List<KeyValuePair<float, Zone>>();
-		float num = 0f;
+		List<KeyValuePair<float, Zone>> zonesByDist = new List<KeyValuePair<float, Zone>>();
+		float weightTotal = 0f;
 		for (int j = 0; j < m_zones.Count; j++)
 		{
-			list.Add(new KeyValuePair<float, Zone>((m_zones[j].GetCellsCoords().center - (Vector2)startPos).magnitude, m_zones[j]));
-			num += m_zones[j].GetNbBlocks_OreBalanced();
+			zonesByDist.Add(new KeyValuePair<float, Zone>((m_zones[j].GetCellsCoords().center - (Vector2)startPos).magnitude, m_zones[j]));
+			weightTotal += m_zones[j].GetNbBlocks_OreBalanced();
 		}
-		list.Sort((KeyValuePair<float, Zone> x, KeyValuePair<float, Zone> y) => x.Key.CompareTo(y.Key));
-		float num2 = 0f;
-		for (int k = 0; k < list.Count; k++)
+		zonesByDist.Sort((KeyValuePair<float, Zone> x, KeyValuePair<float, Zone> y) => x.Key.CompareTo(y.Key));
+		float weightBefore = 0f;
+		for (int k = 0; k < zonesByDist.Count; k++)
 		{
-			Zone value = list[k].Value;
+			Zone zone = zonesByDist[k].Value;
 			// Forced zones keep their preset tier and are skipped, but their weight was still
 			// counted in the total.
-			if (value.m_tier < 0)
+			if (zone.m_tier < 0)
 			{
 				// Maps the running share of ore weight, counted from the spawn outward, onto tiers
 				// 0..5. Example: share 0 gives (int)1/2 = 0, 0.1 gives 2/2 = 1, 0.95 gives
 				// (int)10.5/2 = 5. The 0..5 range must match the six rows of m_listMonsters.
-				value.m_tier = (int)(10f * num2 / num + 1f) / 2;
-				num2 += value.GetNbBlocks_OreBalanced();
+				zone.m_tier = (int)(10f * weightBefore / weightTotal + 1f) / 2;
+				weightBefore += zone.GetNbBlocks_OreBalanced();
 			}
 		}
 		SetBossZoneRandom(GUnits.bossMadCrab, 2);
@@ -636,12 +636,12 @@ public class CModeSkyWorld : CModeMulti
 			{
 				continue;
 			}
-			int num3 = 0;
+			int nbDraws = 0;
 			// Draws random groups until one has the zone's tier. The cap stops the loop when no
 			// group has that tier; the zone then keeps the last group drawn.
 			while (m_zones[l].m_minerals == null || m_zones[l].m_minerals.m_tier != m_zones[l].m_tier)
 			{
-				if (num3++ > 10000)
+				if (nbDraws++ > 10000)
 				{
 					break;
 				}
@@ -730,17 +730,17 @@ public class CModeSkyWorld : CModeMulti
 	private Zone CreateZone()
 	{
 		// Cells on the outer ring are excluded, matching the one-block margin IsZoneFree requires.
-		int num = (m_zonesGS.x - 2) * (m_zonesGS.y - 2);
-		int num2 = UnityEngine.Random.Range(0, num);
-		for (int i = 0; i < num; i++)
+		int nbCells = (m_zonesGS.x - 2) * (m_zonesGS.y - 2);
+		int start = UnityEngine.Random.Range(0, nbCells);
+		for (int i = 0; i < nbCells; i++)
 		{
 			// The scan starts at a random cell and wraps, so every free cell is tried once.
 			// Returns null when the grid is full.
-			int num3 = (num2 + i) % num;
-			int2 @int = new int2(1 + num3 % (m_zonesGS.x - 2), 1 + num3 / (m_zonesGS.x - 2));
+			int index = (start + i) % nbCells;
+			int2 pos = new int2(1 + index % (m_zonesGS.x - 2), 1 + index / (m_zonesGS.x - 2));
 			Zone zone = new Zone
 			{
-				m_r = new RectInt(@int.x, @int.y, 1, 1)
+				m_r = new RectInt(pos.x, pos.y, 1, 1)
 			};
 			if (IsZoneFree(zone))
 			{
@@ -755,12 +755,12 @@ public class CModeSkyWorld : CModeMulti
 	{
 		// The start direction is drawn from 0..2 only, but all four are tried in order. 0 grows
 		// right, 1 grows up, 2 grows left, 3 grows down.
-		int num = UnityEngine.Random.Range(0, 3);
+		int dirStart = UnityEngine.Random.Range(0, 3);
 		RectInt r = z.m_r;
 		for (int i = 0; i < 4; i++)
 		{
-			int num2 = (num + i) % 4;
-			z.m_r = new RectInt(r.x - ((num2 == 2) ? 1 : 0), r.y - ((num2 == 3) ? 1 : 0), r.width + ((num2 % 2 == 0) ? 1 : 0), r.height + ((num2 % 2 == 1) ? 1 : 0));
+			int dir = (dirStart + i) % 4;
+			z.m_r = new RectInt(r.x - ((dir == 2) ? 1 : 0), r.y - ((dir == 3) ? 1 : 0), r.width + ((dir % 2 == 0) ? 1 : 0), r.height + ((dir % 2 == 1) ? 1 : 0));
 			// The aspect is kept between square and three times wider than tall. Taller-than-wide
 			// shapes are rejected.
 			if (z.m_r.width > z.m_r.height * 3 || z.m_r.height > z.m_r.width)
