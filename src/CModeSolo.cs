@@ -151,7 +151,7 @@ public class CModeSolo : CMode {
 
 	public override RectInt GetOrganicRect ()
 	{
-		return new RectInt (new int2 (850, 975), m_moriaRoofTop, 60);
+		return new RectInt (new int2 (850, 975), 120, 60);
 	}
 
 	public override void OnPresimulationFinished ()

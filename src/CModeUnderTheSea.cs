@@ -11,7 +11,7 @@ public class CModeUnderTheSea : CModeMulti
 	/// terrain changes.
 	/// </summary>
 	const int m_seaTop = 900;
-	const int m_xFall = m_seaTop;
+	const int m_xFall = 900;
 	const int m_xDemons = 600;
 	const int m_xRedDirt = 430;
 	const int m_seaBottomMax = 600;
@@ -274,19 +274,19 @@ public class CModeUnderTheSea : CModeMulti
 		//Crystalic caves
 		CreateZoneIsland(new RectInt(20 + UnityEngine.Random.Range(0, 50),
 									 UnityEngine.Random.Range(650, 680),
-									 UnityEngine.Random.Range(130, m_lavaToRockMin),
+									 UnityEngine.Random.Range(130, 150),
 									 UnityEngine.Random.Range(70, 90)),
 						 GSurfaces.bgCrystal, GItems.crystal, GItems.crystal);
 
 		CreateZoneIsland(new RectInt(200 + UnityEngine.Random.Range(0, 50),
 									 UnityEngine.Random.Range(650, 680),
-									 UnityEngine.Random.Range(130, m_lavaToRockMin),
+									 UnityEngine.Random.Range(130, 150),
 									 UnityEngine.Random.Range(70, 90)),
 						 GSurfaces.bgCrystal, GItems.crystal, GItems.crystal);
 
 		CreateZoneIsland(new RectInt(650 + UnityEngine.Random.Range(0, 50),
 									 UnityEngine.Random.Range(650, 680),
-									 UnityEngine.Random.Range(130, m_lavaToRockMin),
+									 UnityEngine.Random.Range(130, 150),
 									 UnityEngine.Random.Range(70, 90)),
 						 GSurfaces.bgCrystal, GItems.crystal, GItems.crystal);
 
@@ -294,7 +294,7 @@ public class CModeUnderTheSea : CModeMulti
 		CreateZoneIsland(lairRect, GSurfaces.bgCrystal, GItems.crystal, GItems.crystal);
 
 		// This covers x 10..900 and y 650..800, the band holding all the crystal caves.
-		var rect = new RectInt(10, 650, 890, m_lavaToRockMin);
+		var rect = new RectInt(10, 650, 890, 150);
 
 		//mark enclosed crystal as dirt
 		for (int i = rect.x; i < rect.xMax; i++)
@@ -368,7 +368,7 @@ public class CModeUnderTheSea : CModeMulti
 
 		//****************************************
 		//		granit middle
-		var granitRect = new RectInt(20, 820, 300, m_lavaToRockMin);
+		var granitRect = new RectInt(20, 820, 300, 150);
 		CreateZoneIsland(granitRect, GSurfaces.bgGranit, GItems.granit, GItems.dirt);
 		CreateVeins(null, granitRect, 30, 150f, 2.3f, null);
 		CreateVeins_Garantee(160f, GItems.titanium, granitRect, (int)(26 * oreRate), 20f, 2f, null);
@@ -415,7 +415,7 @@ public class CModeUnderTheSea : CModeMulti
 
 		//****************************************
 		//		boss t2
-		var bossT2Rect = new RectInt(850, 800, m_lavaToRockMin, m_lavaToRockMin);
+		var bossT2Rect = new RectInt(850, 800, 150, 150);
 		CreateVeins(GItems.dirt, bossT2Rect, 30, 150f, 2.3f, null);
 		CreateVeins_Garantee(160f, GItems.titanium, bossT2Rect, (int)(26 * oreRate / 1.5f), 20f, 2f, GItems.granit);
 		CreateVeins_Garantee(60f, GItems.sulfur, bossT2Rect, (int)(40 * oreRate) / 2, 12f, 2f, GItems.granit);

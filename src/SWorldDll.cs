@@ -235,7 +235,7 @@ public class SWorldDll : SSingleton<SWorldDll>
                         } 
                         else if (content is CItem_Wall && content.m_hpMax <= GItems.miniaturizorMK5.m_customValue)
                         {
-                            SSingleton<SWorld>.Inst.DoDamageToCell(pos, m_plantUpdatePeriod, 2, true);
+                            SSingleton<SWorld>.Inst.DoDamageToCell(pos, 20, 2, true);
                         }
                         else if (content is CItem_Mineral)
                         {
@@ -250,7 +250,7 @@ public class SWorldDll : SSingleton<SWorldDll>
                         }                       
                         else
                         {
-                            SSingleton<SWorld>.Inst.DoDamageToCell(pos, m_plantUpdatePeriod);
+                            SSingleton<SWorld>.Inst.DoDamageToCell(pos, 20);
                         }
                     }
                     // This runs for every decoded change, including a type 0 whose condition
@@ -549,8 +549,8 @@ public class SWorldDll : SSingleton<SWorldDll>
             if (plant.m_conditions.m_waterInMineralMin > 0f && !totoroGun)
             {
                 // Plants that need water in their mineral drain the cell below by
-                // m_grassSpontaneousGrowChance (0.005) per update.
-                grid[i, j - 1].m_water = Mathf.Max(0f, grid[i, j - 1].m_water - m_grassSpontaneousGrowChance);
+                // 0.005 per update.
+                grid[i, j - 1].m_water = Mathf.Max(0f, grid[i, j - 1].m_water - 0.005f);
             }
             if (!grid[i, j].HasBgSurfaceOrBackwall() && grid[i, j + 1].m_water < 0.001f && Random.value < SEnvironment.GetEnvironmentCurrent().plantsOnAirTakeFireChance)
             {
