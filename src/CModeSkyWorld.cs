@@ -21,7 +21,7 @@ public class CModeSkyWorld : CModeMulti
 
 		public RectInt GetCellsCoords()
 		{
-			return new RectInt(m_r.x * 32, m_r.y * 32, m_r.width * 32, m_r.height * 32);
+			return new RectInt(m_r.x * BlockSize, m_r.y * BlockSize, m_r.width * BlockSize, m_r.height * BlockSize);
 		}
 
 		public float GetNbBlocks_OreBalanced()
@@ -482,7 +482,7 @@ public class CModeSkyWorld : CModeMulti
 	{
 		// Zones live on a grid of 32x32-cell blocks. Any remainder of the world size beyond a
 		// multiple of 32 is never zoned.
-		m_zonesGS = new int2(SWorld.Gs.x / 32, SWorld.Gs.y / 32);
+		m_zonesGS = new int2(SWorld.Gs.x / BlockSize, SWorld.Gs.y / BlockSize);
 		m_zones.Clear();
 		UnityEngine.Random.InitState((int)SOutgame.Params.m_seed);
 		RectInt rectT1 = new RectInt
@@ -503,9 +503,9 @@ public class CModeSkyWorld : CModeMulti
 		zoneT1.m_layout = SMisc.GetRandomInList(layoutsStart);
 		// The rain row is picked somewhere above the first zone and stored in cells, at the middle
 		// of that zone row.
-		SOutgame.Params.m_rainY = (int)(((float)UnityEngine.Random.Range(zoneT1.m_r.yMax + 1, m_zonesGS.y) + 0.5f) * 32f);
+		SOutgame.Params.m_rainY = (int)(((float)UnityEngine.Random.Range(zoneT1.m_r.yMax + 1, m_zonesGS.y) + 0.5f) * BlockSize);
 		Debug.Log(SDebug.Tabs + "- Set Rain altitude at " + SOutgame.Params.m_rainY);
-		Zone zoneRain = CreateZoneForced(new RectInt(0, SOutgame.Params.m_rainY / 32, m_zonesGS.x, 1), 3, "rain");
+		Zone zoneRain = CreateZoneForced(new RectInt(0, SOutgame.Params.m_rainY / BlockSize, m_zonesGS.x, 1), 3, "rain");
 		zoneRain.m_layout = Layout.Empty;
 		Vector2 center = rectT1.center;
 		// A 2-wide column joins the top of T1 to the rain row and reserves the spawn shaft from
@@ -708,9 +708,9 @@ public class CModeSkyWorld : CModeMulti
 	/// </summary>
 	private void ChangeBossZones(CUnitBoss.CDesc bossDesc, Vector2 center, Vector2 zoneHomeSize, Vector2 zoneDetectSize, Vector2 zonePursuitSize)
 	{
-		bossDesc.m_zoneHome = new Rect((center - zoneHomeSize / 2f) * 32f, zoneHomeSize * 32f);
-		bossDesc.m_zoneDetect = new Rect((center - zoneDetectSize / 2f) * 32f, zoneDetectSize * 32f);
-		bossDesc.m_zonePursuit = new Rect((center - zonePursuitSize / 2f) * 32f, zonePursuitSize * 32f);
+		bossDesc.m_zoneHome = new Rect((center - zoneHomeSize / 2f) * BlockSize, zoneHomeSize * BlockSize);
+		bossDesc.m_zoneDetect = new Rect((center - zoneDetectSize / 2f) * BlockSize, zoneDetectSize * BlockSize);
+		bossDesc.m_zonePursuit = new Rect((center - zonePursuitSize / 2f) * BlockSize, zonePursuitSize * BlockSize);
 	}
 
 	private Zone CreateZoneForced(RectInt rect, int tier, string tmpId)

@@ -270,19 +270,19 @@ public class CModeSolo : CMode {
 
 	public override void GenerateGround ()
 	{
-		this.m_surfaceLine = this.GenerateHeightLine (716, 737, 0.3f, 0.6f, true);
-		int[] surfaceToDirtLine = this.GenerateHeightLine (700, 705, 0.5f, 0.8f, false);
-		int[] dirtToRockLine = this.GenerateHeightLine (580, 585, 0.5f, 0.8f, false);
-		int[] seeCeilingLine = this.GenerateHeightLine (428, 437, 0.7f, 1.2f, false);
-		int[] seeFloorLine = this.GenerateHeightLine (370, 390, 0.3f, 0.5f, false);
+		this.m_surfaceLine = this.GenerateHeightLine (m_surfaceBottom, m_surfaceTop, 0.3f, 0.6f, true);
+		int[] surfaceToDirtLine = this.GenerateHeightLine (m_surfaceToDirtBottom, m_surfaceToDirtTop, 0.5f, 0.8f, false);
+		int[] dirtToRockLine = this.GenerateHeightLine (m_dirtToRockBottom, m_dirtToRockTop, 0.5f, 0.8f, false);
+		int[] seeCeilingLine = this.GenerateHeightLine (m_seeCeilingBottom, m_seeCeilingTop, 0.7f, 1.2f, false);
+		int[] seeFloorLine = this.GenerateHeightLine (m_seeFloorBottom, m_seeFloorTop, 0.3f, 0.5f, false);
 		for (int i = 0; i < seeFloorLine.Length; i++) {
 			// Blends the ocean floor toward a gentle wave around 418 on the left edge. The weight
 			// is 1 for i <= 100, 0 for i >= 200 and 0.5 at i = 150. Only columns 100 to 200 are a
 			// mix of both lines.
 			seeFloorLine [i] = (int)UnityEngine.Mathf.Lerp ((float)seeFloorLine [i], 418f + 2f * UnityEngine.Mathf.Cos ((float)i / 10f), UnityEngine.Mathf.Clamp01 (1f - (float)(i - 100) / 100f));
 		}
-		int[] granitToCrystal = this.GenerateHeightLine (330, 340, 0.5f, 0.8f, false);
-		int[] crystalToGranitLine = this.GenerateHeightLine (270, 280, 0.5f, 0.8f, false);
+		int[] granitToCrystal = this.GenerateHeightLine (m_granitToCrystalBottom, m_granitToCrystalTop, 0.5f, 0.8f, false);
+		int[] crystalToGranitLine = this.GenerateHeightLine (m_crystalToGranitBottom, m_crystalToGranitTop, 0.5f, 0.8f, false);
 		int[] hellLine = this.GenerateHeightLine (15, 16, 0.1f, 0.1f, false);
 		int middleX = SWorld.Gs.x / 2;
 		// The spawn and the ship sit 4 columns left and 3 columns right of the middle, placed 1
@@ -290,7 +290,7 @@ public class CModeSolo : CMode {
 		SOutgame.Params.m_spawnPos = new int2 (middleX - 4, this.m_surfaceLine [middleX - 4] + 1);
 		SOutgame.Params.m_shipPos = new int2 (middleX + 3, this.m_surfaceLine [middleX + 3] + 2);
 		this.CreateBaseLayers (surfaceToDirtLine, dirtToRockLine, seeFloorLine, granitToCrystal, crystalToGranitLine, hellLine);
-		this.CreateVeins (GItems.rock, 580, 737, 20, 30f, 8f, null, null, 0, -1, false);
+		this.CreateVeins (GItems.rock, m_dirtToRockBottom, m_surfaceTop, 20, 30f, 8f, null, null, 0, -1, false);
 		// The top two surface cells of columns 1 to 191 become red dirt again after the rock
 		// veins.
 		for (int j = 1; j < 192; j++) {
@@ -321,7 +321,7 @@ public class CModeSolo : CMode {
 		}
 		// Clears the edge columns 1 and Gs.x - 2 between rows 420 and 737.
 		this.CreateWorldBordersWaterEvacuation (420, 737);
-		this.CreateIslands (235, 409, 717, 788, 33);
+		this.CreateIslands (m_islandsLeft, m_islandsRight, 717, m_islandsYMax, 33);
 		this.CreateSkylands (50, 725, 940, 980, 20);
 		this.CreateVeins (GItems.uranium, 340, 428, (int)(64f * SOutgame.Params.m_generationOreDiv), 2f, 1.5f, GItems.granit, null, 0, -1, false);
 		this.CreateVeins (GItems.crystal, 265, 360, 20, 15f, 7f, null, GSurfaces.bgCrystal, 0, -1, false);

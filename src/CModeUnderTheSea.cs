@@ -494,7 +494,7 @@ public class CModeUnderTheSea : CModeMulti
 			{
 				return cavern;
 			}
-			if (pos.x < 600 + 1)
+			if (pos.x < m_xDemons + 1)
 			{
 				return cavernRight;
 			}
@@ -596,7 +596,7 @@ public class CModeUnderTheSea : CModeMulti
 					{
 						// Past about x 600 the dirt band becomes lava, with a wavy edge from the
 						// cosine.
-						var demonsPit = (x > 600f + Mathf.Cos(y / 3f) / 2f);
+						var demonsPit = (x > m_xDemons + Mathf.Cos(y / 3f) / 2f);
 						if (demonsPit)
 						{
 							cell.m_contentId = GItems.lavaOld.m_id;

@@ -422,9 +422,9 @@ public class SItems : SSingleton<SItems>
             CheckForAutobuilder(inv);
         }
 
-        // A strike expires 0.5 s after it was created, which matches LightningStrike.Duration.
+        // A strike expires LightningStrike.Duration (0.5 s) after it was created.
         for (int i = 0; i < m_lightningStrikes.Count; i++)
-            m_lightningStrikes[i] = GVars.m_simuTimeD > m_lightningStrikes[i].m_simuTime + 0.5f ? null : m_lightningStrikes[i];
+            m_lightningStrikes[i] = GVars.m_simuTimeD > m_lightningStrikes[i].m_simuTime + LightningStrike.Duration ? null : m_lightningStrikes[i];
         m_lightningStrikes.RemoveAll(x => x == null);
     }
 

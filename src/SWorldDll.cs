@@ -80,7 +80,7 @@ public class SWorldDll : SSingleton<SWorldDll>
     internal void ResetDll(int2 gs)
     {
         Debug.Log("- DLL Reset");
-        DllResetSimu(gs, 13f);
+        DllResetSimu(gs, SWorld.GridBorderNoCam);
         // Interior cells only: a 4-cell margin is kept on every side, so the neighbour reads at up
         // to ±4 in the grass, plant and organic passes stay inside the grid. For example, a
         // 1024x512 grid gives 1016*504 positions, from (4,4) to (1019,507).
@@ -274,7 +274,7 @@ public class SWorldDll : SSingleton<SWorldDll>
         CCell[,] arr = SWorld.Grid;
         // Each call handles only the slice SMisc.GetIterators picks from the shuffled order. The
         // modulo below wraps the slice past the end of the array.
-        SMisc.GetIterators(m_gridOrder.Length, simuTime, simuDeltaTime, 20f, out startIndex, out count);
+        SMisc.GetIterators(m_gridOrder.Length, simuTime, simuDeltaTime, m_plantUpdatePeriod, out startIndex, out count);
         for (int i = 0; i < count; i++)
         {
             int2 cellPos = m_gridOrder[(startIndex + i) % nbCells];
