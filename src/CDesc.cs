@@ -38,8 +38,7 @@ public abstract class CDesc
     /// </summary>
     internal CDesc Clone()
     {
-        CDesc clone = MemberwiseClone() as CDesc;
-        return clone;
+        return MemberwiseClone() as CDesc;
     }
 
     internal T Clone<T>() where T: CDesc

@@ -201,7 +201,7 @@ public class CItem_Device : CItem
                             }
                             else
                             {
-                                float fx = (float)SWorld.Grid[i, j].m_forceX;
+                                float fx = SWorld.Grid[i, j].m_forceX;
                                 // The ratio is the force over a wall's resistance, taking the
                                 // larger of the two sides, so the weaker wall decides the colour;
                                 // content that adds forces is read as a CItem_Wall.
@@ -233,7 +233,7 @@ public class CItem_Device : CItem
                             }
                             else
                             {
-                                float fy = (float)SWorld.Grid[i, j].m_forceY;
+                                float fy = SWorld.Grid[i, j].m_forceY;
                                 float forceRatio = Mathf.Max(SWorld.Grid[i, j].IsContentAddingForces() ? Mathf.Abs(fy) / (SWorld.Grid[i, j].GetContent() as CItem_Wall).m_forceResist : 0,
                                                              SWorld.Grid[i, j - 1].IsContentAddingForces() ? Mathf.Abs(fy) / (SWorld.Grid[i, j - 1].GetContent() as CItem_Wall).m_forceResist : 0);
                                 Color color = forceRatio < 0.5f ? Color.Lerp(Color.green, Color.yellow, forceRatio * 2) : Color.Lerp(Color.yellow, Color.red, forceRatio * 2 - 1);

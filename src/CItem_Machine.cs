@@ -135,8 +135,7 @@ public class CItem_Machine : CItemCell
 	{
         if (this == GItems.rocketTop)
 		{
-            var ret = SSingleton<SGame>.Inst.CheckRocketIntegrity(pos);
-            if (ret == false)
+            if (!SSingleton<SGame>.Inst.CheckRocketIntegrity(pos))
                 SSingletonScreen<SScreenMessages>.Inst.AddMessage(SLoc.GetText("MESSAGE_ROCKET_UNFINISHED"), SScreenMessages.MessageType.Red, Vector2.up * 300f, 1.5f);
             else
                 SSingleton<SGame>.Inst.RocketActivation(player, pos);

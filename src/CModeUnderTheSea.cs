@@ -120,10 +120,8 @@ public class CModeUnderTheSea : CModeMulti
 
 	public override void OnNewGame()
 	{
-		Vector2 pos = SWorld.GetBestValidSpawnPoint(false);
 		LocalPlayer myPlayer = SNetwork.GetMyPlayer();
-		int unitPlayerId = myPlayer.m_unitPlayerId;
-		SUnits.SpawnUnit(GUnits.player, pos, unitPlayerId);
+		SUnits.SpawnUnit(GUnits.player, SWorld.GetBestValidSpawnPoint(false), myPlayer.m_unitPlayerId);
 		SpawnInitialDeadMonsters();
 		CreateInitialPlayerItems(myPlayer, false);
 		CreateInitialMetalScrapPickups(200f);
@@ -560,10 +558,9 @@ public class CModeUnderTheSea : CModeMulti
 
 	void ChangeBossZones(CUnitBoss.CDesc bossDesc, Vector2 center, Vector2 zoneHomeSize, Vector2 zoneDetectSize, Vector2 zonePursuitSize)
 	{
-		var color = Color.blue;
 		// Draws the pursuit zone inset by 2 on each side, as a debug rectangle kept for 1000
 		// seconds.
-		SMisc.DrawRect(new Rect(center - zonePursuitSize / 2 + 2 * Vector2.one, zonePursuitSize - 4 * Vector2.one), color, 1000f);
+		SMisc.DrawRect(new Rect(center - zonePursuitSize / 2 + 2 * Vector2.one, zonePursuitSize - 4 * Vector2.one), Color.blue, 1000f);
 
 		bossDesc.m_zoneHome = new Rect(center - zoneHomeSize / 2, zoneHomeSize);
 		bossDesc.m_zoneDetect = new Rect(center - zoneDetectSize / 2, zoneDetectSize);
@@ -577,8 +574,7 @@ public class CModeUnderTheSea : CModeMulti
 		{
 			for (int y = 0; y < SWorld.Gs.y; y++)
 			{
-				CCell cell;
-				cell = new CCell();
+				CCell cell = new CCell();
 				cell.m_contentId = 0;
 				if (y <= lineLavaToRock[x])
 				{

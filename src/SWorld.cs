@@ -268,8 +268,8 @@ public class SWorld : SSingleton<SWorld>
 	/// </summary>
 	public float GetForceMaxInCell(int i, int j)
 	{
-		return Mathf.Max(Mathf.Max(Mathf.Abs((float)m_grid[i, j].m_forceX), Mathf.Abs((float)m_grid[i + 1, j].m_forceX)),
-			Mathf.Max(Mathf.Abs((float)m_grid[i, j].m_forceY), Mathf.Abs((float)m_grid[i, j + 1].m_forceY)));
+		return Mathf.Max(Mathf.Max(Mathf.Abs(m_grid[i, j].m_forceX), Mathf.Abs(m_grid[i + 1, j].m_forceX)),
+			Mathf.Max(Mathf.Abs(m_grid[i, j].m_forceY), Mathf.Abs(m_grid[i, j + 1].m_forceY)));
 	}
 
 	/// <summary>

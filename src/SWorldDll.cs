@@ -126,7 +126,7 @@ public class SWorldDll : SSingleton<SWorldDll>
         int2 res = SOutgame.Params.m_spawnPos;
         if(!onlyShip)
         {
-            int b = GetBestSpawnPoint(ref SWorld.Grid[0, 0], ref SItems.ItemsPluginData[0], ref res);
+            GetBestSpawnPoint(ref SWorld.Grid[0, 0], ref SItems.ItemsPluginData[0], ref res);
         }
         return res;
     }
