@@ -32,12 +32,12 @@ public class CItem_MachineTeleport : CItem_Machine
     public static void Teleport(int i)
 	{
         Debug.Log("- Teleport to arrow number " + i);
-        var teleporter1 = TeleportersPos[0];
+        var teleporterSrc = TeleportersPos[0];
 		var teleporterDest = TeleportersPos[i];
 		// Rechecks the cells at call time, since either teleporter may be gone, or the source
 		// unpowered, since the scan.
-		if (SWorld.Grid[teleporter1.x, teleporter1.y].GetContent() == GItems.teleport
-			&& SWorld.Grid[teleporter1.x, teleporter1.y].IsPowered()
+		if (SWorld.Grid[teleporterSrc.x, teleporterSrc.y].GetContent() == GItems.teleport
+			&& SWorld.Grid[teleporterSrc.x, teleporterSrc.y].IsPowered()
 			&& SWorld.Grid[teleporterDest.x, teleporterDest.y].GetContent() == GItems.teleport)
 		{
 			// Lands the player centred horizontally on the destination cell, a quarter cell up.

@@ -293,10 +293,10 @@ public class CItem_MachineAutoBuilder : CItem_Machine
         recipes.Clear();
 
         // Every recipe group in the Lua data adds the recipes this builder may use.
-        List<CRecipesGroup> m_groups = SDataLua.GetDescList<CRecipesGroup>("list_recipesgroups");
-        for (int i = 0; i < m_groups.Count; i++)
+        List<CRecipesGroup> groups = SDataLua.GetDescList<CRecipesGroup>("list_recipesgroups");
+        for (int i = 0; i < groups.Count; i++)
         {
-            m_groups[i].AddRecipesForAutobuilder(this, recipes);
+            groups[i].AddRecipesForAutobuilder(this, recipes);
         }
 
         return recipes;

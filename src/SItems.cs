@@ -138,17 +138,17 @@ public class SItems : SSingleton<SItems>
         // Slot 0 is kept null so that id 0 can mean "no item".
         GItems.Items.Add(null);
 
-        FieldInfo[] list1 = typeof(GItems).GetFields();
-        for (int i = 0; i < list1.Length; ++i)
+        FieldInfo[] fields = typeof(GItems).GetFields();
+        for (int i = 0; i < fields.Length; ++i)
         {
-            var type = list1[i].FieldType;
+            var type = fields[i].FieldType;
             if (type.IsSubclassOf(typeof(CItem)))
             {
-                var content1 = list1[i].GetValue(this) as CItem;
-                content1.m_codeName = list1[i].Name.ToString();
-                content1.m_locTextId = "I_" + content1.m_codeName;
-                content1.m_id = (ushort)GItems.Items.Count;
-                GItems.Items.Add(content1);
+                var item = fields[i].GetValue(this) as CItem;
+                item.m_codeName = fields[i].Name;
+                item.m_locTextId = "I_" + item.m_codeName;
+                item.m_id = (ushort)GItems.Items.Count;
+                GItems.Items.Add(item);
             }
         }
 
