@@ -157,8 +157,8 @@ public class CModeDefense : CModeMulti
                 bool mantle = pos.y > surf - 17;
                 // The radius is widest near the rect centre and narrows with depth: 19 at the
                 // centre, about 11.5 twenty cells further along.
-                float ray = 4 + Mathf.Max(0, 15.0f / (1 + 0.1f * (pos.y - organicRect.center.y)));
-                CreateCircle(mantle ? GItems.lightonium : null, pos, ray + 0.5f * Mathf.Cos(j / 20f) + 0.5f * Mathf.Sin(j / 35f), null, mantle ? GSurfaces.bgRock : null);
+                float radius = 4 + Mathf.Max(0, 15.0f / (1 + 0.1f * (pos.y - organicRect.center.y)));
+                CreateCircle(mantle ? GItems.lightonium : null, pos, radius + 0.5f * Mathf.Cos(j / 20f) + 0.5f * Mathf.Sin(j / 35f), null, mantle ? GSurfaces.bgRock : null);
             }
         }
         

@@ -202,7 +202,7 @@ public class CModeSkyWorld : CModeMulti
 			}
 			if (zone.m_layout == Layout.IslandTinyInNowhere)
 			{
-				CreateZoneIsland(new RectInt(UnityEngine.Random.Range(cellsCoords.x + 10, cellsCoords.xMax - 7 - 10), UnityEngine.Random.Range(cellsCoords.y + 10, cellsCoords.yMax - 5 - 10), (int)UnityEngine.Random.Range(7f * generationOreDiv, 9f * generationOreDiv), UnityEngine.Random.Range(4, 6)), zone.m_minerals.m_surfaceBg, ((double)UnityEngine.Random.value < 0.5) ? zone.m_minerals.m_ore1 : zone.m_minerals.m_ore2);
+				CreateZoneIsland(new RectInt(UnityEngine.Random.Range(cellsCoords.x + 10, cellsCoords.xMax - 7 - 10), UnityEngine.Random.Range(cellsCoords.y + 10, cellsCoords.yMax - 5 - 10), (int)UnityEngine.Random.Range(7f * generationOreDiv, 9f * generationOreDiv), UnityEngine.Random.Range(4, 6)), zone.m_minerals.m_surfaceBg, (UnityEngine.Random.value < 0.5) ? zone.m_minerals.m_ore1 : zone.m_minerals.m_ore2);
 			}
 			if (zone.m_layout == Layout.IslandTinyTinyInNowhere)
 			{

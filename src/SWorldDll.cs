@@ -271,7 +271,7 @@ public class SWorldDll : SSingleton<SWorldDll>
         int startIndex;
         int count;
         int nbCells = m_gridOrder.Length;
-        CCell[,] arr = SWorld.Grid;
+        CCell[,] grid = SWorld.Grid;
         // Each call handles only the slice SMisc.GetIterators picks from the shuffled order. The
         // modulo below wraps the slice past the end of the array.
         SMisc.GetIterators(m_gridOrder.Length, simuTime, simuDeltaTime, m_plantUpdatePeriod, out startIndex, out count);
@@ -282,12 +282,12 @@ public class SWorldDll : SSingleton<SWorldDll>
             int jPos = cellPos.y;
 
             //Grid processing
-            if (arr[iPos, jPos].GetContent() is CItem_MachineAutoBuilder)
+            if (grid[iPos, jPos].GetContent() is CItem_MachineAutoBuilder)
             {
                 SSingleton<SItems>.Inst.OnMachineAutobuilderFound(new int2(iPos, jPos));
             }
             //grass
-            if (arr[iPos, jPos].GetContent() is CItem_Mineral mineral && !SNetwork.IsClient())
+            if (grid[iPos, jPos].GetContent() is CItem_Mineral mineral && !SNetwork.IsClient())
             {
                 if (mineral is CItem_MineralDirt mineralDirt)
                 {
@@ -295,7 +295,7 @@ public class SWorldDll : SSingleton<SWorldDll>
                 }
                 // A new plant is tried only on 15% of visits to a mineral with empty space above
                 // it.
-                if (mineral.m_plantsSupported != null && arr[iPos, jPos + 1].GetContent() == null && Random.value < 0.15f)
+                if (mineral.m_plantsSupported != null && grid[iPos, jPos + 1].GetContent() == null && Random.value < 0.15f)
                 {
                     ProcessMineralForCreatingPlants(iPos, jPos, mineral, initialSimu);
                 }
@@ -306,7 +306,7 @@ public class SWorldDll : SSingleton<SWorldDll>
             }
 
             //plants
-            if (arr[iPos, jPos].GetContent() is CItem_Plant plant && !SNetwork.IsClient())
+            if (grid[iPos, jPos].GetContent() is CItem_Plant plant && !SNetwork.IsClient())
             {
                 ProcessPlant(iPos, jPos, plant, initialSimu);
             }
@@ -314,7 +314,7 @@ public class SWorldDll : SSingleton<SWorldDll>
             //organic rocks
             if (!SNetwork.IsClient())
             {
-                if (arr[iPos, jPos].GetBgSurface() == GSurfaces.bgOrganic)
+                if (grid[iPos, jPos].GetBgSurface() == GSurfaces.bgOrganic)
                 {
                     // Organic background sets the block counter straight to 64. Otherwise the
                     // counter decays by 1 per visit, down to -64. A value of -64 marks a block as
