@@ -142,7 +142,7 @@ public class CItem_Plant : CItem_Material
     internal CTile m_tileDead;
     internal CLifeConditions m_conditions;
     internal int m_nbNearbyPlantsMax;
-    internal float m_spontaneousGrowAdditionnalChance;
+    internal float m_spontaneousGrowAdditionalChance;
 
     private CStack[] m_droppedItemDead;
 

@@ -173,12 +173,12 @@ public class CMode : CDesc
 	}
 
 	/// <summary>
-	/// Veins as CreateVeins, then more at random points of rect until at least nbGaranteed of them
-	/// have written a cell (the fraction of nbGaranteed is a chance of one more).
+	/// Veins as CreateVeins, then more at random points of rect until at least nbGuaranteed of them
+	/// have written a cell (the fraction of nbGuaranteed is a chance of one more).
 	/// </summary>
-	protected void CreateVeins_Garantee(float nbGaranteed, CItem item, RectInt rect, int period, float length, float width, CItem replaceOnly = null, CSurfaceBg bg = null, bool clearWater = false)
+	protected void CreateVeins_Guaranteed(float nbGuaranteed, CItem item, RectInt rect, int period, float length, float width, CItem replaceOnly = null, CSurfaceBg bg = null, bool clearWater = false)
 	{
-		int nbWanted = (int)nbGaranteed + (Random.value < nbGaranteed % 1f ? 1 : 0);
+		int nbWanted = (int)nbGuaranteed + (Random.value < nbGuaranteed % 1f ? 1 : 0);
 		int nb = 0;
 		period = Mathf.Max(1, period);
 		for (int i = rect.x; i < rect.xMax; i += period)

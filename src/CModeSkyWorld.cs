@@ -196,9 +196,9 @@ public class CModeSkyWorld : CModeMulti
 			if (zone.m_layout == Layout.IslandsTiny)
 			{
 				CreateZoneIslands(cellsCoords, new int2(16, 12), new RectInt(5, 4, 5, 3), zone.m_minerals.m_surfaceBg, zone.m_minerals.m_rock, zone.m_minerals.m_dirt);
-				CreateVeins_Garantee(8f * f, zone.m_minerals.m_ore1, cellsCoords, (int)(26f * generationOreDiv), 20f, 2f, zone.m_minerals.m_rock);
-				CreateVeins_Garantee(3f * f, zone.m_minerals.m_ore2, cellsCoords, (int)(40f * generationOreDiv), 12f, 2f, zone.m_minerals.m_rock);
-				CreateVeins_Garantee(0.3f * f, zone.m_minerals.m_oreRare, cellsCoords, (int)(40f * generationOreDiv), 2f, 1.5f, zone.m_minerals.m_rock);
+				CreateVeins_Guaranteed(8f * f, zone.m_minerals.m_ore1, cellsCoords, (int)(26f * generationOreDiv), 20f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Guaranteed(3f * f, zone.m_minerals.m_ore2, cellsCoords, (int)(40f * generationOreDiv), 12f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Guaranteed(0.3f * f, zone.m_minerals.m_oreRare, cellsCoords, (int)(40f * generationOreDiv), 2f, 1.5f, zone.m_minerals.m_rock);
 			}
 			if (zone.m_layout == Layout.IslandTinyInNowhere)
 			{
@@ -212,34 +212,34 @@ public class CModeSkyWorld : CModeMulti
 			{
 				CreateZoneIslands(cellsCoords, new int2(64, 48), new RectInt(25, 20, 20, 15), zone.m_minerals.m_surfaceBg, zone.m_minerals.m_rock, zone.m_minerals.m_dirt);
 				CreateVeins(null, cellsCoords, 20, 100f, 1.3f);
-				CreateVeins_Garantee(8f * f, zone.m_minerals.m_ore1, cellsCoords, (int)(26f * generationOreDiv), 20f, 2f, zone.m_minerals.m_rock);
-				CreateVeins_Garantee(3f * f, zone.m_minerals.m_ore2, cellsCoords, (int)(40f * generationOreDiv), 12f, 2f, zone.m_minerals.m_rock);
-				CreateVeins_Garantee(0.3f * f, zone.m_minerals.m_oreRare, cellsCoords, (int)(40f * generationOreDiv), 2f, 1.5f, zone.m_minerals.m_rock);
+				CreateVeins_Guaranteed(8f * f, zone.m_minerals.m_ore1, cellsCoords, (int)(26f * generationOreDiv), 20f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Guaranteed(3f * f, zone.m_minerals.m_ore2, cellsCoords, (int)(40f * generationOreDiv), 12f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Guaranteed(0.3f * f, zone.m_minerals.m_oreRare, cellsCoords, (int)(40f * generationOreDiv), 2f, 1.5f, zone.m_minerals.m_rock);
 			}
 			if (zone.m_layout == Layout.IslandsMedium)
 			{
 				CreateZoneIslands(cellsCoords, new int2(32, 24), new RectInt(15, 10, 10, 8), zone.m_minerals.m_surfaceBg, zone.m_minerals.m_rock, zone.m_minerals.m_dirt);
-				CreateVeins_Garantee(8f * f, zone.m_minerals.m_ore1, cellsCoords, (int)(26f * generationOreDiv), 20f, 2f, zone.m_minerals.m_rock);
-				CreateVeins_Garantee(3f * f, zone.m_minerals.m_ore2, cellsCoords, (int)(40f * generationOreDiv), 12f, 2f, zone.m_minerals.m_rock);
-				CreateVeins_Garantee(0.3f * f, zone.m_minerals.m_oreRare, cellsCoords, (int)(40f * generationOreDiv), 2f, 1.5f, zone.m_minerals.m_rock);
+				CreateVeins_Guaranteed(8f * f, zone.m_minerals.m_ore1, cellsCoords, (int)(26f * generationOreDiv), 20f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Guaranteed(3f * f, zone.m_minerals.m_ore2, cellsCoords, (int)(40f * generationOreDiv), 12f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Guaranteed(0.3f * f, zone.m_minerals.m_oreRare, cellsCoords, (int)(40f * generationOreDiv), 2f, 1.5f, zone.m_minerals.m_rock);
 			}
 			if (zone.m_layout == Layout.IslandCheese)
 			{
 				CreateVeins(zone.m_minerals.m_rock, new RectInt(cellsCoords.x + 8, cellsCoords.y - 10, cellsCoords.width - 16, cellsCoords.height + 20), 20, 25f, 18f, CItem.None, zone.m_minerals.m_surfaceBg);
 				ReplaceUpperLine(cellsCoords, zone.m_minerals.m_rock, zone.m_minerals.m_dirt);
 				CreateVeins(null, cellsCoords, 30, 100f, 1.3f);
-				CreateVeins_Garantee(8f * f, zone.m_minerals.m_ore1, cellsCoords, (int)(26f * generationOreDiv), 20f, 2f, zone.m_minerals.m_rock);
-				CreateVeins_Garantee(3f * f, zone.m_minerals.m_ore2, cellsCoords, (int)(40f * generationOreDiv), 12f, 2f, zone.m_minerals.m_rock);
-				CreateVeins_Garantee(0.3f * f, zone.m_minerals.m_oreRare, cellsCoords, (int)(40f * generationOreDiv), 2f, 1.5f, zone.m_minerals.m_rock);
+				CreateVeins_Guaranteed(8f * f, zone.m_minerals.m_ore1, cellsCoords, (int)(26f * generationOreDiv), 20f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Guaranteed(3f * f, zone.m_minerals.m_ore2, cellsCoords, (int)(40f * generationOreDiv), 12f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Guaranteed(0.3f * f, zone.m_minerals.m_oreRare, cellsCoords, (int)(40f * generationOreDiv), 2f, 1.5f, zone.m_minerals.m_rock);
 			}
 			if (zone.m_layout == Layout.IslandGiant)
 			{
 				CreateZoneIslands(cellsCoords, cellsCoords.size, new RectInt(cellsCoords.width - 10, cellsCoords.height - 10, 7, 7), zone.m_minerals.m_surfaceBg, zone.m_minerals.m_rock, zone.m_minerals.m_dirt);
 				CreateVeins(null, cellsCoords, 30, 100f, 1.3f);
 				CreateVeinsDown(null, cellsCoords, 70, 1.3f, 1.8f);
-				CreateVeins_Garantee(8f * f, zone.m_minerals.m_ore1, cellsCoords, (int)(26f * generationOreDiv), 20f, 2f, zone.m_minerals.m_rock);
-				CreateVeins_Garantee(3f * f, zone.m_minerals.m_ore2, cellsCoords, (int)(40f * generationOreDiv), 12f, 2f, zone.m_minerals.m_rock);
-				CreateVeins_Garantee(0.3f * f, zone.m_minerals.m_oreRare, cellsCoords, (int)(40f * generationOreDiv), 2f, 1.5f, zone.m_minerals.m_rock);
+				CreateVeins_Guaranteed(8f * f, zone.m_minerals.m_ore1, cellsCoords, (int)(26f * generationOreDiv), 20f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Guaranteed(3f * f, zone.m_minerals.m_ore2, cellsCoords, (int)(40f * generationOreDiv), 12f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Guaranteed(0.3f * f, zone.m_minerals.m_oreRare, cellsCoords, (int)(40f * generationOreDiv), 2f, 1.5f, zone.m_minerals.m_rock);
 			}
 			if (zone.m_layout == Layout.WaterBassin)
 			{
@@ -248,27 +248,27 @@ public class CModeSkyWorld : CModeMulti
 				CreateVeins(null, cellsCoords, 30, 100f, 1.3f);
 				CreateVeins(null, cellsCoords, 30, 50f, 5.3f);
 				CreateVeinsDown(null, cellsCoords, 70, 1.3f, 1.8f);
-				CreateVeins_Garantee(8f * f, zone.m_minerals.m_ore1, cellsCoords, (int)(26f * generationOreDiv), 20f, 2f, zone.m_minerals.m_rock);
-				CreateVeins_Garantee(3f * f, zone.m_minerals.m_ore2, cellsCoords, (int)(40f * generationOreDiv), 12f, 2f, zone.m_minerals.m_rock);
-				CreateVeins_Garantee(0.3f * f, zone.m_minerals.m_oreRare, cellsCoords, (int)(40f * generationOreDiv), 2f, 1.5f, zone.m_minerals.m_rock);
+				CreateVeins_Guaranteed(8f * f, zone.m_minerals.m_ore1, cellsCoords, (int)(26f * generationOreDiv), 20f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Guaranteed(3f * f, zone.m_minerals.m_ore2, cellsCoords, (int)(40f * generationOreDiv), 12f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Guaranteed(0.3f * f, zone.m_minerals.m_oreRare, cellsCoords, (int)(40f * generationOreDiv), 2f, 1.5f, zone.m_minerals.m_rock);
 			}
 			if (zone.m_layout == Layout.BossFlat)
 			{
 				CreateZoneIsland(new RectInt(cellsCoords.x, cellsCoords.y, cellsCoords.width, cellsCoords.height / 2), zone.m_minerals.m_surfaceBg, zone.m_minerals.m_rock, zone.m_minerals.m_rock);
 				CreateVeins(null, new RectInt(cellsCoords.x, cellsCoords.y, cellsCoords.width, (int)((float)cellsCoords.height * 0.3f)), 30, 100f, 1.3f);
 				CreateVeinsDown(null, new RectInt(cellsCoords.x, cellsCoords.y, cellsCoords.width, (int)((float)cellsCoords.height * 0.3f)), 70, 1.3f, 1.8f);
-				CreateVeins_Garantee(8f * f, zone.m_minerals.m_ore1, cellsCoords, (int)(26f * generationOreDiv), 20f, 2f, zone.m_minerals.m_rock);
-				CreateVeins_Garantee(3f * f, zone.m_minerals.m_ore2, cellsCoords, (int)(40f * generationOreDiv), 12f, 2f, zone.m_minerals.m_rock);
-				CreateVeins_Garantee(0.3f * f, zone.m_minerals.m_oreRare, cellsCoords, (int)(40f * generationOreDiv), 2f, 1.5f, zone.m_minerals.m_rock);
+				CreateVeins_Guaranteed(8f * f, zone.m_minerals.m_ore1, cellsCoords, (int)(26f * generationOreDiv), 20f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Guaranteed(3f * f, zone.m_minerals.m_ore2, cellsCoords, (int)(40f * generationOreDiv), 12f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Guaranteed(0.3f * f, zone.m_minerals.m_oreRare, cellsCoords, (int)(40f * generationOreDiv), 2f, 1.5f, zone.m_minerals.m_rock);
 			}
 			if (zone.m_layout == Layout.BossHole)
 			{
 				CreateZoneIsland(new RectInt(cellsCoords.x, cellsCoords.y, cellsCoords.width, cellsCoords.height), zone.m_minerals.m_surfaceBg, zone.m_minerals.m_rock, zone.m_minerals.m_rock);
 				CreateVeins(null, cellsCoords, 30, 100f, 1.3f);
 				CreateVeinsDown(null, cellsCoords, 70, 1.3f, 1.8f);
-				CreateVeins_Garantee(8f * f, zone.m_minerals.m_ore1, cellsCoords, (int)(26f * generationOreDiv), 20f, 2f, zone.m_minerals.m_rock);
-				CreateVeins_Garantee(3f * f, zone.m_minerals.m_ore2, cellsCoords, (int)(40f * generationOreDiv), 12f, 2f, zone.m_minerals.m_rock);
-				CreateVeins_Garantee(0.3f * f, zone.m_minerals.m_oreRare, cellsCoords, (int)(40f * generationOreDiv), 2f, 1.5f, zone.m_minerals.m_rock);
+				CreateVeins_Guaranteed(8f * f, zone.m_minerals.m_ore1, cellsCoords, (int)(26f * generationOreDiv), 20f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Guaranteed(3f * f, zone.m_minerals.m_ore2, cellsCoords, (int)(40f * generationOreDiv), 12f, 2f, zone.m_minerals.m_rock);
+				CreateVeins_Guaranteed(0.3f * f, zone.m_minerals.m_oreRare, cellsCoords, (int)(40f * generationOreDiv), 2f, 1.5f, zone.m_minerals.m_rock);
 				CreateHalfCircleEmpty(new RectInt(new int2(cellsCoords.center), 50, 50), zone.m_minerals.m_rock);
 			}
 			if (zone.m_layout != Layout.LivingRock)

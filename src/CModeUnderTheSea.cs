@@ -325,8 +325,8 @@ public class CModeUnderTheSea : CModeMulti
 			}
 		}
 
-		CreateVeins_Garantee(50f, GItems.crystalLight, rect, 8, 2f, 0.5f, GItems.crystal);
-		CreateVeins_Garantee(10f, GItems.crystalBlack, rect, (int)(15 * SOutgame.Params.m_generationOreDiv), 1f, 0.3f, null);
+		CreateVeins_Guaranteed(50f, GItems.crystalLight, rect, 8, 2f, 0.5f, GItems.crystal);
+		CreateVeins_Guaranteed(10f, GItems.crystalBlack, rect, (int)(15 * SOutgame.Params.m_generationOreDiv), 1f, 0.3f, null);
 		// The inner lair is inset by 50 on the left and bottom and shrunk by 90, so a margin of 40
 		// is left on the right and top.
 		CreateBossLair(new RectInt(lairRect.x + 50, lairRect.y + 50, lairRect.width - 90, lairRect.height - 90), GItems.uranium);
@@ -335,8 +335,8 @@ public class CModeUnderTheSea : CModeMulti
 		//Crystalic caves: rockooons
 		rect = new RectInt(10, 650, 890, 120);
 		CreateVeins(GItems.rockFlying, rect, 15, 7f, 4f, CItem.None, GSurfaces.bgRock, true);
-		CreateVeins_Garantee(200f, GItems.rockGaz, rect, 50, 7f, 4f, CItem.None, GSurfaces.bgRock, true);
-		CreateVeins_Garantee(100f, GItems.lightonium, rect, 50, 7f, 6f, CItem.None, GSurfaces.bgRock, true);
+		CreateVeins_Guaranteed(200f, GItems.rockGaz, rect, 50, 7f, 4f, CItem.None, GSurfaces.bgRock, true);
+		CreateVeins_Guaranteed(100f, GItems.lightonium, rect, 50, 7f, 6f, CItem.None, GSurfaces.bgRock, true);
 		// The order matters: lightonium tops turn to flying rock first, then flying rock and gas
 		// rock tops turn to silt.
 		ReplaceTopRockByDirt(rect, GItems.lightonium, GItems.rockFlying);
@@ -369,9 +369,9 @@ public class CModeUnderTheSea : CModeMulti
 		var granitRect = new RectInt(20, 820, 300, 150);
 		CreateZoneIsland(granitRect, GSurfaces.bgGranit, GItems.granit, GItems.dirt);
 		CreateVeins(null, granitRect, 30, 150f, 2.3f, null);
-		CreateVeins_Garantee(160f, GItems.titanium, granitRect, (int)(26 * oreRate), 20f, 2f, null);
-		CreateVeins_Garantee(60f, GItems.sulfur, granitRect, (int)(40 * oreRate / 1.5f), 12f, 2f, null);
-		CreateVeins_Garantee(2f, GItems.thorium, granitRect, (int)(70 * oreRate), 2f, 1.5f, null);
+		CreateVeins_Guaranteed(160f, GItems.titanium, granitRect, (int)(26 * oreRate), 20f, 2f, null);
+		CreateVeins_Guaranteed(60f, GItems.sulfur, granitRect, (int)(40 * oreRate / 1.5f), 12f, 2f, null);
+		CreateVeins_Guaranteed(2f, GItems.thorium, granitRect, (int)(70 * oreRate), 2f, 1.5f, null);
 
 		int[] boundT2inCrystal1 = GenerateHeightLine(0, 5, 0.3f, 0.5f, false);
 		int[] boundT2inCrystal2 = GenerateHeightLine(0, 1, 0.1f, 0.1f, false);
@@ -415,9 +415,9 @@ public class CModeUnderTheSea : CModeMulti
 		//		boss t2
 		var bossT2Rect = new RectInt(850, 800, 150, 150);
 		CreateVeins(GItems.dirt, bossT2Rect, 30, 150f, 2.3f, null);
-		CreateVeins_Garantee(160f, GItems.titanium, bossT2Rect, (int)(26 * oreRate / 1.5f), 20f, 2f, GItems.granit);
-		CreateVeins_Garantee(60f, GItems.sulfur, bossT2Rect, (int)(40 * oreRate) / 2, 12f, 2f, GItems.granit);
-		CreateVeins_Garantee(2f, GItems.thorium, bossT2Rect, (int)(40 * oreRate) / 2, 2f, 1.5f, GItems.granit);
+		CreateVeins_Guaranteed(160f, GItems.titanium, bossT2Rect, (int)(26 * oreRate / 1.5f), 20f, 2f, GItems.granit);
+		CreateVeins_Guaranteed(60f, GItems.sulfur, bossT2Rect, (int)(40 * oreRate) / 2, 12f, 2f, GItems.granit);
+		CreateVeins_Guaranteed(2f, GItems.thorium, bossT2Rect, (int)(40 * oreRate) / 2, 2f, 1.5f, GItems.granit);
 
 		CreateBossLair(new RectInt(860, 100, 28, 28), GItems.lavaOld);
 
@@ -462,7 +462,7 @@ public class CModeUnderTheSea : CModeMulti
 		//bird boss
 		RectInt birdZone = new RectInt(970, 160, 20, 12);
 		CreateZoneIsland(birdZone, GSurfaces.bgRock, GItems.rockFlying, GItems.rockFlying);
-		CreateVeins_Garantee(20f, GItems.rockGaz, birdZone, (int)(10 * oreRate), 20f, 2f, null);
+		CreateVeins_Guaranteed(20f, GItems.rockGaz, birdZone, (int)(10 * oreRate), 20f, 2f, null);
 		// The tops of the flying rock become sapphire, then those sapphire tops become dirt. This
 		// leaves a sapphire layer under the dirt crust.
 		ReplaceTopRockByDirt(birdZone, GItems.rockFlying, GItems.sapphire);

@@ -458,7 +458,7 @@ public class SWorldDll : SSingleton<SWorldDll>
             float rand = Random.value;
             // The spontaneous chance is multiplied by 500 during the initial simulation (0.2%
             // becomes 100%), plus the plant's own extra chance.
-            if (foundNearbyPlant || rand < m_plantSpontaneousGrowChance * (initialSimu ? 500 : 1) + plant.m_spontaneousGrowAdditionnalChance)
+            if (foundNearbyPlant || rand < m_plantSpontaneousGrowChance * (initialSimu ? 500 : 1) + plant.m_spontaneousGrowAdditionalChance)
             {
                 // The loop does not stop after placing a plant, so later types are still tried for
                 // the same cell.
