@@ -255,8 +255,8 @@ public class CModeSkyWorld : CModeMulti
 			if (zone.m_layout == Layout.BossFlat)
 			{
 				CreateZoneIsland(new RectInt(cellsCoords.x, cellsCoords.y, cellsCoords.width, cellsCoords.height / 2), zone.m_minerals.m_surfaceBg, zone.m_minerals.m_rock, zone.m_minerals.m_rock);
-				CreateVeins(null, new RectInt(cellsCoords.x, cellsCoords.y, cellsCoords.width, (int)((float)cellsCoords.height * 0.3f)), 30, 100f, 1.3f);
-				CreateVeinsDown(null, new RectInt(cellsCoords.x, cellsCoords.y, cellsCoords.width, (int)((float)cellsCoords.height * 0.3f)), 70, 1.3f, 1.8f);
+				CreateVeins(null, new RectInt(cellsCoords.x, cellsCoords.y, cellsCoords.width, (int)(cellsCoords.height * 0.3f)), 30, 100f, 1.3f);
+				CreateVeinsDown(null, new RectInt(cellsCoords.x, cellsCoords.y, cellsCoords.width, (int)(cellsCoords.height * 0.3f)), 70, 1.3f, 1.8f);
 				CreateVeins_Guaranteed(8f * f, zone.m_minerals.m_ore1, cellsCoords, (int)(26f * generationOreDiv), 20f, 2f, zone.m_minerals.m_rock);
 				CreateVeins_Guaranteed(3f * f, zone.m_minerals.m_ore2, cellsCoords, (int)(40f * generationOreDiv), 12f, 2f, zone.m_minerals.m_rock);
 				CreateVeins_Guaranteed(0.3f * f, zone.m_minerals.m_oreRare, cellsCoords, (int)(40f * generationOreDiv), 2f, 1.5f, zone.m_minerals.m_rock);
@@ -284,7 +284,7 @@ public class CModeSkyWorld : CModeMulti
 				{
 					// Ellipse test stretched vertically by 2*width/height, using integer division,
 					// with each row and column offset by the height-line noise.
-					if (Mathf.Pow(Mathf.Abs((float)j - center.x) + (float)noise[j], 2f) + Mathf.Pow((Mathf.Abs((float)k - center.y) + (float)noise[k]) * (float)(2 * size.x / size.y), 2f) < 0.25f * (float)size.x * (float)size.x)
+					if (Mathf.Pow(Mathf.Abs(j - center.x) + noise[j], 2f) + Mathf.Pow((Mathf.Abs(k - center.y) + noise[k]) * (2 * size.x / size.y), 2f) < 0.25f * size.x * size.x)
 					{
 						// Every 8th cell on both axes becomes a defence node.
 						SWorld.Grid[j, k].m_contentId = ((j % 8 == 0 && k % 8 == 0) ? GItems.organicRockDefenseLead.m_id : GItems.organicRock.m_id);
@@ -355,7 +355,7 @@ public class CModeSkyWorld : CModeMulti
 		{
 			for (int j = -300; j < 300; j++)
 			{
-				int2 p = p0 + new int2((int)((float)j / 3f), i + Mathf.Abs(j));
+				int2 p = p0 + new int2((int)(j / 3f), i + Mathf.Abs(j));
 				// Player spot: solid floor with two passable cells above. Ship spot: background
 				// under the cell and under both diagonal neighbours, and no background in the two
 				// cells above.
@@ -377,7 +377,7 @@ public class CModeSkyWorld : CModeMulti
 				// Superellipse test with exponent 3: only grid cells whose centre falls inside a
 				// rounded square covering the zone get an island. This leaves the zone corners
 				// empty.
-				if (!(Mathf.Abs(Mathf.Pow(((float)j + (float)periodIsland.x / 2f - (float)rZone.center.x + 1f) / ((float)rZone.width / 2f), 3f)) + Mathf.Abs(Mathf.Pow(((float)i + (float)periodIsland.y / 2f - (float)rZone.center.y + 1f) / ((float)rZone.height / 2f), 3f)) > 1f))
+				if (!(Mathf.Abs(Mathf.Pow((j + periodIsland.x / 2f - rZone.center.x + 1f) / (rZone.width / 2f), 3f)) + Mathf.Abs(Mathf.Pow((i + periodIsland.y / 2f - rZone.center.y + 1f) / (rZone.height / 2f), 3f)) > 1f))
 				{
 					int2 size = new int2(UnityEngine.Random.Range(sizeIslandMinMax.x, sizeIslandMinMax.xMax), UnityEngine.Random.Range(sizeIslandMinMax.y, sizeIslandMinMax.yMax));
 					// The island may be jittered by spacingVariation past its period cell, so
@@ -392,21 +392,21 @@ public class CModeSkyWorld : CModeMulti
 	{
 		// Left and right baseline heights are drawn separately. They sit at 70-95% of the rect
 		// height and are interpolated across x to tilt the island.
-		int yLeft = r.y + (int)(UnityEngine.Random.Range(0.7f, 0.95f) * (float)r.height - 1f);
-		int yRight = r.y + (int)(UnityEngine.Random.Range(0.7f, 0.95f) * (float)r.height - 1f);
+		int yLeft = r.y + (int)(UnityEngine.Random.Range(0.7f, 0.95f) * r.height - 1f);
+		int yRight = r.y + (int)(UnityEngine.Random.Range(0.7f, 0.95f) * r.height - 1f);
 		for (int i = r.x; i < r.xMax; i++)
 		{
-			float relx = (float)(i - r.x) / (float)r.width;
-			int baseY = yLeft + (int)((float)(yRight - yLeft) * relx);
+			float relx = (i - r.x) / (float)r.width;
+			int baseY = yLeft + (int)((yRight - yLeft) * relx);
 			// Taper factor sqrt(4t(1-t)). It is 0 at both edges and 1 at the middle, giving a lens
 			// shape. Example: t = 0.25 gives about 0.87.
 			float factorBulb = Mathf.Sqrt(4f * relx * (1f - relx));
 			// Upward extent from the baseline; the cosine adds up to 20% ripple per column.
-			int up = (int)((float)(r.yMax - baseY) * (0.8f + 0.2f * Mathf.Cos(5f * relx + 7 * r.y)) * factorBulb);
+			int up = (int)((r.yMax - baseY) * (0.8f + 0.2f * Mathf.Cos(5f * relx + 7 * r.y)) * factorBulb);
 			// Negative offset below the baseline. Cells from the bottom up to here use
 			// bottomMineral, and cells above it use topMineral.
-			int split = (int)((float)(r.y - baseY) * 0.3f * (1f + 0.2f * Mathf.Cos(5f * relx + 7 * r.y)) * factorBulb);
-			int down = (int)((float)(r.y - baseY) * (0.8f + 0.2f * Mathf.Cos(10f * relx + 3 * r.y)) * factorBulb);
+			int split = (int)((r.y - baseY) * 0.3f * (1f + 0.2f * Mathf.Cos(5f * relx + 7 * r.y)) * factorBulb);
+			int down = (int)((r.y - baseY) * (0.8f + 0.2f * Mathf.Cos(10f * relx + 3 * r.y)) * factorBulb);
 			for (int j = down; j <= up; j++)
 			{
 				int2 p = new int2(i, baseY + j);
@@ -430,7 +430,7 @@ public class CModeSkyWorld : CModeMulti
 			{
 				// Surface band thickness varies along x. Cells 1-2 below air always count, 3 below
 				// where cos > -0.3, and 4 below where cos > 0.3.
-				if (GetContent(i, j) == itemToReplace && (GetContent(i, j + 1) == null || GetContent(i, j + 2) == null || (GetContent(i, j + 3) == null && Mathf.Cos(1f + (float)i / 10f) > -0.3f) || (GetContent(i, j + 4) == null && Mathf.Cos(1f + (float)i / 10f) > 0.3f)))
+				if (GetContent(i, j) == itemToReplace && (GetContent(i, j + 1) == null || GetContent(i, j + 2) == null || (GetContent(i, j + 3) == null && Mathf.Cos(1f + i / 10f) > -0.3f) || (GetContent(i, j + 4) == null && Mathf.Cos(1f + i / 10f) > 0.3f)))
 				{
 					SWorld.Grid[i, j].m_contentId = itemNew.m_id;
 				}
@@ -447,7 +447,7 @@ public class CModeSkyWorld : CModeMulti
 				// Same idea as ReplaceUpperLine, mirrored downward. Only background-backed cells
 				// 1-3 cells above an open-background cell, or 4-5 by the cosine rule, are
 				// replaced.
-				if (GetContent(i, j) == itemToReplace && SWorld.Grid[i, j].HasBgSurface() && (!SWorld.Grid[i, j - 1].HasBgSurface() || !SWorld.Grid[i, j - 2].HasBgSurface() || !SWorld.Grid[i, j - 3].HasBgSurface() || (!SWorld.Grid[i, j - 4].HasBgSurface() && Mathf.Cos(1f + (float)i / 10f) > -0.3f) || (!SWorld.Grid[i, j - 5].HasBgSurface() && Mathf.Cos(1f + (float)i / 10f) > 0.3f)))
+				if (GetContent(i, j) == itemToReplace && SWorld.Grid[i, j].HasBgSurface() && (!SWorld.Grid[i, j - 1].HasBgSurface() || !SWorld.Grid[i, j - 2].HasBgSurface() || !SWorld.Grid[i, j - 3].HasBgSurface() || (!SWorld.Grid[i, j - 4].HasBgSurface() && Mathf.Cos(1f + i / 10f) > -0.3f) || (!SWorld.Grid[i, j - 5].HasBgSurface() && Mathf.Cos(1f + i / 10f) > 0.3f)))
 				{
 					SWorld.Grid[i, j].m_contentId = itemNew.m_id;
 				}
@@ -461,11 +461,11 @@ public class CModeSkyWorld : CModeMulti
 		{
 			for (int j = r.y; j < r.yMax; j++)
 			{
-				if (SWorld.Grid[i, j].HasBgSurface() && Mathf.Pow((float)(i - r.center.x) / ((float)r.width / 2f), 2f) + Mathf.Pow((float)(j - r.center.y) / ((float)r.height / 2f), 2f) < 1f)
+				if (SWorld.Grid[i, j].HasBgSurface() && Mathf.Pow((i - r.center.x) / (r.width / 2f), 2f) + Mathf.Pow((j - r.center.y) / (r.height / 2f), 2f) < 1f)
 				{
 					// The upper half of the ellipse is emptied and the lower half filled with
 					// rock, with a slightly wavy cosine boundary.
-					if ((float)j > (float)r.center.y - Mathf.Cos((float)i / 2f) / 3f + Mathf.Cos((float)i / 5f) / 3f)
+					if (j > r.center.y - Mathf.Cos(i / 2f) / 3f + Mathf.Cos(i / 5f) / 3f)
 					{
 						SWorld.Grid[i, j].m_contentId = 0;
 					}
@@ -491,8 +491,8 @@ public class CModeSkyWorld : CModeMulti
 			height = UnityEngine.Random.Range(2, 4)
 		};
 		// The first tier zone sits between 20% and 80% of the width and 60% to 70% of the height.
-		rectT1.x = UnityEngine.Random.Range((int)(0.2f * (float)m_zonesGS.x), (int)(0.8f * (float)m_zonesGS.x) - rectT1.width);
-		rectT1.y = UnityEngine.Random.Range((int)(0.6f * (float)m_zonesGS.y), (int)(0.7f * (float)m_zonesGS.y) - rectT1.height);
+		rectT1.x = UnityEngine.Random.Range((int)(0.2f * m_zonesGS.x), (int)(0.8f * m_zonesGS.x) - rectT1.width);
+		rectT1.y = UnityEngine.Random.Range((int)(0.6f * m_zonesGS.y), (int)(0.7f * m_zonesGS.y) - rectT1.height);
 		Zone zoneT1 = CreateZoneForced(rectT1, 0, "T1");
 		Layout[] layoutsStart = new Layout[3]
 		{
@@ -503,7 +503,7 @@ public class CModeSkyWorld : CModeMulti
 		zoneT1.m_layout = SMisc.GetRandomInList(layoutsStart);
 		// The rain row is picked somewhere above the first zone and stored in cells, at the middle
 		// of that zone row.
-		SOutgame.Params.m_rainY = (int)(((float)UnityEngine.Random.Range(zoneT1.m_r.yMax + 1, m_zonesGS.y) + 0.5f) * BlockSize);
+		SOutgame.Params.m_rainY = (int)((UnityEngine.Random.Range(zoneT1.m_r.yMax + 1, m_zonesGS.y) + 0.5f) * BlockSize);
 		Debug.Log(SDebug.Tabs + "- Set Rain altitude at " + SOutgame.Params.m_rainY);
 		Zone zoneRain = CreateZoneForced(new RectInt(0, SOutgame.Params.m_rainY / BlockSize, m_zonesGS.x, 1), 3, "rain");
 		zoneRain.m_layout = Layout.Empty;
