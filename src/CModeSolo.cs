@@ -703,9 +703,9 @@ public class CModeSolo : CMode {
 			float t = (float)i / (float)(radius * 2);
 			// Multiplying each profile by sin(t * pi) takes it to 0 at both ends, so islands taper
 			// at the edges. Flat islands get half the top height.
-			int topHeight = (int)(((0.2f * (float)radius + 0.1f * (float)radius * UnityEngine.Mathf.Cos ((float)(10 + center.x % 5) * t + 2f * (float)center.x)) * UnityEngine.Mathf.Sin (t * 3.1415927f)) * ((!flat) ? 1f : 0.5f));
-			int rockLimit = (int)((-0.2f * (float)radius + 0.05f * (float)radius * UnityEngine.Mathf.Cos ((float)(10 + center.x % 4) * t + 13f * (float)center.x)) * UnityEngine.Mathf.Sin (t * 3.1415927f));
-			int bottomHeight = (int)((-0.7f * (float)radius + 0.2f * (float)radius * UnityEngine.Mathf.Cos ((float)(10 + center.y % 3) * t + 7f * (float)center.y)) * UnityEngine.Mathf.Sin (t * 3.1415927f)) - 1;
+			int topHeight = (int)(((0.2f * (float)radius + 0.1f * (float)radius * UnityEngine.Mathf.Cos ((float)(10 + center.x % 5) * t + 2f * (float)center.x)) * UnityEngine.Mathf.Sin (t * UnityEngine.Mathf.PI)) * ((!flat) ? 1f : 0.5f));
+			int rockLimit = (int)((-0.2f * (float)radius + 0.05f * (float)radius * UnityEngine.Mathf.Cos ((float)(10 + center.x % 4) * t + 13f * (float)center.x)) * UnityEngine.Mathf.Sin (t * UnityEngine.Mathf.PI));
+			int bottomHeight = (int)((-0.7f * (float)radius + 0.2f * (float)radius * UnityEngine.Mathf.Cos ((float)(10 + center.y % 3) * t + 7f * (float)center.y)) * UnityEngine.Mathf.Sin (t * UnityEngine.Mathf.PI)) - 1;
 			for (int j = bottomHeight; j <= topHeight; j++) {
 				int2 cell = new int2 (center.x - radius + i, yStart + (int)((float)(yEnd - yStart) * t) + j);
 				if (!SWorld.GridRectM2.Contains (new UnityEngine.Vector2 ((float)cell.x, (float)cell.y))) {
