@@ -17,17 +17,17 @@ public class CModeSolo : CMode {
 
 	private const int m_dirtToRockBottom = 580;
 
-	private const int m_seeCeilingTop = 437;
+	private const int m_seaCeilingTop = 437;
 
-	private const int m_seeCeilingBottom = 428;
+	private const int m_seaCeilingBottom = 428;
 
-	private const int m_seeSurface = 420;
+	private const int m_seaSurface = 420;
 
-	private const int m_seeFloorBoss = 418;
+	private const int m_seaFloorBoss = 418;
 
-	private const int m_seeFloorTop = 390;
+	private const int m_seaFloorTop = 390;
 
-	private const int m_seeFloorBottom = 370;
+	private const int m_seaFloorBottom = 370;
 
 	private const int m_granitToCrystalTop = 340;
 
@@ -273,13 +273,13 @@ public class CModeSolo : CMode {
 		this.m_surfaceLine = this.GenerateHeightLine (m_surfaceBottom, m_surfaceTop, 0.3f, 0.6f, true);
 		int[] surfaceToDirtLine = this.GenerateHeightLine (m_surfaceToDirtBottom, m_surfaceToDirtTop, 0.5f, 0.8f, false);
 		int[] dirtToRockLine = this.GenerateHeightLine (m_dirtToRockBottom, m_dirtToRockTop, 0.5f, 0.8f, false);
-		int[] seeCeilingLine = this.GenerateHeightLine (m_seeCeilingBottom, m_seeCeilingTop, 0.7f, 1.2f, false);
-		int[] seeFloorLine = this.GenerateHeightLine (m_seeFloorBottom, m_seeFloorTop, 0.3f, 0.5f, false);
-		for (int i = 0; i < seeFloorLine.Length; i++) {
+		int[] seaCeilingLine = this.GenerateHeightLine (m_seaCeilingBottom, m_seaCeilingTop, 0.7f, 1.2f, false);
+		int[] seaFloorLine = this.GenerateHeightLine (m_seaFloorBottom, m_seaFloorTop, 0.3f, 0.5f, false);
+		for (int i = 0; i < seaFloorLine.Length; i++) {
 			// Blends the ocean floor toward a gentle wave around 418 on the left edge. The weight
 			// is 1 for i <= 100, 0 for i >= 200 and 0.5 at i = 150. Only columns 100 to 200 are a
 			// mix of both lines.
-			seeFloorLine [i] = (int)UnityEngine.Mathf.Lerp ((float)seeFloorLine [i], 418f + 2f * UnityEngine.Mathf.Cos ((float)i / 10f), UnityEngine.Mathf.Clamp01 (1f - (float)(i - 100) / 100f));
+			seaFloorLine [i] = (int)UnityEngine.Mathf.Lerp ((float)seaFloorLine [i], 418f + 2f * UnityEngine.Mathf.Cos ((float)i / 10f), UnityEngine.Mathf.Clamp01 (1f - (float)(i - 100) / 100f));
 		}
 		int[] granitToCrystal = this.GenerateHeightLine (m_granitToCrystalBottom, m_granitToCrystalTop, 0.5f, 0.8f, false);
 		int[] crystalToGranitLine = this.GenerateHeightLine (m_crystalToGranitBottom, m_crystalToGranitTop, 0.5f, 0.8f, false);
@@ -289,7 +289,7 @@ public class CModeSolo : CMode {
 		// and 2 cells above the surface.
 		SOutgame.Params.m_spawnPos = new int2 (middleX - 4, this.m_surfaceLine [middleX - 4] + 1);
 		SOutgame.Params.m_shipPos = new int2 (middleX + 3, this.m_surfaceLine [middleX + 3] + 2);
-		this.CreateBaseLayers (surfaceToDirtLine, dirtToRockLine, seeFloorLine, granitToCrystal, crystalToGranitLine, hellLine);
+		this.CreateBaseLayers (surfaceToDirtLine, dirtToRockLine, seaFloorLine, granitToCrystal, crystalToGranitLine, hellLine);
 		this.CreateVeins (GItems.rock, m_dirtToRockBottom, m_surfaceTop, 20, 30f, 8f, null, null, 0, -1, false);
 		// The top two surface cells of columns 1 to 191 become red dirt again after the rock
 		// veins.
@@ -307,10 +307,10 @@ public class CModeSolo : CMode {
 		this.CreateVeinsDown (null, new RectInt (0, 420, SWorld.Gs.x, 317), 150, 1.3f, 1.8f, null, false, -1);
 		this.CreateVeins (null, 600, 780, 40, 150f, 1.3f, null, null, 0, -1, false);
 		this.CreateVeins (null, 420, 600, 50, 150f, 1.3f, null, null, 0, -1, false);
-		this.CreateSeeCanyon (seeCeilingLine, seeFloorLine);
+		this.CreateSeaCanyon (seaCeilingLine, seaFloorLine);
 		this.CreateVeins (GItems.granit, 363, 425, 20, 20f, 11f, CItem.None, GSurfaces.bgGranit, 0, -1, false);
 		for (int k = 1; k < SWorld.Gs.x - 1; k++) {
-			for (int l = seeFloorLine [k] - 5; l < seeCeilingLine [k]; l++) {
+			for (int l = seaFloorLine [k] - 5; l < seaCeilingLine [k]; l++) {
 				// Granite becomes silt where open space lies 1 to 2 cells above it. Where the
 				// cosine term allows, 3 to 4 cells also count, which varies the silt depth along
 				// x.
@@ -447,16 +447,16 @@ public class CModeSolo : CMode {
 		}
 	}
 
-	private void CreateSeeCanyon (int[] seeCeilingLine, int[] granitLine)
+	private void CreateSeaCanyon (int[] seaCeilingLine, int[] granitLine)
 	{
 		int[] canyonLeftLine = this.GenerateHeightLine (194, 197, 0.5f, 0.3f, false);
 		int[] canyonRightLine = this.GenerateHeightLine (212, 215, 0.5f, 0.3f, false);
 		for (int i = 0; i < SWorld.Gs.x; i++) {
 			for (int j = 0; j < SWorld.Gs.y; j++) {
-				bool inSee = j >= granitLine [i] + 1 && j < seeCeilingLine [i];
+				bool inSea = j >= granitLine [i] + 1 && j < seaCeilingLine [i];
 				// The canyon edges are indexed by row j, so the walls wobble from row to row.
 				bool inCanyon = j > 413 && j <= 738 && i > canyonLeftLine [j] && i < canyonRightLine [j];
-				if (inSee || inCanyon) {
+				if (inSea || inCanyon) {
 					SWorld.Grid [i, j].m_contentId = 0;
 					SWorld.Grid [i, j].SetBgSurface (null);
 				}
