@@ -193,7 +193,7 @@ public class SNetworkLobbies : SSingleton<SNetworkLobbies>
                     SNetwork.CPingInfos ping = SNetwork.GetPing(m_lobbies[i].HostId);
                     float timeSinceLastPingSent = ping.GetTimeSinceSent();
                     // A host is pinged again only once 3s have passed since its last ping.
-                    if (timeSinceLastPingSent > 3.0f)
+                    if (timeSinceLastPingSent > CLobby.PingRefreshTime)
                     {
                         ping.m_lastTimeSent = SMain.TimeFrame;
                         SMessageSingleton<SMessagePing2>.Inst.Send(m_lobbies[i].m_gameParams.m_hostId, Time.realtimeSinceStartup); // Ping only host
@@ -203,7 +203,7 @@ public class SNetworkLobbies : SSingleton<SNetworkLobbies>
                     float timeSinceLastUpdateRequested = SMain.TimeFrame - m_lobbies[i].m_lastTimeUpdatedRequested;
                     // Refresh when the host has been silent for over 4s and no refresh was asked
                     // in 5s, or in any case every 10s.
-                    if ((ping.GetTimeSinceReceived() > 4.0f && timeSinceLastUpdateRequested > 5) || SMain.TimeFrame > m_lobbies[i].m_lastTimeUpdatedRequested + 10.0f)
+                    if ((ping.GetTimeSinceReceived() > 4.0f && timeSinceLastUpdateRequested > CLobby.DataRefreshTimeIfNoPing) || SMain.TimeFrame > m_lobbies[i].m_lastTimeUpdatedRequested + CLobby.DataRefreshTime)
                     {
                         m_lobbies[i].m_lastTimeUpdatedRequested = SMain.TimeFrame;
                         Debug.Log("- Network: Request lobby refresh (" + m_lobbies[i].m_lobbyId % 10000+"."+ m_lobbies[i].HostId % 1000 + ") because ping not received for " + SMisc.Round(ping.GetTimeSinceReceived(),2) + "s and refresh not requested for "+SMisc.Round(timeSinceLastUpdateRequested,2)+"s...");
