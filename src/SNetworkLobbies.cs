@@ -332,8 +332,8 @@ public class SNetworkLobbies : SSingleton<SNetworkLobbies>
     void UpdateLobbyOfFriendIFP(ulong friendId)
     {
         FriendGameInfo_t gameInfos;
-        bool allreadyPresent = SteamFriends.GetFriendGamePlayed((CSteamID)friendId, out gameInfos);
-        if (allreadyPresent && gameInfos.m_steamIDLobby.IsValid() && gameInfos.m_gameID.AppID() == SteamUtils.GetAppID())
+        bool isPlayingGame = SteamFriends.GetFriendGamePlayed((CSteamID)friendId, out gameInfos);
+        if (isPlayingGame && gameInfos.m_steamIDLobby.IsValid() && gameInfos.m_gameID.AppID() == SteamUtils.GetAppID())
         {
             SteamMatchmaking.RequestLobbyData(gameInfos.m_steamIDLobby);
             UpdateLobbyData((ulong)gameInfos.m_steamIDLobby, true);
@@ -347,8 +347,8 @@ public class SNetworkLobbies : SSingleton<SNetworkLobbies>
     CLobby UpdateLobbyData(ulong lobbyId, bool isFriendIn=false)
     {
         // Une requête pour récupérer les paramètres de la parties
-        string parmsStr = SteamMatchmaking.GetLobbyData((CSteamID)lobbyId, "GameParams");
-        if (parmsStr == string.Empty)
+        string paramsStr = SteamMatchmaking.GetLobbyData((CSteamID)lobbyId, "GameParams");
+        if (paramsStr == string.Empty)
         {
             return null;
         }
@@ -377,7 +377,7 @@ public class SNetworkLobbies : SSingleton<SNetworkLobbies>
         lob.m_gameParams = SDataLua.GetDescParamsCopy(true);
         lob.m_nbDays = nbDaysStr;
         lob.m_nbPlayers = nbPlayersStr;
-        bool deserialize = SMisc.Deserialize_Dynamic(Convert.FromBase64String(parmsStr), lob.m_gameParams);
+        bool deserialize = SMisc.Deserialize_Dynamic(Convert.FromBase64String(paramsStr), lob.m_gameParams);
         SMisc.Assert(deserialize);
         lob.m_isFriendIn = isFriendIn;
         lob.m_lastTimeUpdated = SMain.TimeFrame;
