@@ -118,8 +118,8 @@ public class SNetworkMessages : SSingleton<SNetworkMessages>
                 continue;
             }
             SDebug.BeginFPS("\tSNetworkMessages.SendP2PPacket");
-            bool sended = SteamNetworking.SendP2PPacket((CSteamID)steamIdTarget, buffer.m_data, (uint)buffer.m_pos, EP2PSend.k_EP2PSendReliable);
-            if(!sended)
+            bool sent = SteamNetworking.SendP2PPacket((CSteamID)steamIdTarget, buffer.m_data, (uint)buffer.m_pos, EP2PSend.k_EP2PSendReliable);
+            if(!sent)
             {
                 Debug.Log("############# FAIL TO SEND P2P PACKET to "+steamIdTarget+" size="+buffer.m_pos);
             }
