@@ -170,8 +170,8 @@ public class SSteamStats : SSingleton<SSteamStats>
     private string GetGlobalStatL(string statName)
     {
         if (statName.Contains("LightSword")) return string.Empty;
-        long[] doubleStats = new long[60];
-        SteamUserStats.GetGlobalStatHistory(statName, doubleStats, 60);
-        return doubleStats[0] + " / " + doubleStats[1] + " / " + doubleStats[2] + " / " + doubleStats[3] + "\t" + statName + "\n";
+        long[] longStats = new long[60];
+        SteamUserStats.GetGlobalStatHistory(statName, longStats, 60);
+        return longStats[0] + " / " + longStats[1] + " / " + longStats[2] + " / " + longStats[3] + "\t" + statName + "\n";
     }
 }
