@@ -33,7 +33,7 @@ public class SMessagePickups : SMessageSingleton<SMessagePickups>
 				{
 					m_buffer.WriteUShort(cPickup.m_item.m_id);
 					m_buffer.WriteVector2_asUShort2(cPickup.m_pos, 1024f);
-					m_buffer.WriteVector2_asShort2(cPickup.m_speed, 128f);
+					m_buffer.WriteVector2_asShort2(cPickup.m_speed, PickupSpeedMax);
 					m_buffer.WriteShort((cPickup.m_thrownByPlayer == null) ? ((cPickup.m_moveToPlayer == null) ? ((short)(-1)) : ((short)(cPickup.m_moveToPlayer.Id + 10000))) : ((short)cPickup.m_thrownByPlayer.Id));
 				}
 				player.m_pickupsSendTime[cPickup.m_id] = GVars.SimuTime;
@@ -46,24 +46,24 @@ public class SMessagePickups : SMessageSingleton<SMessagePickups>
 	{
 		while (m_buffer.m_pos < bufferEndPos)
 		{
-			ushort num = m_buffer.ReadUShort();
-			if (num >= RemoveOffset)
+			ushort id = m_buffer.ReadUShort();
+			if (id >= RemoveOffset)
 			{
-				num -= RemoveOffset;
-				if (num >= 0 && num < SPickups.Pickups.Count)
+				id -= RemoveOffset;
+				if (id >= 0 && id < SPickups.Pickups.Count)
 				{
-					SPickups.Pickups[num].m_active = false;
+					SPickups.Pickups[id].m_active = false;
 				}
 				continue;
 			}
-			CPickup cPickup = SPickups.Pickups.Add(num);
+			CPickup cPickup = SPickups.Pickups.Add(id);
 			cPickup.m_active = true;
 			cPickup.m_item = GItems.Items[m_buffer.ReadUShort()];
 			cPickup.m_pos = m_buffer.ReadVector2_FromUshort2(1024f);
-			cPickup.m_speed = m_buffer.ReadVector2_FromShort2(128f);
-			short num2 = m_buffer.ReadShort();
-			cPickup.m_thrownByPlayer = ((num2 < 0 || num2 >= 10000) ? null : (SUnits.GetUnit((ushort)num2) as CUnitPlayer));
-			cPickup.m_moveToPlayer = ((num2 < 10000) ? null : (SUnits.GetUnit((ushort)(num2 - 10000)) as CUnitPlayer));
+			cPickup.m_speed = m_buffer.ReadVector2_FromShort2(PickupSpeedMax);
+			short playerUnitId = m_buffer.ReadShort();
+			cPickup.m_thrownByPlayer = ((playerUnitId < 0 || playerUnitId >= 10000) ? null : (SUnits.GetUnit((ushort)playerUnitId) as CUnitPlayer));
+			cPickup.m_moveToPlayer = ((playerUnitId < 10000) ? null : (SUnits.GetUnit((ushort)(playerUnitId - 10000)) as CUnitPlayer));
 			cPickup.m_creationTime = GVars.SimuTime;
 		}
 	}
