@@ -19,7 +19,7 @@ public class SMessageServerWorld_OnChange : SMessageSingleton<SMessageServerWorl
 
 	public int Send(CPlayer p, int2 min, int2 max, float[,] chunksUpdateTime)
 	{
-		int num = 0;
+		int nbChunks = 0;
 		Send_Start(p.m_steamId);
 		for (int i = min.x; i <= max.x; i++)
 		{
@@ -27,20 +27,19 @@ public class SMessageServerWorld_OnChange : SMessageSingleton<SMessageServerWorl
 			{
 				if (chunksUpdateTime[i, j] > p.m_chunksSendTime[i, j])
 				{
-					if (num++ >= 254)
+					if (nbChunks++ >= 254)
 					{
 						continue;
 					}
-					int num2 = 4;
 					m_buffer.WriteByte((byte)i);
 					m_buffer.WriteByte((byte)j);
-					for (int k = 0; k < num2; k++)
+					for (int k = 0; k < SWorldNetwork.ChunkSize; k++)
 					{
-						for (int l = 0; l < num2; l++)
+						for (int l = 0; l < SWorldNetwork.ChunkSize; l++)
 						{
-							m_buffer.WriteUInt(SWorld.Grid[i * num2 + k, j * num2 + l].m_flags);
-							m_buffer.WriteUShort(SWorld.Grid[i * num2 + k, j * num2 + l].m_contentId);
-							m_buffer.WriteUShort(SWorld.Grid[i * num2 + k, j * num2 + l].m_contentHP);
+							m_buffer.WriteUInt(SWorld.Grid[i * SWorldNetwork.ChunkSize + k, j * SWorldNetwork.ChunkSize + l].m_flags);
+							m_buffer.WriteUShort(SWorld.Grid[i * SWorldNetwork.ChunkSize + k, j * SWorldNetwork.ChunkSize + l].m_contentId);
+							m_buffer.WriteUShort(SWorld.Grid[i * SWorldNetwork.ChunkSize + k, j * SWorldNetwork.ChunkSize + l].m_contentHP);
 						}
 					}
 					p.m_chunksSendTime[i, j] = GVars.SimuTime;
@@ -48,7 +47,7 @@ public class SMessageServerWorld_OnChange : SMessageSingleton<SMessageServerWorl
 			}
 		}
 		Send_End();
-		return num;
+		return nbChunks;
 	}
 
 	protected override void OnReceived(ulong steamIdRemote, uint bufferEndPos)
@@ -57,27 +56,26 @@ public class SMessageServerWorld_OnChange : SMessageSingleton<SMessageServerWorl
 		{
 			return;
 		}
-		int num = 4;
 		while (m_buffer.m_pos < bufferEndPos)
 		{
-			byte2 @byte = new byte2(m_buffer.ReadByte(), m_buffer.ReadByte());
-			for (int i = 0; i < num; i++)
+			byte2 chunk = new byte2(m_buffer.ReadByte(), m_buffer.ReadByte());
+			for (int i = 0; i < SWorldNetwork.ChunkSize; i++)
 			{
-				for (int j = 0; j < num; j++)
+				for (int j = 0; j < SWorldNetwork.ChunkSize; j++)
 				{
-					int2 @int = new int2(@byte.x * num + i, @byte.y * num + j);
-					if (@int.x >= SWorld.Gs.x || @int.y >= SWorld.Gs.y)
+					int2 cell = new int2(chunk.x * SWorldNetwork.ChunkSize + i, chunk.y * SWorldNetwork.ChunkSize + j);
+					if (cell.x >= SWorld.Gs.x || cell.y >= SWorld.Gs.y)
 					{
 						m_buffer.ReadUInt();
 						m_buffer.ReadUShort();
 						m_buffer.ReadUShort();
 						continue;
 					}
-					bool doRegenForces = SWorld.Grid[@int.x, @int.y].IsContentAddingForces();
-					SWorld.Grid[@int.x, @int.y].m_flags = m_buffer.ReadUInt();
-					SWorld.Grid[@int.x, @int.y].m_contentId = m_buffer.ReadUShort();
-					SWorld.Grid[@int.x, @int.y].m_contentHP = m_buffer.ReadUShort();
-					SSingleton<SWorld>.Inst.UpdateForcesOfModifiedCell(@int.x, @int.y, doRegenForces);
+					bool doRegenForces = SWorld.Grid[cell.x, cell.y].IsContentAddingForces();
+					SWorld.Grid[cell.x, cell.y].m_flags = m_buffer.ReadUInt();
+					SWorld.Grid[cell.x, cell.y].m_contentId = m_buffer.ReadUShort();
+					SWorld.Grid[cell.x, cell.y].m_contentHP = m_buffer.ReadUShort();
+					SSingleton<SWorld>.Inst.UpdateForcesOfModifiedCell(cell.x, cell.y, doRegenForces);
 				}
 			}
 		}
