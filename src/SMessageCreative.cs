@@ -24,7 +24,7 @@ public class SMessageRequestCreative_SetBg : SMessageSingleton<SMessageRequestCr
 		{
 			Send_Start(SNetwork.GetHost().m_steamId);
 			m_buffer.WriteUShort2((ushort2)pos);
-			m_buffer.WriteByte((bg == null) ? ((byte)byte.MaxValue) : ((byte)bg.m_id));
+			m_buffer.WriteByte((bg == null) ? byte.MaxValue : (byte)bg.m_id);
 			Send_End();
 		}
 	}
@@ -32,16 +32,16 @@ public class SMessageRequestCreative_SetBg : SMessageSingleton<SMessageRequestCr
 	protected override void OnReceived(ulong steamIdRemote, uint bufferEndPos)
 	{
 		ushort2 pos = m_buffer.ReadUShort2();
-		byte num = m_buffer.ReadByte();
+		byte bgId = m_buffer.ReadByte();
 		if (pos.x >= SWorld.Gs.x || pos.y >= SWorld.Gs.y)
 		{
 			return;
 		}
-		if (num != byte.MaxValue && num >= GSurfaces.BgSurfacesList.Count())
+		if (bgId != byte.MaxValue && bgId >= GSurfaces.BgSurfacesList.Count())
 		{
 			return;
 		}
-		CSurfaceBg bg = (num == byte.MaxValue) ? null : GSurfaces.BgSurfacesList[num];
+		CSurfaceBg bg = (bgId == byte.MaxValue) ? null : GSurfaces.BgSurfacesList[bgId];
 		if (GVars.m_postGame || SOutgame.Params.m_startCheated)
 		{
 			SWorld.Grid[pos.x, pos.y].SetBgSurface(bg);
@@ -72,7 +72,7 @@ public class SMessageRequestCreative_SpawnMonster : SMessageSingleton<SMessageRe
 		{
 			Send_Start(SNetwork.GetHost().m_steamId);
 			m_buffer.WriteVector2_asUShort2(pos, 1024f);
-			m_buffer.WriteByte((monster == null) ? ((byte)byte.MaxValue) : monster.m_id);
+			m_buffer.WriteByte((monster == null) ? byte.MaxValue : monster.m_id);
 			m_buffer.WriteBool(isNightSpawn);
 			Send_End();
 		}
@@ -81,9 +81,9 @@ public class SMessageRequestCreative_SpawnMonster : SMessageSingleton<SMessageRe
 	protected override void OnReceived(ulong steamIdRemote, uint bufferEndPos)
 	{
 		Vector2 pos = m_buffer.ReadVector2_FromUshort2(1024f);
-		byte num = m_buffer.ReadByte();
-		CUnitMonster.CDesc cDesc = (num == byte.MaxValue || num >= GUnits.UDescs.Count()) ? null : (GUnits.UDescs[num] as CUnitMonster.CDesc);
-		bool flag = m_buffer.ReadBool();
+		byte monsterId = m_buffer.ReadByte();
+		CUnitMonster.CDesc cDesc = (monsterId == byte.MaxValue || monsterId >= GUnits.UDescs.Count()) ? null : (GUnits.UDescs[monsterId] as CUnitMonster.CDesc);
+		bool isNightSpawn = m_buffer.ReadBool();
 		if (pos.x < 0f || pos.y < 0f || pos.x >= SWorld.Gs.x || pos.y >= SWorld.Gs.y)
 		{
 			return;
@@ -95,7 +95,7 @@ public class SMessageRequestCreative_SpawnMonster : SMessageSingleton<SMessageRe
 		if (cDesc != null)
 		{
 			CUnitMonster cUnitMonster = SUnits.SpawnUnit(cDesc, pos) as CUnitMonster;
-			if (flag)
+			if (isNightSpawn)
 			{
 				cUnitMonster.SetNightSpawn(true);
 			}
