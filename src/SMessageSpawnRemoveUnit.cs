@@ -32,10 +32,10 @@ public class SMessageSpawnUnit : SMessageSingleton<SMessageSpawnUnit>
 	protected override void OnReceived(ulong steamIdRemote, uint bufferEndPos)
 	{
 		CUnit.CDesc uDesc = GUnits.UDescs[m_buffer.ReadByte()];
-		Vector2 pos_u = m_buffer.ReadVector2();
-		ushort instanceId_u = m_buffer.ReadUShort();
-		ulong steamId_u = ((uDesc == GUnits.player) ? m_buffer.ReadULong() : 0);
-		CUnit cUnit = SSingleton<SUnits>.Inst.SpawnUnit_Local(uDesc, pos_u, instanceId_u, steamId_u);
+		Vector2 pos = m_buffer.ReadVector2();
+		ushort instanceId = m_buffer.ReadUShort();
+		ulong steamId = ((uDesc == GUnits.player) ? m_buffer.ReadULong() : 0);
+		CUnit cUnit = SSingleton<SUnits>.Inst.SpawnUnit_Local(uDesc, pos, instanceId, steamId);
 		if (uDesc == GUnits.defense)
 		{
 			(cUnit as CUnitDefense).m_item = GItems.Items[m_buffer.ReadUShort()] as CItem_Defense;
