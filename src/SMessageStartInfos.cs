@@ -172,61 +172,60 @@ public class SMessageStartInfos : SMessageSingleton<SMessageStartInfos>
 	{
 		MemoryStream input = new MemoryStream(m_worldData);
 		BinaryReader binaryReader = new BinaryReader(input);
-		byte b = 0;
-		ushort num = 0;
-		uint num2 = 0u;
-		ushort num3 = 0;
-		ushort num4 = 0;
+		byte waterByte = 0;
+		ushort water = 0;
+		uint flags = 0u;
+		ushort contentId = 0;
+		ushort contentHP = 0;
 		int build = ((SNetwork.GetHost() == null) ? (-1) : SNetwork.GetPing(SNetwork.GetHost().m_steamId).m_build);
-		bool flag = build >= 726 || build <= 0;
-		Debug.Log(SDebug.Tabs + "- Loading world data from host (build " + build + ") isOptimized=" + flag);
-		if (!flag)
+		bool isOptimized = build >= 726 || build <= 0;
+		Debug.Log(SDebug.Tabs + "- Loading world data from host (build " + build + ") isOptimized=" + isOptimized);
+		if (!isOptimized)
 		{
 			for (int i = 0; i < SWorld.Gs.y; i++)
 			{
 				for (int j = 0; j < SWorld.Gs.x; j++)
 				{
-					byte b2 = binaryReader.ReadByte();
-					bool flag2 = b2 == byte.MaxValue;
-					byte b3 = (b = (flag2 ? b : b2));
-					float water = (float)(int)b3 / 10f;
-					SWorld.Grid[j, i].m_flags = (num2 = (flag2 ? num2 : binaryReader.ReadUInt32()));
-					ushort num5 = (num3 = (flag2 ? num3 : binaryReader.ReadUInt16()));
-					SWorld.Grid[j, i].m_water = water;
-					SWorld.Grid[j, i].m_contentId = (num3 = num5);
-					ushort num7 = (num4 = (flag2 ? num4 : binaryReader.ReadUInt16()));
-					SWorld.Grid[j, i].m_contentHP = (num4 = num7);
+					byte waterOrRepeat = binaryReader.ReadByte();
+					bool isRepeat = waterOrRepeat == byte.MaxValue;
+					waterByte = (isRepeat ? waterByte : waterOrRepeat);
+					SWorld.Grid[j, i].m_flags = (flags = (isRepeat ? flags : binaryReader.ReadUInt32()));
+					contentId = (isRepeat ? contentId : binaryReader.ReadUInt16());
+					SWorld.Grid[j, i].m_water = waterByte / 10f;
+					SWorld.Grid[j, i].m_contentId = contentId;
+					contentHP = (isRepeat ? contentHP : binaryReader.ReadUInt16());
+					SWorld.Grid[j, i].m_contentHP = contentHP;
 				}
 			}
 			return;
 		}
-		int num9 = Mathf.CeilToInt((float)(SWorld.Gs.x * SWorld.Gs.y) / 2f);
-		byte[] array = binaryReader.ReadBytes(num9);
-		int num13 = 0;
+		int bitsSize = Mathf.CeilToInt(SWorld.Gs.x * SWorld.Gs.y / 2f);
+		byte[] changedBits = binaryReader.ReadBytes(bitsSize);
+		int bitIndex = 0;
 		for (int k = 0; k < SWorld.Gs.y; k++)
 		{
 			for (int l = 0; l < SWorld.Gs.x; l++)
 			{
-				if (SMisc.GetBit(array, num13++))
+				if (SMisc.GetBit(changedBits, bitIndex++))
 				{
-					num = binaryReader.ReadUInt16();
+					water = binaryReader.ReadUInt16();
 				}
-				if (SMisc.GetBit(array, num13++))
+				if (SMisc.GetBit(changedBits, bitIndex++))
 				{
-					num2 = binaryReader.ReadUInt32();
+					flags = binaryReader.ReadUInt32();
 				}
-				if (SMisc.GetBit(array, num13++))
+				if (SMisc.GetBit(changedBits, bitIndex++))
 				{
-					num3 = binaryReader.ReadUInt16();
+					contentId = binaryReader.ReadUInt16();
 				}
-				if (SMisc.GetBit(array, num13++))
+				if (SMisc.GetBit(changedBits, bitIndex++))
 				{
-					num4 = binaryReader.ReadUInt16();
+					contentHP = binaryReader.ReadUInt16();
 				}
-				SWorld.Grid[l, k].m_water = (float)(int)num / 20f;
-				SWorld.Grid[l, k].m_flags = num2;
-				SWorld.Grid[l, k].m_contentId = num3;
-				SWorld.Grid[l, k].m_contentHP = num4;
+				SWorld.Grid[l, k].m_water = water / 20f;
+				SWorld.Grid[l, k].m_flags = flags;
+				SWorld.Grid[l, k].m_contentId = contentId;
+				SWorld.Grid[l, k].m_contentHP = contentHP;
 			}
 		}
 	}
