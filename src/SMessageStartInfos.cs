@@ -26,132 +26,131 @@ public class SMessageStartInfos : SMessageSingleton<SMessageStartInfos>
 		m_buffer.WriteByteArray(buffer);
 		MemoryStream memoryStream = new MemoryStream();
 		BinaryWriter binaryWriter = new BinaryWriter(memoryStream);
-		byte b = 0;
-		byte b2 = 0;
-		ushort num = 0;
-		ushort num2 = 0;
-		uint num3 = 0u;
-		uint num4 = 0u;
-		ushort num5 = 0;
-		ushort num6 = 0;
-		ushort num7 = 0;
-		ushort num8 = 0;
-		int num9 = 0;
-		int num10 = 0;
-		int num11 = 0;
-		int num12 = 0;
-		int num13 = 0;
-		int num14 = 0;
+		byte lastWaterByte = 0;
+		byte waterByte = 0;
+		ushort lastWater = 0;
+		ushort water = 0;
+		uint lastFlags = 0u;
+		uint flags = 0u;
+		ushort lastContentId = 0;
+		ushort contentId = 0;
+		ushort lastContentHP = 0;
+		ushort contentHP = 0;
+		int nbSame = 0;
+		int nbSameWater = 0;
+		int nbSameFlags = 0;
+		int nbSameContentId = 0;
+		int nbSameContentHP = 0;
+		int nbCells = 0;
 		CPlayer player = SNetwork.GetPlayer(steamId);
 		int build = SNetwork.GetPing(player.m_steamId).m_build;
-		bool flag = build >= 726 || build <= 0;
-		if (!flag)
+		bool isOptimized = build >= 726 || build <= 0;
+		if (!isOptimized)
 		{
 			for (int i = 0; i < SWorld.Gs.y; i++)
 			{
 				for (int j = 0; j < SWorld.Gs.x; j++)
 				{
-					num14++;
-					b2 = (byte)Mathf.Clamp(SWorld.Grid[j, i].m_water * 10f, 0f, 254f);
-					num4 = SWorld.Grid[j, i].m_flags;
-					num6 = SWorld.Grid[j, i].m_contentId;
-					num8 = SWorld.Grid[j, i].m_contentHP;
-					if (b2 == b)
+					nbCells++;
+					waterByte = (byte)Mathf.Clamp(SWorld.Grid[j, i].m_water * 10f, 0f, 254f);
+					flags = SWorld.Grid[j, i].m_flags;
+					contentId = SWorld.Grid[j, i].m_contentId;
+					contentHP = SWorld.Grid[j, i].m_contentHP;
+					if (waterByte == lastWaterByte)
 					{
-						num10++;
+						nbSameWater++;
 					}
-					if (num4 == num3)
+					if (flags == lastFlags)
 					{
-						num11++;
+						nbSameFlags++;
 					}
-					if (num6 == num5)
+					if (contentId == lastContentId)
 					{
-						num12++;
+						nbSameContentId++;
 					}
-					if (num8 == num7)
+					if (contentHP == lastContentHP)
 					{
-						num13++;
+						nbSameContentHP++;
 					}
-					if (b2 == b && num4 == num3 && num6 == num5 && num8 == num7)
+					if (waterByte == lastWaterByte && flags == lastFlags && contentId == lastContentId && contentHP == lastContentHP)
 					{
 						binaryWriter.Write(byte.MaxValue);
-						num9++;
+						nbSame++;
 						continue;
 					}
-					binaryWriter.Write(b = b2);
-					binaryWriter.Write(num3 = num4);
-					binaryWriter.Write(num5 = num6);
-					binaryWriter.Write(num7 = num8);
+					binaryWriter.Write(lastWaterByte = waterByte);
+					binaryWriter.Write(lastFlags = flags);
+					binaryWriter.Write(lastContentId = contentId);
+					binaryWriter.Write(lastContentHP = contentHP);
 				}
 			}
 		}
 		else
 		{
-			int num15 = Mathf.CeilToInt((float)(SWorld.Gs.x * SWorld.Gs.y) / 2f);
-			byte[] array = new byte[num15];
-			binaryWriter.Seek(num15, SeekOrigin.Begin);
-			int num16 = 0;
+			int bitsSize = Mathf.CeilToInt(SWorld.Gs.x * SWorld.Gs.y / 2f);
+			byte[] changedBits = new byte[bitsSize];
+			binaryWriter.Seek(bitsSize, SeekOrigin.Begin);
+			int bitIndex = 0;
 			for (int k = 0; k < SWorld.Gs.y; k++)
 			{
 				for (int l = 0; l < SWorld.Gs.x; l++)
 				{
-					num14++;
-					num2 = (ushort)Mathf.Clamp(SWorld.Grid[l, k].m_water * 20f, 0f, 65533f);
-					num4 = SWorld.Grid[l, k].m_flags;
-					num6 = SWorld.Grid[l, k].m_contentId;
-					num8 = SWorld.Grid[l, k].m_contentHP;
-					SMisc.SetBit(array, num16++, num != num2);
-					SMisc.SetBit(array, num16++, num3 != num4);
-					SMisc.SetBit(array, num16++, num5 != num6);
-					SMisc.SetBit(array, num16++, num7 != num8);
-					if (num != num2)
+					nbCells++;
+					water = (ushort)Mathf.Clamp(SWorld.Grid[l, k].m_water * 20f, 0f, 65533f);
+					flags = SWorld.Grid[l, k].m_flags;
+					contentId = SWorld.Grid[l, k].m_contentId;
+					contentHP = SWorld.Grid[l, k].m_contentHP;
+					SMisc.SetBit(changedBits, bitIndex++, lastWater != water);
+					SMisc.SetBit(changedBits, bitIndex++, lastFlags != flags);
+					SMisc.SetBit(changedBits, bitIndex++, lastContentId != contentId);
+					SMisc.SetBit(changedBits, bitIndex++, lastContentHP != contentHP);
+					if (lastWater != water)
 					{
-						binaryWriter.Write(num = num2);
+						binaryWriter.Write(lastWater = water);
 					}
 					else
 					{
-						num10++;
+						nbSameWater++;
 					}
-					if (num3 != num4)
+					if (lastFlags != flags)
 					{
-						binaryWriter.Write(num3 = num4);
-					}
-					else
-					{
-						num11++;
-					}
-					if (num5 != num6)
-					{
-						binaryWriter.Write(num5 = num6);
+						binaryWriter.Write(lastFlags = flags);
 					}
 					else
 					{
-						num12++;
+						nbSameFlags++;
 					}
-					if (num7 != num8)
+					if (lastContentId != contentId)
 					{
-						binaryWriter.Write(num7 = num8);
+						binaryWriter.Write(lastContentId = contentId);
 					}
 					else
 					{
-						num13++;
+						nbSameContentId++;
+					}
+					if (lastContentHP != contentHP)
+					{
+						binaryWriter.Write(lastContentHP = contentHP);
+					}
+					else
+					{
+						nbSameContentHP++;
 					}
 				}
 			}
 			binaryWriter.Seek(0, SeekOrigin.Begin);
-			binaryWriter.Write(array);
+			binaryWriter.Write(changedBits);
 			binaryWriter.Seek(0, SeekOrigin.End);
 		}
-		byte[] buffer2 = CLZF2.Compress(memoryStream.ToArray());
-		Debug.Log(SDebug.Tabs + "- Network: sending world infos, size=" + memoryStream.Length + " => " + buffer2.Length + " nbSame=" + SMisc.Round((float)num9 / (float)num14, 3) + " (" + SMisc.Round((float)num10 / (float)num14, 3) + "/" + SMisc.Round((float)num11 / (float)num14, 3) + "/" + SMisc.Round((float)num12 / (float)num14, 3) + "/" + SMisc.Round((float)num13 / (float)num14, 3) + ")" + " build=" + SNetwork.GetPing(player.m_steamId).m_build + " isOptimized=" + flag);
-		if (m_buffer.m_pos + buffer2.Length > 1048556)
+		byte[] worldData = CLZF2.Compress(memoryStream.ToArray());
+		Debug.Log(SDebug.Tabs + "- Network: sending world infos, size=" + memoryStream.Length + " => " + worldData.Length + " nbSame=" + SMisc.Round((float)nbSame / nbCells, 3) + " (" + SMisc.Round((float)nbSameWater / nbCells, 3) + "/" + SMisc.Round((float)nbSameFlags / nbCells, 3) + "/" + SMisc.Round((float)nbSameContentId / nbCells, 3) + "/" + SMisc.Round((float)nbSameContentHP / nbCells, 3) + ")" + " build=" + SNetwork.GetPing(player.m_steamId).m_build + " isOptimized=" + isOptimized);
+		if (m_buffer.m_pos + worldData.Length > 1048556)
 		{
-			Debug.LogError("World data too big (" + m_buffer.m_pos + "+" + buffer2.Length + ") - please contact the developer (on the forum)");
+			Debug.LogError("World data too big (" + m_buffer.m_pos + "+" + worldData.Length + ") - please contact the developer (on the forum)");
 		}
-		m_buffer.WriteByteArray(buffer2);
-		CPlayer player2 = SNetwork.GetPlayer(steamId);
-		m_buffer.WriteUShort(player2.m_unitPlayerId);
-		m_buffer.WriteVector2(player2.m_posSaved);
+		m_buffer.WriteByteArray(worldData);
+		m_buffer.WriteUShort(player.m_unitPlayerId);
+		m_buffer.WriteVector2(player.m_posSaved);
 		Send_End();
 	}
 
