@@ -37,8 +37,8 @@ public class SMessageInventory : SMessageSingleton<SMessageInventory>
 			Debug.Log("- Network SMessageInventory.OnReceived: cannot find player " + instanceId);
 			return;
 		}
-		ushort item_id = m_buffer.ReadUShort();
-		ushort nb = (ushort)m_buffer.ReadUShort();
-		playerByInstanceId.m_inventory.SetInventory_FromNetwork(GItems.Items[item_id], nb);
+		ushort itemId = m_buffer.ReadUShort();
+		ushort nb = m_buffer.ReadUShort();
+		playerByInstanceId.m_inventory.SetInventory_FromNetwork(GItems.Items[itemId], nb);
 	}
 }
